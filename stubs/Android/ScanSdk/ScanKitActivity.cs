@@ -13,20 +13,24 @@ namespace StandIn.ScanSdk
     {
         public const string Name = "com.galvorio.torrelio.hmsscankit.ScanKitActivity";
 
-        bool _done;
-
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            StandIn.Camera.Request(code => RunOnUiThread(() => OnCode(code)));
+            SetTitle("Наведите камеру на штрихкод");
+            StandIn.Camera.Request(OnCode);
         }
 
-        /// <summary>A code was read: Ok with the TorrelioScan in the "SCAN_RESULT" extra.</summary>
+        /// <summary>Ok with the read code as a TorrelioScan in the "SCAN_RESULT" extra; no code (Back): Canceled.</summary>
         void OnCode(string code)
         {
-            if (_done)
+            if (IsFinishing)
                 return;
-            _done = true;
+            if (code == null)
+            {
+                SetResult(Result.Canceled);
+                Finish();
+                return;
+            }
             var scan = Java.Lang.Object.GetObject<Java.Lang.Object>(JavaVm.NewRef(new TorrelioScan(code)), JniHandleOwnership.TransferLocalRef);
             var data = new Intent();
             data.PutExtra(ScanUtil.RESULT, (IParcelable)scan);
@@ -36,11 +40,7 @@ namespace StandIn.ScanSdk
 
         public override void OnBackPressed()
         {
-            if (_done)
-                return;
-            _done = true;
-            SetResult(Result.Canceled);
-            Finish();
+            StandIn.Camera.Cancel();
         }
     }
 }
