@@ -1,0 +1,243 @@
+// Stands in for the radios and media of the handheld: Bluetooth (bonded devices, RFCOMM socket whose
+// bytes go to StandIn.DeviceOutput), Wi-Fi scans and the media scanner; devices from stubs/devices.json.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Android.Content;
+using StandIn;
+
+namespace Android.Bluetooth
+{
+    public class BluetoothManager : Java.Lang.Object
+    {
+        internal static readonly BluetoothManager Instance = new BluetoothManager();
+
+        public BluetoothAdapter Adapter => BluetoothAdapter.DefaultAdapter;
+    }
+
+    public class BluetoothAdapter : Java.Lang.Object
+    {
+        static readonly BluetoothAdapter _default = new BluetoothAdapter();
+
+        public static BluetoothAdapter DefaultAdapter => _default;
+
+        public bool IsEnabled => true;
+
+        public ICollection<BluetoothDevice> BondedDevices =>
+            Devices.List("bluetooth").Select(d => new BluetoothDevice(d.GetValueOrDefault("name"), d.GetValueOrDefault("address"))).ToList();
+
+        public BluetoothDevice GetRemoteDevice(string address) =>
+            BondedDevices.FirstOrDefault(d => string.Equals(d.Address, address, StringComparison.OrdinalIgnoreCase))
+            ?? new BluetoothDevice(null, address);
+
+        public bool CancelDiscovery() => true;
+    }
+
+    public class BluetoothDevice : Java.Lang.Object
+    {
+        internal BluetoothDevice(string name, string address)
+        {
+            Name = name;
+            Address = address;
+        }
+
+        public string Name { get; }
+
+        public string Address { get; }
+
+        public BluetoothSocket CreateRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
+
+        public BluetoothSocket CreateInsecureRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
+    }
+
+    public class BluetoothSocket : Java.Lang.Object
+    {
+        readonly BluetoothDevice _device;
+        DeviceStream _out;
+
+        internal BluetoothSocket(BluetoothDevice device)
+        {
+            _device = device;
+        }
+
+        public bool IsConnected { get; private set; }
+
+        public BluetoothDevice RemoteDevice => _device;
+
+        /// <summary>Only bonded devices (devices.json) answer.</summary>
+        public void Connect()
+        {
+            if (_device.Name == null)
+                throw new Java.IO.IOException("read failed, socket might closed or timeout, read ret: -1");
+            IsConnected = true;
+        }
+
+        public Stream OutputStream
+        {
+            get
+            {
+                if (!IsConnected)
+                    throw new Java.IO.IOException("socket not connected");
+                return _out ?? (_out = new DeviceStream("bt-" + _device.Name));
+            }
+        }
+
+        public Stream InputStream => new MemoryStream(new byte[0], false);
+
+        public void Close()
+        {
+            _out?.Flush();
+            IsConnected = false;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                Close();
+            base.Dispose(disposing);
+        }
+    }
+
+    /// <summary>Collects written bytes and hands them to DeviceOutput on Flush/Close.</summary>
+    internal sealed class DeviceStream : Stream
+    {
+        readonly string _device;
+        readonly MemoryStream _buf = new MemoryStream();
+
+        public DeviceStream(string device)
+        {
+            _device = device;
+        }
+
+        public override bool CanRead => false;
+        public override bool CanSeek => false;
+        public override bool CanWrite => true;
+        public override long Length => _buf.Length;
+        public override long Position { get => _buf.Position; set => throw new NotSupportedException(); }
+
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            lock (_buf)
+                _buf.Write(buffer, offset, count);
+        }
+
+        public override void Flush()
+        {
+            byte[] data;
+            lock (_buf)
+            {
+                data = _buf.ToArray();
+                _buf.SetLength(0);
+            }
+            if (data.Length > 0)
+                DeviceOutput.Write(_device, data);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                Flush();
+            base.Dispose(disposing);
+        }
+
+        public override int Read(byte[] buffer, int offset, int count) => throw new NotSupportedException();
+        public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+        public override void SetLength(long value) => throw new NotSupportedException();
+    }
+}
+
+namespace Java.IO
+{
+    public class IOException : System.IO.IOException
+    {
+        public IOException(string message) : base(message)
+        {
+        }
+    }
+}
+
+namespace Android.Net.Wifi
+{
+    public class WifiManager : Java.Lang.Object
+    {
+        public const string ScanResultsAvailableAction = "android.net.wifi.SCAN_RESULTS";
+
+        internal static readonly WifiManager Instance = new WifiManager();
+
+        List<ScanResult> _results = new List<ScanResult>();
+
+        public bool IsWifiEnabled => true;
+
+        /// <summary>The last scan's results.</summary>
+        public IList<ScanResult> ScanResults => _results.ToList();
+
+        /// <summary>Scans the networks of devices.json; the results broadcast follows shortly.</summary>
+        public bool StartScan()
+        {
+            MainLoop.Current?.PostDelayed(() =>
+            {
+                _results = Devices.List("wifi").Select(w => new ScanResult
+                {
+                    Ssid = w.GetValueOrDefault("ssid") ?? "",
+                    Bssid = w.GetValueOrDefault("bssid") ?? "",
+                    Level = int.TryParse(w.GetValueOrDefault("level"), out var l) ? l : -60
+                }).ToList();
+                Broadcasts.Send(new Intent(ScanResultsAvailableAction));
+            }, 100);
+            return true;
+        }
+    }
+
+    public class ScanResult : Java.Lang.Object
+    {
+        public string Ssid { get; internal set; }
+        public string Bssid { get; internal set; }
+        public int Level { get; internal set; }
+
+        public override string ToString() => $"SSID: {Ssid}, BSSID: {Bssid}, level: {Level}";
+    }
+}
+
+namespace Android.Media
+{
+    public class MediaScannerConnection : Java.Lang.Object
+    {
+        public interface IOnScanCompletedListener
+        {
+            void OnScanCompleted(string path, Android.Net.Uri uri);
+        }
+
+        /// <summary>Makes the files known to the media store; nothing indexes them here, the listener
+        /// is told each path exists.</summary>
+        public static void ScanFile(Context context, string[] paths, string[] mimeTypes, IOnScanCompletedListener callback)
+        {
+            if (callback == null || paths == null)
+                return;
+            foreach (var p in paths)
+            {
+                var uri = File.Exists(p) || Directory.Exists(p) ? Android.Net.Uri.FromFile(new Java.IO.File(p)) : null;
+                MainLoop.Current?.Post(() => callback.OnScanCompleted(p, uri));
+            }
+        }
+    }
+}
+
+namespace Android.Net
+{
+    public class Uri : Java.Lang.Object
+    {
+        readonly string _text;
+
+        Uri(string text)
+        {
+            _text = text;
+        }
+
+        public static Uri Parse(string uriString) => new Uri(uriString);
+
+        public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
+
+        public override string ToString() => _text;
+    }
+}
