@@ -93,6 +93,7 @@ namespace StandIn
     {
         static Navigation _nav;
         static Xamarin.Forms.Page _shown;
+        static Xamarin.Forms.Page _shownInner;
 
         public static Xamarin.Forms.Application App { get; private set; }
 
@@ -109,6 +110,7 @@ namespace StandIn
             App = app;
             _nav = new Navigation();
             _shown = null;
+            _shownInner = null;
             app.NavigationProxy.Inner = _nav;
             Sync();
         }
@@ -118,6 +120,20 @@ namespace StandIn
             App = null;
             _nav = null;
             _shown = null;
+            _shownInner = null;
+        }
+
+        /// <summary>The page a Shell shows: its current content's page (created as the renderer would).</summary>
+        public static Page ShellPage(Shell shell)
+        {
+            var section = shell.CurrentItem?.CurrentItem;
+            var content = section?.CurrentItem;
+            if (content == null)
+                return null;
+            var stack = section.Stack;
+            if (stack.Count > 1)
+                return stack[stack.Count - 1];
+            return ((IShellContentController)content).GetOrCreateContent();
         }
 
         public static IReadOnlyList<Page> Modals => _nav?.Modals ?? (IReadOnlyList<Page>)new Page[0];
@@ -133,18 +149,25 @@ namespace StandIn
             }
         }
 
-        /// <summary>Sends Appearing/Disappearing when the visible page changes (as the renderers do).</summary>
+        /// <summary>Sends Appearing/Disappearing when the visible page changes (as the renderers do):
+        /// the root (top modal or MainPage) and, in a Shell, its current page.</summary>
         public static void Sync()
         {
-            var now = Visible;
-            if (now == _shown)
+            var root = Visible;
+            var inner = root is Shell sh ? ShellPage(sh) : null;
+            if (root == _shown && inner == _shownInner)
                 return;
-            var old = _shown;
-            _shown = now;
-            old?.SendDisappearing();
-            now?.SendAppearing();
-            if (now is Shell shell && shell.CurrentPage != null)
-                shell.CurrentPage.SendAppearing();
+            if (root != _shown)
+            {
+                _shown?.SendDisappearing();
+                _shownInner?.SendDisappearing();
+            }
+            else
+                _shownInner?.SendDisappearing();
+            _shown = root;
+            _shownInner = inner;
+            root?.SendAppearing();
+            inner?.SendAppearing();
         }
 
         public static bool HandleBack()

@@ -143,6 +143,7 @@ namespace StandIn
                 {
                     LastError = e;
                     Console.Error.WriteLine("[main] unhandled: " + e);
+                    DeviceOutput.Note("[error] " + (e.InnerException ?? e).Message);
                 }
                 bool empty;
                 lock (_lock)

@@ -69,7 +69,7 @@ namespace StandIn
                 if (shell.FlyoutIsPresented)
                     ReadFlyout(shell);
                 else
-                    ReadPage(shell.CurrentPage ?? shell);
+                    ReadPage(FormsPlatform.ShellPage(shell) ?? (Page)shell);
             }
             else if (app.MainPage != null)
                 ReadPage(app.MainPage);
