@@ -168,6 +168,55 @@ namespace StandIn
             _shownInner = inner;
             root?.SendAppearing();
             inner?.SendAppearing();
+            try
+            {
+                if (inner != null)
+                    LayOut(inner, 80);
+                else if (root != null)
+                    LayOut(root, 24);
+            }
+            catch (Exception e)
+            {
+                DeviceOutput.Note("[error] layout: " + e.Message);
+            }
+        }
+
+        static readonly PropertyInfo _platformEnabled =
+            typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Page, object> _laid =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<Page, object>();
+
+        /// <summary>Gives the page the screen (less the bars) and lays it out as its renderer would;
+        /// later measure changes lay it out again.</summary>
+        static void LayOut(Page page, double bars)
+        {
+            if (_laid.TryGetValue(page, out _))
+                return;
+            _laid.Add(page, null);
+            Enable(page);
+            page.DescendantAdded += (s, e) => Enable(e.Element);
+            bool pending = false;
+            page.MeasureInvalidated += (s, e) =>
+            {
+                if (pending)
+                    return;
+                pending = true;
+                MainLoop.Current?.Post(() =>
+                {
+                    pending = false;
+                    page.ForceLayout();
+                });
+            };
+            var m = Android.Content.Res.Resources.System.DisplayMetrics;
+            page.Layout(new Rectangle(0, 0, m.WidthPixels / m.Density, m.HeightPixels / m.Density - bars));
+        }
+
+        static void Enable(Element e)
+        {
+            if (e is VisualElement ve && !(bool)_platformEnabled.GetValue(ve))
+                _platformEnabled.SetValue(ve, true);
+            foreach (var c in ((IElementController)e).LogicalChildren.ToList())
+                Enable(c);
         }
 
         public static bool HandleBack()
