@@ -169,6 +169,8 @@ namespace Android.Net.Wifi
 
         public bool IsWifiEnabled => true;
 
+        public WifiInfo ConnectionInfo => new WifiInfo();
+
         /// <summary>The last scan's results.</summary>
         public IList<ScanResult> ScanResults => _results.ToList();
 
@@ -187,6 +189,13 @@ namespace Android.Net.Wifi
             }, 100);
             return true;
         }
+    }
+
+    public class WifiInfo : Java.Lang.Object
+    {
+        public string MacAddress => Devices.Device("mac", "02:00:00:00:00:00");
+
+        public string SSID => Devices.List("wifi").Select(w => "\"" + w.GetValueOrDefault("ssid") + "\"").FirstOrDefault() ?? "<unknown ssid>";
     }
 
     public class ScanResult : Java.Lang.Object

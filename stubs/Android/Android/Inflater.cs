@@ -140,7 +140,7 @@ namespace StandIn
 
         static string FindLayout(string name) =>
             ResourcesDir("layout", name + ".xml") ?? ResourcesDir("layout", name.ToLowerInvariant() + ".xml")
-            ?? throw new FileNotFoundException("layout file not found: " + name + ".xml");
+            ?? throw new FileNotFoundException("layout file not found: Resources/layout/" + name + ".xml");
 
         internal static View Inflate(Context context, int resource)
         {

@@ -103,7 +103,10 @@ namespace StandIn
             Directory.CreateDirectory(Files);
             Directory.CreateDirectory(SdCard);
             Directory.CreateDirectory(Out);
+            // Personal (MyDocuments) is the app's files folder, as on Android; .NET on Linux takes it
+            // from XDG_DOCUMENTS_DIR, else $HOME/Documents.
             Environment.SetEnvironmentVariable("HOME", Files);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Files);
         }
     }
 

@@ -142,7 +142,9 @@ namespace StandIn
             }
         }
 
-        static bool ProgressShown() => Windows.Dialogs.Any(d => d.ContentView != null && HasProgress(d.ContentView));
+        /// <summary>The top dialog shows a progress bar (a ModalWorker window); one with a question
+        /// over it waits for the user.</summary>
+        static bool ProgressShown() => Windows.TopDialog is Dialog d && d.ContentView != null && HasProgress(d.ContentView);
 
         static bool HasProgress(AView v)
         {
@@ -322,6 +324,9 @@ namespace StandIn
                 case CheckBox cb:
                     cb.IsChecked = !cb.IsChecked;
                     return null;
+                case InputView iv:
+                    iv.Focus();
+                    return null;
                 case RadioButton rb:
                     rb.IsChecked = true;
                     return null;
@@ -369,10 +374,17 @@ namespace StandIn
             var s = Scene.Take();
             var t = Find(s, x, o => o is Entry || o is Editor || o is AWidget.EditText || o is Layout || o is ContentView)
                 ?? Find(s, x);
-            if (t is Element e && !(e is Entry || e is Editor))
-                t = Descendants(e).FirstOrDefault(d => d is Entry) ?? t;
+            // a label or a composite: the first text field inside it or inside its nearest ancestor
+            for (var n = t as Element; n != null && !(t is Entry || t is Editor); n = n.Parent)
+            {
+                t = Descendants(n).FirstOrDefault(d => d is Entry || d is Editor) ?? t;
+                if (n is Page)
+                    break;
+            }
             switch (t)
             {
+                case InputView iv when iv.IsReadOnly || !iv.IsEnabled:
+                    return "? read-only: " + x;
                 case Entry en:
                     en.Text = text;
                     en.SendCompleted();
@@ -382,7 +394,10 @@ namespace StandIn
                     ed.SendCompleted();
                     return null;
                 case AWidget.EditText et:
+                    if (!et.Enabled)
+                        return "? read-only: " + x;
                     et.Text = text;
+                    et.SetSelection(et.Text.Length);
                     return null;
                 case null:
                     return "? not found: " + x;
