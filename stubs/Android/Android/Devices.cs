@@ -195,6 +195,9 @@ namespace Android.Net.Wifi
     {
         public string MacAddress => Devices.Device("mac", "02:00:00:00:00:00");
 
+        /// <summary>Connected to the first network of devices.json; -1 when there is none.</summary>
+        public int NetworkId => Devices.List("wifi").Count > 0 ? 1 : -1;
+
         public string SSID => Devices.List("wifi").Select(w => "\"" + w.GetValueOrDefault("ssid") + "\"").FirstOrDefault() ?? "<unknown ssid>";
     }
 
@@ -228,6 +231,44 @@ namespace Android.Media
                 var uri = File.Exists(p) || Directory.Exists(p) ? Android.Net.Uri.FromFile(new Java.IO.File(p)) : null;
                 MainLoop.Current?.Post(() => callback.OnScanCompleted(p, uri));
             }
+        }
+    }
+}
+
+namespace Android.Media
+{
+    public enum Stream
+    {
+        VoiceCall = 0, System = 1, Ring = 2, Music = 3, Alarm = 4, Notification = 5, Dtmf = 8
+    }
+
+    public enum Tone
+    {
+        Dtmf0 = 0, PropBeep = 24, PropAck = 25, PropNack = 26, PropPrompt = 27, PropBeep2 = 28,
+        SupError = 37, SupConfirm = 32, CdmaAlertCallGuard = 93
+    }
+
+    /// <summary>Tones are not heard here: each one is a line on the screen.</summary>
+    public class ToneGenerator : Java.Lang.Object
+    {
+        public ToneGenerator(Stream streamType, int volume)
+        {
+        }
+
+        public bool StartTone(Tone toneType, int durationMs)
+        {
+            DeviceOutput.Note($"[tone] {toneType} {durationMs} ms");
+            return true;
+        }
+
+        public bool StartTone(Tone toneType) => StartTone(toneType, -1);
+
+        public void StopTone()
+        {
+        }
+
+        public void Release()
+        {
         }
     }
 }
