@@ -154,6 +154,13 @@ namespace Android.App
             });
         }
 
+        /// <summary>Finishes this activity and those below it in the task.</summary>
+        public void FinishAffinity()
+        {
+            foreach (var a in Windows.Activities)
+                a.Finish();
+        }
+
         internal void PerformCreate(Bundle state)
         {
             OnCreate(state);

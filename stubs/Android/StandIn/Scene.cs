@@ -201,7 +201,8 @@ namespace StandIn
                         Lines.Add(t);
                     break;
                 case Button b:
-                    Lines.Add($"[ {b.Text} ]" + (b.IsEnabled ? "" : " (disabled)"));
+                    var bt = string.IsNullOrEmpty(b.Text) ? "(" + (NameOf(b) ?? ImageName(b) ?? "button") + ")" : b.Text;
+                    Lines.Add($"[ {bt} ]" + (b.IsEnabled ? "" : " (disabled)"));
                     break;
                 case Entry en:
                     Lines.Add($"{NameOf(en) ?? "entry"} = \"{en.Text}\"" + (string.IsNullOrEmpty(en.Placeholder) ? "" : $" ({en.Placeholder})"));
@@ -226,6 +227,8 @@ namespace StandIn
                         Walk(sv.Content);
                     break;
                 default:
+                    if (CheckedOf(e) is bool on)
+                        Lines.Add($"[{(on ? "x" : " ")}] {NameOf(e)}");
                     foreach (var c in Children(e))
                         Walk(c);
                     break;
@@ -308,9 +311,14 @@ namespace StandIn
 
         internal static string NameOf(Element e) => string.IsNullOrEmpty(e.StyleId) ? null : e.StyleId;
 
+        /// <summary>The state of the app's own check boxes (a bool property Checked).</summary>
+        internal static bool? CheckedOf(Element e) =>
+            e.GetType().GetProperty("Checked") is System.Reflection.PropertyInfo p && p.PropertyType == typeof(bool) && p.CanWrite
+                ? (bool?)p.GetValue(e) : null;
+
         internal static string ImageName(Element e)
         {
-            var src = (e as Image)?.Source ?? (e as ImageButton)?.Source;
+            var src = (e as Image)?.Source ?? (e as ImageButton)?.Source ?? (e as Button)?.ImageSource;
             if (src is FileImageSource f)
                 return f.File;
             return null;

@@ -337,6 +337,11 @@ namespace StandIn
                     si.OnInvoked();
                     return null;
             }
+            if (Scene.CheckedOf(e) is bool on && !(e is View cv && cv.GestureRecognizers.Count > 0))
+            {
+                e.GetType().GetProperty("Checked").SetValue(e, !on);
+                return null;
+            }
             for (var n = e; n != null; n = n.Parent)
             {
                 if (n is SwipeItemView siv)
