@@ -253,7 +253,7 @@ namespace StandIn
                 OnMain(() =>
                 {
                     Modals.Add(modal);
-                    Sync();
+                    AfterAnimation();
                 });
                 return Task.CompletedTask;
             }
@@ -269,10 +269,13 @@ namespace StandIn
                         return;
                     page = Modals[Modals.Count - 1];
                     Modals.RemoveAt(Modals.Count - 1);
-                    Sync();
+                    AfterAnimation();
                 });
                 return Task.FromResult(page);
             }
+
+            /// <summary>Pages appear and disappear once the (animated) change is over, as on the device.</summary>
+            static void AfterAnimation() => MainLoop.Current?.Post(Sync);
 
             static void OnMain(Action a)
             {
