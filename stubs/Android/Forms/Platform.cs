@@ -372,9 +372,9 @@ namespace StandIn
                 void Tick()
                 {
                     if (callback())
-                        loop.PostDelayed(Tick, ms);
+                        loop.PostDelayed(Tick, ms, true);
                 }
-                loop.PostDelayed(Tick, ms);
+                loop.PostDelayed(Tick, ms, true);
             }
 
             public void QuitApplication() => Windows.Launcher?.Finish();
@@ -425,7 +425,7 @@ namespace StandIn
                         return;
                     SendSignals();
                     Frame();
-                }, 16);
+                }, 16, true);
             }
         }
 

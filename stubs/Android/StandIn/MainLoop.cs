@@ -13,6 +13,7 @@ namespace StandIn
             public long Due;
             public long Seq;
             public Action Work;
+            public bool Quiet;
         }
 
         readonly object _lock = new object();
@@ -41,11 +42,14 @@ namespace StandIn
 
         public void Post(Action work) => PostDelayed(work, 0);
 
-        public void PostDelayed(Action work, long delayMs)
+        public void PostDelayed(Action work, long delayMs) => PostDelayed(work, delayMs, false);
+
+        /// <summary>Quiet work (timer ticks, animation frames) does not count against idleness.</summary>
+        public void PostDelayed(Action work, long delayMs, bool quiet)
         {
             lock (_lock)
             {
-                _items.Add(new Item { Due = Now + Math.Max(0, delayMs), Seq = _seq++, Work = work });
+                _items.Add(new Item { Due = Now + Math.Max(0, delayMs), Seq = _seq++, Work = work, Quiet = quiet });
                 Monitor.PulseAll(_lock);
             }
         }
@@ -89,7 +93,7 @@ namespace StandIn
                     return false;
                 long now = Now;
                 foreach (var it in _items)
-                    if (it.Due <= now + idleMs)
+                    if (!it.Quiet && it.Due <= now + idleMs)
                         return false;
                 return now - _lastBusy >= idleMs;
             }
@@ -159,7 +163,8 @@ namespace StandIn
                 lock (_lock)
                 {
                     _running = false;
-                    _lastBusy = Now;
+                    if (!next.Quiet)
+                        _lastBusy = Now;
                 }
             }
         }
