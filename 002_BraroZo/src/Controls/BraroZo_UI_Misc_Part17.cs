@@ -2,10 +2,6 @@ using System;
 using Xamarin.Forms;
 using BraroZo.Controls;
 using BraroZo.Dialogs;
-using BraroZo.Dialogs.Alerts;
-using BraroZo.Native;
-using BraroZo.Services;
-using BraroZo.Views;
 
 namespace BraroZo.Controls
 {

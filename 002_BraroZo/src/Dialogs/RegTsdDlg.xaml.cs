@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using BraroZo.AppComponents;
 using BraroZo.Https;
 using BraroZo.Controls;
 using BraroZo.Core;

@@ -6,13 +6,8 @@ namespace BraroZo.Dialogs
     using Xamarin.Forms.Xaml;
     using Plugin.BLE.Abstractions.Contracts;
     using BraroZo.Controls;
-    using BraroZo.Device;
-    using BraroZo.DocReason;
-    using BraroZo.Helpers;
     using BraroZo.Scanner;
-    using BraroZo.Store;
     using BraroZo.UserSettings;
-    using BraroZo.WebRequests;
 
 
     [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -1,5 +1,4 @@
 using BraroZo.Controls;
-using BraroZo.LocalDataBase.SaveSetting;
 using BraroZo.Objects;
 using System;
 using Xamarin.Forms;

@@ -1,7 +1,6 @@
 using System;
 using BraroZo.Core;
 using BraroZo.Dialogs;
-using BraroZo.UserSettingsInternal;
 
 
 namespace BraroZo.Https

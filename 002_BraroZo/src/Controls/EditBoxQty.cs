@@ -1,0 +1,69 @@
+using System;
+using BraroZo.Core;
+using Xamarin.Forms;
+
+namespace BraroZo.Controls
+{
+    /// <summary>
+    /// Поле ввода количества. IsDecQtyCtrl - принимается только неотрицательное число;
+    /// Blinking - StartAnimation мигает фоном, привлекая внимание к полю.
+    /// </summary>
+    public class EditBoxQty : Entry
+    {
+        public static readonly BindableProperty BlinkingProperty =
+            BindableProperty.Create(nameof(Blinking), typeof(bool), typeof(EditBoxQty), false);
+
+        public static readonly BindableProperty IsDecQtyCtrlProperty =
+            BindableProperty.Create(nameof(IsDecQtyCtrl), typeof(bool), typeof(EditBoxQty), false);
+
+        public EditBoxQty()
+        {
+            FontSize = MainActivity.BaseControl.TextHeight;
+            TextColor = BaseControl.TextColor;
+            TextChanged += OnTextChanged;
+        }
+
+        public bool Blinking
+        {
+            get => (bool)GetValue(BlinkingProperty);
+            set => SetValue(BlinkingProperty, value);
+        }
+
+        public bool IsDecQtyCtrl
+        {
+            get => (bool)GetValue(IsDecQtyCtrlProperty);
+            set => SetValue(IsDecQtyCtrlProperty, value);
+        }
+
+        // ввод, не являющийся количеством, отменяется; пустое поле допускается
+        private void OnTextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (!IsDecQtyCtrl || string.IsNullOrEmpty(e.NewTextValue))
+                return;
+            if (!ServiceFunc.TryParseDecimal(e.NewTextValue, out decimal value) || value < 0)
+                Text = e.OldTextValue;
+        }
+
+        public async void StartAnimation()
+        {
+            if (!Blinking)
+                return;
+            var color = BackgroundColor;
+            for (int i = 0; i < 2; i++)
+            {
+                BackgroundColor = BaseControl.SelectionColor;
+                await this.FadeTo(0.5, 150);
+                BackgroundColor = color;
+                await this.FadeTo(1, 150);
+            }
+        }
+
+        public void ChangeFocus(bool isFocused)
+        {
+            if (isFocused)
+                Focus();
+            else
+                Unfocus();
+        }
+    }
+}
