@@ -44,18 +44,19 @@ namespace BraroZo.Controls
                 Text = e.OldTextValue;
         }
 
-        public async void StartAnimation()
+        public void StartAnimation()
         {
             if (!Blinking)
                 return;
             var color = BackgroundColor;
-            for (int i = 0; i < 2; i++)
+            int count = 0;
+            // два мигания, затем прежний цвет
+            Device.StartTimer(TimeSpan.FromMilliseconds(150), () =>
             {
-                BackgroundColor = BaseControl.SelectionColor;
-                await this.FadeTo(0.5, 150);
-                BackgroundColor = color;
-                await this.FadeTo(1, 150);
-            }
+                count++;
+                BackgroundColor = count % 2 == 1 ? BaseControl.SelectionColor : color;
+                return count < 4;
+            });
         }
 
         public void ChangeFocus(bool isFocused)

@@ -46,7 +46,6 @@ namespace BraroZo.UserSettings
             {
                 Load();
                 _values[key] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
-                Directory.CreateDirectory(Path.GetDirectoryName(_loadedPath));
                 File.WriteAllText(_loadedPath, _values.ToString(Formatting.Indented));
             }
         }
