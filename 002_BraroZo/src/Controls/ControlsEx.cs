@@ -64,6 +64,8 @@ namespace BraroZo.Controls
 
     /// <summary>
     /// Переключатель с текстом; Checked повторяет IsChecked и сообщает об изменении как "Checked".
+    /// Соседние переключатели сами не сбрасываются (своя группа у каждого): это делает владелец,
+    /// как SelectModeWorkDlg, или задаётся общая GroupName.
     /// </summary>
     public class RadioButtonEx : RadioButton
     {
@@ -75,6 +77,7 @@ namespace BraroZo.Controls
         {
             FontSize = MainActivity.BaseControl.TextHeight;
             TextColor = BaseControl.TextColor;
+            GroupName = Guid.NewGuid().ToString();
             CheckedChanged += (sender, e) => Checked = e.Value;
         }
 
