@@ -39,7 +39,7 @@ namespace BraroZo.Server
             host.Url = app.Urls.FirstOrDefault() ?? url;
             if (printerPort >= 0)
                 host.StartPrinter(printerPort);
-            Console.WriteLine($"[server] {host.Url}, принтер Wi-Fi: 127.0.0.1:{host.PrinterPort}, токен живёт {accessTokenSeconds} с");
+            Console.WriteLine($"[server] {host.Url}, принтер Wi-Fi: {(host.PrinterPort > 0 ? "127.0.0.1:" + host.PrinterPort : "выкл.")}, токен живёт {accessTokenSeconds} с");
             return host;
         }
 

@@ -139,7 +139,7 @@ namespace BraroZo.Server
         public Seed Seed { get; }
         public int AccessTokenSeconds { get; set; }
         public int RefreshTokenSeconds { get; set; } = 86400;
-        public string OutDir { get; }
+        internal string OutDir { get; }
         internal readonly Dictionary<string, Tsd> Tsds = [];
         internal readonly Dictionary<string, byte[]> Pdfs = [];
         internal readonly SemaphoreSlim Gate = new(1, 1);
@@ -210,7 +210,7 @@ namespace BraroZo.Server
         static List<T> List<T>(Dictionary<string, List<T>> d, string key) => d.TryGetValue(key, out var l) ? l : d[key] = [];
 
         /// <summary>EAN-13 / EAN-8: appends the check digit to 12 / 7 digits.</summary>
-        public static string Ean(string digits)
+        internal static string Ean(string digits)
         {
             int sum = 0;
             for (int i = 0; i < digits.Length; i++)
@@ -220,7 +220,7 @@ namespace BraroZo.Server
 
         // --- tokens ---
 
-        public (string token, string refresh) Issue(User user)
+        internal (string token, string refresh) Issue(User user)
         {
             var access = Guid.NewGuid().ToString("N");
             var refresh = Guid.NewGuid().ToString("N");
@@ -233,7 +233,7 @@ namespace BraroZo.Server
         }
 
         /// <summary>User of an access token; error text when unknown or expired.</summary>
-        public User CheckAccess(string token, out string error)
+        internal User CheckAccess(string token, out string error)
         {
             lock (_access)
             {
@@ -251,7 +251,7 @@ namespace BraroZo.Server
         }
 
         /// <summary>New pair for a refresh token; the old pair is dropped.</summary>
-        public (string token, string refresh)? Refresh(string refresh, out string error)
+        internal (string token, string refresh)? Refresh(string refresh, out string error)
         {
             User user;
             lock (_access)
@@ -274,7 +274,7 @@ namespace BraroZo.Server
             return Issue(user);
         }
 
-        public void Revoke(string access)
+        internal void Revoke(string access)
         {
             lock (_access)
             {
@@ -295,7 +295,7 @@ namespace BraroZo.Server
 
         // --- what the app posted ---
 
-        public void Add(string kind, int taskId, string login, string line, string body = null, byte[] bytes = null)
+        internal void Add(string kind, int taskId, string login, string line, string body = null, byte[] bytes = null)
         {
             lock (_posted)
                 _posted.Add(new Posted(DateTime.Now, kind, taskId, login, line, body, bytes));
@@ -311,7 +311,7 @@ namespace BraroZo.Server
 
         // --- look-ups ---
 
-        public Card FindCard(string code)
+        internal Card FindCard(string code)
         {
             if (string.IsNullOrEmpty(code))
                 return null;
@@ -331,10 +331,10 @@ namespace BraroZo.Server
             return null;
         }
 
-        public CardClass ClassOf(Card c) => Seed.classifier.FirstOrDefault(x => x.cardclass_id == c.cardclass_id);
+        internal CardClass ClassOf(Card c) => Seed.classifier.FirstOrDefault(x => x.cardclass_id == c.cardclass_id);
 
         /// <summary>True when the card's class is one of the trees or below one ("#" = all).</summary>
-        public bool InTrees(Card c, string[] trees)
+        internal bool InTrees(Card c, string[] trees)
         {
             if (trees == null || trees.Length == 0)
                 return true;
@@ -342,10 +342,10 @@ namespace BraroZo.Server
             return tree != null && trees.Any(t => t == "#" || t == tree || tree.StartsWith(t + "."));
         }
 
-        public Price PriceOf(string storeId, string article) =>
+        internal Price PriceOf(string storeId, string article) =>
             storeId != null && Seed.prices.TryGetValue(storeId, out var l) ? l.FirstOrDefault(p => p.article == article) : null;
 
-        public decimal StockOf(string storeId, string article) =>
+        internal decimal StockOf(string storeId, string article) =>
             storeId != null && Seed.goods.TryGetValue(storeId, out var l) ? l.FirstOrDefault(p => p.article == article)?.quantity ?? 0 : 0;
 
         internal Tsd Register(JsonNode body)
