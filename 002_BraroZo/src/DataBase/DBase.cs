@@ -8,7 +8,7 @@ namespace BraroZo.DataBase
     /// </summary>
     public class DBase
     {
-        public string DBPath { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify), "sm3.db3");
+        public string DBPath { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "sm3.db3");
 
         const int SCHEMA_VERSION = 1;
 
