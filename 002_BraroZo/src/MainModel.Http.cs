@@ -139,7 +139,7 @@ namespace BraroZo
             {
                 if (ev.Item1 != null)
                 {
-                    ev.Item1.is_task_article = BD_GetSpecForShow(null, TaskId, false).Any(s => s.article == ev.Item1.article);
+                    ev.Item1.is_task_article = BD_GetSpecForShow(null, TaskId, false)?.Any(s => s.article == ev.Item1.article) == true;
                 }
                 getCardEvent?.Invoke(this, ev);
             };
