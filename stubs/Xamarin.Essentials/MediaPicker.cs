@@ -14,8 +14,7 @@ namespace Xamarin.Essentials
 
         public static async Task<FileResult> CapturePhotoAsync()
         {
-            var data = Environment.GetEnvironmentVariable("BRAROZO_DATA");
-            var folder = Path.GetFullPath(Path.Combine(string.IsNullOrEmpty(data) ? "data" : data, "cache"));
+            var folder = Path.Combine(StandIn.Folders.Data, "cache");
             Directory.CreateDirectory(folder);
             var path = Path.Combine(folder, $"IMG_{DateTime.Now:yyyyMMdd_HHmmss_fff}.jpg");
             await File.WriteAllBytesAsync(path, BlankJpeg(Width, Height, 255));

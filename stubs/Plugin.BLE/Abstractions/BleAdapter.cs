@@ -2,8 +2,6 @@
 // stubs/devices.json (the devices in range), one after another, until ScanTimeout or a stop.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Plugin.BLE.Abstractions.Contracts;
@@ -91,38 +89,17 @@ namespace Plugin.BLE.Abstractions
         List<BleDevice> InRange()
         {
             var list = new List<BleDevice>();
-            using var json = JsonDocument.Parse(File.ReadAllText(DevicesFile()));
-            if (!json.RootElement.TryGetProperty("ble", out var ble))
-                return list;
             lock (_gate)
             {
-                foreach (var entry in ble.EnumerateArray())
+                foreach (var entry in StandIn.Devices.List("ble"))
                 {
-                    var id = Guid.Parse(entry.GetProperty("id").GetString());
+                    var id = Guid.Parse(entry["id"]);
                     if (!_devices.TryGetValue(id, out var device))
-                        _devices.Add(id, device = new BleDevice(id, entry.GetProperty("name").GetString()));
+                        _devices.Add(id, device = new BleDevice(id, entry["name"]));
                     list.Add(device);
                 }
             }
             return list;
-        }
-
-        /// <summary>$BRAROZO_DEVICES, else the first stubs/devices.json up from the current or the program's folder.</summary>
-        static string DevicesFile()
-        {
-            var path = Environment.GetEnvironmentVariable("BRAROZO_DEVICES");
-            if (!string.IsNullOrEmpty(path))
-                return path;
-            foreach (var start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
-            {
-                for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                {
-                    path = Path.Combine(dir.FullName, "stubs", "devices.json");
-                    if (File.Exists(path))
-                        return path;
-                }
-            }
-            throw new FileNotFoundException("stubs/devices.json not found (set BRAROZO_DEVICES)");
         }
     }
 }
