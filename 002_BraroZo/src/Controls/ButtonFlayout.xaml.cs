@@ -26,9 +26,10 @@ namespace BraroZo.Controls
                 {
                     ButtonFlayout bt = (ButtonFlayout)bindable;
                     // Setting the same value again does not raise propertyChanged, so this does
-                    // not recurse. Visibility is then recomputed for the new model.
+                    // not recurse. Visibility is then recomputed for a new non-null model.
                     bt.MainModel = (MainModel)newVal;
-                    bt.RefreshIsVisible();
+                    if (newVal != null)
+                        bt.RefreshIsVisible();
                 });
 
         public static readonly BindableProperty TextProperty =

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BraroZo.Interface;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

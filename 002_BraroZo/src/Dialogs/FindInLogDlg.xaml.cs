@@ -1,0 +1,124 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using BraroZo.Controls;
+using BraroZo.Https;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BraroZo.Dialogs.DialogsModel
+{
+    /// <summary>
+    /// Строки журнала, найденные по тексту: отмеченные строки удаляются или изменяются.
+    /// Результат: true - журнал изменён; окно закрывает владелец.
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class FindInLogDlg : ContentPage
+    {
+        readonly EventHandler<bool> _onCloseHandler;
+        readonly ObservableCollection<DataCardEx> _rows;
+        bool _isChanged;
+
+        BaseControl BaseControl { get { return MainActivity.BaseControl; } }
+
+        public MainModel MainModel { get; private set; }
+
+        public FindInLogDlg(MainModel model, string findStr, ObservableCollection<DataCardEx> logRows, EventHandler<bool> onCloseHandler)
+        {
+            MainModel = model;
+            _onCloseHandler = onCloseHandler;
+            InitializeComponent();
+
+            TopStack.BackgroundColor = BaseControl.HeadProcColor;
+            btBack.BackgroundColor = Color.Transparent;
+            btBack.ImageSource = BaseControl.BorderWidth == 1 ? "BackWS.png" : "BackW.png";
+            lbFind.TextColor = BaseControl.ColorMustard;
+            LogRowsView.SeparatorColor = BaseControl.BorderTaskCardColor;
+            LogRowsView.RowHeight = ShellPageProc.LogRowHeight;
+
+            // пустая строка - все записи журнала
+            var found = (logRows ?? new ObservableCollection<DataCardEx>()).Where(r => string.IsNullOrEmpty(findStr) || r.IsFinded(findStr)).ToList();
+            foreach (var row in found)
+            {
+                row.IsChecked = false;
+            }
+            _rows = new ObservableCollection<DataCardEx>(found);
+            LogRowsView.ItemsSource = _rows;
+            SetFindText(findStr);
+        }
+
+        void SetFindText(string findStr)
+        {
+            string text = string.IsNullOrEmpty(findStr) ? "Все записи журнала" : $"Поиск: \"{findStr}\"";
+            lbFind.Text = _rows.Count == 0 ? text + "\nНет записей, соответствующих поиску" : $"{text}\nНайдено записей: {_rows.Count}";
+        }
+
+        /// <summary>
+        /// Нажатие на строку отмечает её (или снимает отметку)
+        /// </summary>
+        void OnSelectRow(object sender, EventArgs e)
+        {
+            var item = (sender as View)?.BindingContext as DataCardEx;
+            if (item != null)
+            {
+                item.IsChecked = !item.IsChecked;
+            }
+        }
+
+        void OnChange(object sender, EventArgs e)
+        {
+            var marked = _rows.Where(r => r.IsChecked).ToList();
+            if (marked.Count != 1)
+            {
+                MessageBox.Show("Отметьте одну запись для изменения.", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                return;
+            }
+            var item = marked[0];
+            if (item.cardprops == null)
+            {
+                item.cardprops = MainModel.BD_GetAddProp(null, item.article);
+            }
+            item.quantity_all = MainModel.BD_GetSumArticle(null, MainModel.TaskId, item.article, item.barcode);
+            new CardLogViewDlg(item, MainModel, (sndr, ev) =>
+            {
+                _isChanged = true;
+                item.Refresh();
+            }, false);
+        }
+
+        void OnDelete(object sender, EventArgs e)
+        {
+            var marked = _rows.Where(r => r.IsChecked).ToList();
+            if (marked.Count == 0)
+            {
+                MessageBox.Show("Отметьте записи для удаления.", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                return;
+            }
+            MessageBox.Show($"Удалить отмеченные записи ({marked.Count})?", "Внимание!", MessageBoxButtons.YesNo, MessageBoxIcon.Question, (sndr, ev) =>
+            {
+                if (ev != DialogResult.Yes)
+                {
+                    return;
+                }
+                foreach (var item in marked)
+                {
+                    MainModel.BD_DeleteFromLog(null, MainModel.TaskId, item);
+                    _rows.Remove(item);
+                }
+                _isChanged = true;
+                lbFind.Text = $"Удалено записей: {marked.Count}";
+            });
+        }
+
+        void OnBack(object sender, EventArgs e)
+        {
+            _onCloseHandler(this, _isChanged);
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            _onCloseHandler(this, _isChanged);
+            return true;
+        }
+    }
+}
