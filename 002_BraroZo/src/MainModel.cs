@@ -278,11 +278,11 @@ namespace BraroZo
         #endregion
 
         /// <summary>
-        /// Сортирует файлы установки по убыванию версии: "…DraneRex_3_0_5.apk" - версия 3.0.5
+        /// Сортирует файлы установки по убыванию версии: "…DraneRex_3_3.1.0.apk" - версия 3.1.0
         /// </summary>
         public class InstFileComparer : IComparer<string>
         {
-            const string FilePrefix = "DraneRex_";
+            const string FilePrefix = "DraneRex_3_";
 
             public int Compare(string x, string y)
             {
@@ -297,7 +297,7 @@ namespace BraroZo
                 {
                     return new Version(0, 0);
                 }
-                return Version.TryParse(path.Substring(start, end - start).Replace('_', '.'), out var vers) ? vers : new Version(0, 0);
+                return Version.TryParse(path.Substring(start, end - start), out var vers) ? vers : new Version(0, 0);
             }
         }
     }
