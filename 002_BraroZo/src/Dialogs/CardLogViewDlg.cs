@@ -257,7 +257,7 @@ namespace BraroZo.Dialogs
                     magImg.SetImageResource(Resource.Drawable.doors_128);
                 // ШК
                 TextView barcode = layout.FindViewById<TextView>(Resource.Id.DCLV_Barcode);
-                barcode.SetTextSize(Android.Util.ComplexUnitType.Sp, BaseControl.GetTextSizeByIndex(3));
+                barcode.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(3));
                 barcode.SetTextColor(((Color)BaseControl.ColorMustard.ToAndroid()));
                 barcode.Text = CardData.barcode;
                 // Only the mark types listed below react to a tap on the icon. The barcode colour
@@ -287,7 +287,7 @@ namespace BraroZo.Dialogs
                 };
                 // Наименование
                 TextView title = layout.FindViewById<TextView>(Resource.Id.DCLV_Title);
-                title.SetTextSize(Android.Util.ComplexUnitType.Sp, BaseControl.GetTextSizeByIndex(3));
+                title.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(3));
                 title.SetTextColor(((Color)BaseControl.TextColor.ToAndroid()));
                 title.Text = CardData.title;
                 LinearLayout.LayoutParams title_lp = new
@@ -296,7 +296,7 @@ namespace BraroZo.Dialogs
                 title.LayoutParameters = title_lp;
                 // Артикул
                 TextView article = layout.FindViewById<TextView>(Resource.Id.DCLV_Article);
-                article.SetTextSize(Android.Util.ComplexUnitType.Sp, BaseControl.GetTextSizeByIndex(4));
+                article.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(4));
                 article.SetTextColor(((Color)BaseControl.HeadProcColor.ToAndroid()));
                 article.Text = CardData.article;
                 _lvAddParam = layout.FindViewById<ListView>(Resource.Id.DCLVD_ListVLS);
@@ -361,7 +361,7 @@ namespace BraroZo.Dialogs
                     posLoc_img_lp.SetMargins(BaseControl.GetPxSize(5), 0, BaseControl.GetPxSize(5), 0);
                     posLocImg.LayoutParameters = posLoc_img_lp;
                     TextView posLoc = layout.FindViewById<TextView>(Resource.Id.DCLV_PosLoc);
-                    posLoc.SetTextSize(Android.Util.ComplexUnitType.Sp, BaseControl.GetTextSizeByIndex(4));
+                    posLoc.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(4));
                     posLoc.SetTextColor(((Color)BaseControl.AlertColor.ToAndroid()));
                 }
                 else
@@ -376,7 +376,7 @@ namespace BraroZo.Dialogs
                 }
                 // Заработано
                 TextView gotLab = layout.FindViewById<TextView>(Resource.Id.DCLV_GotVal);
-                gotLab.SetTextSize(Android.Util.ComplexUnitType.Sp, BaseControl.GetTextSizeByIndex(4));
+                gotLab.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(4));
                 gotLab.SetTextColor(((Color)BaseControl.HeadProcColor.ToAndroid()));
                 // In single-row mode the counter labels and values are hidden but still filled,
                 // because SetAllQuantity writes to them.
@@ -384,7 +384,7 @@ namespace BraroZo.Dialogs
                     gotLab.Visibility = ViewStates.Invisible;
                 // Значение заработанного - Полубайт
                 AlreadyVal = layout.FindViewById<TextView>(Resource.Id.DCLV_GotVal_FX);
-                AlreadyVal.SetTextSize(Android.Util.ComplexUnitType.Sp, BaseControl.GetTextSizeByIndex(3));
+                AlreadyVal.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(3));
                 AlreadyVal.SetTextColor(((Color)BaseControl.ColorDarkGray.ToAndroid()));
                 // This first value is replaced when SetAllQuantity runs a few lines below.
                 AlreadyVal.Text = ServiceFunc.ToQuantityStr(CardData.quantity_all);
@@ -397,13 +397,13 @@ namespace BraroZo.Dialogs
                 AlreadyVal.LayoutParameters = alw_lp;
                 // Всего
                 TextView ordLab = layout.FindViewById<TextView>(Resource.Id.DCLV_OrderVal);        // Заказ
-                ordLab.SetTextSize(Android.Util.ComplexUnitType.Sp, BaseControl.GetTextSizeByIndex(4));
+                ordLab.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(4));
                 ordLab.SetTextColor(((Color)BaseControl.HeadProcColor.ToAndroid()));
                 if (_isOneLogRow)
                     ordLab.Visibility = ViewStates.Invisible;
                 // Полубайт всего
                 AllQty = layout.FindViewById<TextView>(Resource.Id.DCLV_GotVal_FX1);
-                AllQty.SetTextSize(Android.Util.ComplexUnitType.Sp, BaseControl.GetTextSizeByIndex(3));
+                AllQty.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(3));
                 // AllQty and AlreadyVal must both be assigned before this call, since it writes to
                 // both.
                 SetAllQuantity();
@@ -541,7 +541,7 @@ namespace BraroZo.Dialogs
                     weightLabel_lp.Height = BaseControl.GetPxSize(BaseControl.MinSizeEdit);
                     weightLabel_lp.Gravity = GravityFlags.Center;
                     weightLabel.LayoutParameters = weightLabel_lp;
-                    _labelWeightQty.SetTextSize(Android.Util.ComplexUnitType.Sp, BaseControl.GetTextSizeByIndex(2));
+                    _labelWeightQty.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(2));
                     _labelWeightQty.SetTextColor(((Color)BaseControl.ColorDarkGray.ToAndroid()));
                 }
                 else

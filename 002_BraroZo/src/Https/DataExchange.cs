@@ -110,14 +110,6 @@ namespace BraroZo.Https
     }
 
     /// <summary>
-    /// Файл обновления приложения
-    /// </summary>
-    public class DataApk
-    {
-        public string url { get; set; }
-    }
-
-    /// <summary>
     /// Данные для логина
     /// </summary>
     public class DataInLogin

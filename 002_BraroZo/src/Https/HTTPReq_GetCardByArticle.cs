@@ -43,13 +43,13 @@ namespace BraroZo.Https
                     {
                         var priceObj = new Http_GetPrice_Obj(card.article, storeId);
                         Send(respBuilder, priceObj);
-                        card.Price = priceObj.Price;
+                        card.price = priceObj.Price;
                     }
                     if (isGetGoods)
                     {
                         var goodsObj = new Http_GetGoods_Obj(card.article, storeId);
                         Send(respBuilder, goodsObj);
-                        card.Goods = goodsObj.OutData?.quantity ?? 0;
+                        card.goods = goodsObj.OutData?.quantity;
                     }
                     return new Tuple<DataCardEx, string>(card, string.Empty);
                 }

@@ -1,0 +1,10 @@
+namespace BraroZo.RefMan
+{
+    /// <summary>
+    /// Файл обновления приложения
+    /// </summary>
+    public class DataApk
+    {
+        public string url { get; set; }
+    }
+}
