@@ -168,8 +168,13 @@ namespace StandIn
                     return Tap(rest);
                 case "type":
                     {
-                        var p = rest.Split(new[] { ' ' }, 2);
-                        return TypeText(p[0], p.Length > 1 ? p[1] : "");
+                        // X may hold spaces (a visible text): the longest leading words that name
+                        // an element exactly are X, the rest is the text
+                        var w = rest.Split(' ');
+                        var k = Enumerable.Range(1, Math.Max(w.Length - 1, 1)).Reverse()
+                            .FirstOrDefault(i => Find(Scene.Take(), string.Join(" ", w.Take(i)), null, false) != null);
+                        k = Math.Max(k, 1);
+                        return TypeText(string.Join(" ", w.Take(k)), string.Join(" ", w.Skip(k)));
                     }
                 case "item":
                     {
@@ -226,7 +231,7 @@ namespace StandIn
         }
 
         /// <summary>x:Name / id first, then the visible text (exact, any case, then a part).</summary>
-        static object Find(Scene s, string x, Func<object, bool> accept = null)
+        static object Find(Scene s, string x, Func<object, bool> accept = null, bool partial = true)
         {
             accept = accept ?? (_ => true);
             var all = s.Targets.Where(accept).ToList();
@@ -244,7 +249,7 @@ namespace StandIn
             {
                 txt => txt == x,
                 txt => string.Equals(txt, x, StringComparison.OrdinalIgnoreCase),
-                txt => txt.IndexOf(x, StringComparison.OrdinalIgnoreCase) >= 0
+                txt => partial && txt.IndexOf(x, StringComparison.OrdinalIgnoreCase) >= 0
             })
                 foreach (var t in all)
                     if (TextsOf(t).Any(txt => txt != null && cmp(txt.Trim())))
