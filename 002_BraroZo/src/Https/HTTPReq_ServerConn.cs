@@ -46,9 +46,10 @@ namespace BraroZo.Https
                 return new Tuple<bool, string>(true, string.Empty);
             }, err => new Tuple<bool, string>(false, err), (sndr, res) =>
             {
+                // false вызывающему - только отсутствие WiFi; ошибку входа видит пользователь
                 if (!res.Item1)
                 {
-                    isConnecEvent?.Invoke(this, res);
+                    ShowError(res.Item2);
                     return;
                 }
                 _model.Connection = _connection;
