@@ -360,14 +360,16 @@ namespace StandIn
                         g.SendTapped(v);
                     return null;
                 }
+                if (n is Page || n is Cell)
+                    break;
+            }
+            // no tap gesture in the row: the list row it sits in
+            for (var n = e; n != null && !(n is Page); n = n.Parent)
                 if (s.RowOf.TryGetValue(n, out var row))
                 {
                     s.Rows[row - 1]();
                     return null;
                 }
-                if (n is Page)
-                    break;
-            }
             return "? nothing to tap: " + x;
         }
 
