@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using BraroZo.Server;
+using StandIn;
+using Xunit;
+
+namespace BraroZo.Tests
+{
+    /// <summary>Issue 6 (and the rule tests of issues 3 and 4): the rules the start, login and
+    /// settings jobs rest on, through the text screen.</summary>
+    public class Issue6RuleTests
+    {
+        [Theory]
+        [InlineData("ivanov", "1111", null)]
+        [InlineData("sidorov", "3333", "10")]
+        public void OnlyAdministratorConnectsServer_OthersLoggedOut(string login, string password, string role)
+        {
+            using var app = new App();
+            if (role != null)
+                app.Server.State.Seed.users.Add(new User { login = login, password = password, staff_id = "103", roles = new[] { role } });
+            var screen = app.Run("tap Сервер организации", $"type URL сервера {app.Server.Url}", $"type Ключ организации {App.Key}",
+                $"type Логин администратора {login}", $"type Пароль администратора {password}");
+            Assert.Contains("Подключение может выполнить только администратор!", screen);
+            Assert.Contains($"выход {login}", Issue6Tests.Posts(app, "logout"));
+            Assert.Contains("Не выбраны", app.Send("back"));
+        }
+
+        [Theory]
+        [InlineData("Рабочий контур", "1", true)]
+        [InlineData("Тестовый контур", "1", false)]
+        [InlineData("Промо контур", "", false)]
+        public void ModeSwitch_PromoClearsStore_RegistrationOnlyInMainMode(string mode, string storeId, bool canRegister)
+        {
+            using var app = new App();
+            app.Start();
+            Issue6Tests.ChooseStore(app);
+            Assert.Equal("1", BraroZo.UserSettings.UserSettings.GetStoreID());
+            var screen = app.Run("menu", "tap Настройки", "tap Режим работы", $"tap {mode}", "tap Выбрать");
+            Assert.Contains(mode, screen);
+            Assert.Equal(storeId, BraroZo.UserSettings.UserSettings.GetStoreID());
+            Assert.Equal(canRegister, app.Send("tap Регистрация ТСД").Contains("ТСД не зарегистрирован"));
+        }
+
+        [Fact]
+        public void NoWiFi_AskedOnce_YesLogsInOverMobileInternet()
+        {
+            var devices = JsonNode.Parse(File.ReadAllText(Devices.Find()));
+            devices.AsObject().Remove("wifi");
+            var path = Path.Combine(Path.GetTempPath(), $"devices-{Guid.NewGuid():N}.json");
+            File.WriteAllText(path, devices.ToJsonString());
+            Environment.SetEnvironmentVariable("BRAROZO_DEVICES", path);
+            try
+            {
+                using var app = new App();
+                app.ConnectServer();
+                app.Run("tap Настройки", "tap WiFi", "back");
+                var screen = app.Run("type Пользователь ivanov", "type Пароль 1111");
+                Assert.Contains("Отсутствует WiFi соединение. Продолжить работу с использованием мобильного интернета?", screen);
+                Assert.Contains("Вход в систему", app.Send("tap Нет"));
+                app.Send("tap Войти");
+                Assert.Contains("Задания", app.Run("tap Да", "tap ОК"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("BRAROZO_DEVICES", null);
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void AbortInProgressWindow_StopsRequestAndReportsCancel()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0); // accepts connections, never answers
+            silent.Start();
+            try
+            {
+                using var app = new App();
+                app.Run("tap Сервер организации", $"type URL сервера http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}",
+                    $"type Ключ организации {App.Key}", "type Логин администратора admin");
+                var connecting = Task.Run(() => app.Send("type Пароль администратора admin"));
+                var wait = System.Diagnostics.Stopwatch.StartNew();
+                while (!Terminal.Screen.Contains("Прервать") && wait.ElapsedMilliseconds < 10000)
+                    System.Threading.Thread.Sleep(20);
+                Assert.Contains("Вы действительно хотите прервать выполнение задачи?", app.Send("tap Прервать"));
+                var screen = app.Send("tap Да");
+                Assert.True(connecting.Wait(10000));
+                Assert.Contains("Ошибка подключения.", screen);
+                Assert.Contains("ОТМЕНА", screen);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
+        [Fact]
+        public void EanScansGoToOpenTagDialog_ClosedProcessingScannerGetsNone()
+        {
+            using var app = new App();
+            app.Start();
+            Issue6Tests.TakeTask(app);
+            app.Run("menu", "tap Настройка оборудования", "tap Электронный ценник");
+            string Scan(string code, string field) =>
+                app.Send("scan " + code).Split('\n').Select(l => l.Trim()).First(l => l.EndsWith($"({field})"));
+            Assert.Equal("entry = \"4607001000013\" (Штрихкод товара (EAN))", Scan("4607001000013", "Штрихкод товара (EAN)"));
+            Assert.Equal("entry = \"46070029\" (Штрихкод товара (EAN))", Scan("46070029", "Штрихкод товара (EAN)"));
+            Assert.Equal("entry = \"46070028\" (Серийный номер)", Scan("46070028", "Серийный номер"));
+            Assert.Equal("entry = \"4607001000014\" (Серийный номер)", Scan("4607001000014", "Серийный номер"));
+            Assert.Equal("entry = \"460700100001\" (Серийный номер)", Scan("460700100001", "Серийный номер"));
+            var screen = app.Run("back", "back", "back");
+            Assert.Contains("Начинайте сканировать", screen);
+            Assert.DoesNotContain("Молоко", screen);
+            Assert.Contains("Молоко 3,2% 1 л", app.Send("scan 4607001000013"));
+        }
+    }
+}
