@@ -30,20 +30,21 @@ namespace BraroZo.Tests
             Assert.Contains("Не выбраны", app.Send("back"));
         }
 
-        [Theory]
-        [InlineData("Рабочий контур", "1", true)]
-        [InlineData("Тестовый контур", "1", false)]
-        [InlineData("Промо контур", "", false)]
-        public void ModeSwitch_PromoClearsStore_RegistrationOnlyInMainMode(string mode, string storeId, bool canRegister)
+        [Fact]
+        public void ModeSwitch_OnlyPromoClearsStore_RegistrationOnlyInMainMode()
         {
             using var app = new App();
             app.Start();
             Issue6Tests.ChooseStore(app);
-            Assert.Equal("1", BraroZo.UserSettings.UserSettings.GetStoreID());
-            var screen = app.Run("menu", "tap Настройки", "tap Режим работы", $"tap {mode}", "tap Выбрать");
-            Assert.Contains(mode, screen);
-            Assert.Equal(storeId, BraroZo.UserSettings.UserSettings.GetStoreID());
-            Assert.Equal(canRegister, app.Send("tap Регистрация ТСД").Contains("ТСД не зарегистрирован"));
+            app.Run("menu", "tap Настройки");
+            foreach (var (mode, storeId, canRegister) in new[] { ("Тестовый контур", "1", false), ("Рабочий контур", "1", true), ("Промо контур", "", false) })
+            {
+                Assert.Contains(mode, app.Run("tap Режим работы", $"tap {mode}", "tap Выбрать"));
+                Assert.Equal(storeId, BraroZo.UserSettings.UserSettings.GetStoreID());
+                Assert.Equal(canRegister, app.Send("tap Регистрация ТСД").Contains("ТСД не зарегистрирован"));
+                if (canRegister)
+                    app.Send("back");
+            }
         }
 
         [Fact]
