@@ -143,8 +143,13 @@ namespace StandIn
         }
 
         /// <summary>The top dialog shows a progress bar (a ModalWorker window); one with a question
-        /// over it waits for the user.</summary>
-        static bool ProgressShown() => Windows.TopDialog is Dialog d && d.ContentView != null && HasProgress(d.ContentView);
+        /// over it waits for the user, and so does a list filled while it is open (a picker with a
+        /// progress bar) once it has an item to choose.</summary>
+        static bool ProgressShown() => Windows.TopDialog is Dialog d && d.ContentView != null && HasProgress(d.ContentView)
+            && !HasItems(d.ContentView);
+
+        static bool HasItems(AView v) => v.Visibility == Android.Views.ViewStates.Visible
+            && (v is AWidget.ListView lv && lv.Adapter?.Count > 0 || v is Android.Views.ViewGroup g && g.Children.ToList().Any(HasItems));
 
         static bool HasProgress(AView v)
         {

@@ -1,5 +1,6 @@
 // Stands in for a BLE TFT price tag seen through Plugin.BLE: service FFF0 with FFF1 (read,
-// notify; the tag also takes commands written to it) and FFF2 (write). Commands are text frames
+// notify; the tag also takes commands written to it) and FFF2 (write; without response one write
+// holds at most 20 bytes, the rest is cut off). Commands are text frames
 // "+SET-DEVICE:{json}\r\n" / "+GET-DEVICE:{json}\r\n"; what the tag receives goes to
 // StandIn.DeviceOutput ("ble-<name>"), and its reply is FFF1's value, notified in 20-byte parts.
 using System;
@@ -162,8 +163,11 @@ namespace Plugin.BLE.Abstractions
         public CharacteristicWriteType WriteType { get; set; }
         public event EventHandler<CharacteristicUpdatedEventArgs> ValueUpdated;
 
+        /// <summary>A write without response carries one packet: what passes the MTU is cut off.</summary>
         public Task<bool> WriteAsync(byte[] data)
         {
+            if (WriteType == CharacteristicWriteType.WithoutResponse && data.Length > Mtu)
+                data = data.Take(Mtu).ToArray();
             _device.Receive(data);
             return Task.FromResult(true);
         }
