@@ -325,7 +325,17 @@ namespace BraroZo
         {
             using (var client = new TcpClient())
             {
-                if (!client.ConnectAsync(address, port).Wait(PrinterTimeout))
+                bool connected;
+                try
+                {
+                    connected = client.ConnectAsync(address, port).Wait(PrinterTimeout);
+                }
+                catch (AggregateException)
+                {
+                    // отказ в соединении, неверный адрес
+                    connected = false;
+                }
+                if (!connected)
                 {
                     throw new Exception($"Нет соединения с принтером {address}:{port}.");
                 }

@@ -1,0 +1,209 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace BraroZo.Tests
+{
+    /// <summary>
+    /// Equipment: label printer setup and printing, electronic price tags (ESL/TFT over BLE).
+    /// </summary>
+    public class Issue9Tests
+    {
+        const string Tag1 = "@TFT-Shelf-01", Tag2 = "@TFT-Shelf-02";
+
+        /// <summary>A logged-in user's equipment dialog (menu → "Настройка оборудования").</summary>
+        static App Equipment()
+        {
+            var app = new App();
+            app.Start();
+            app.Run("menu", "tap Настройка оборудования");
+            return app;
+        }
+
+        /// <summary>Printer dialog: connection item (1 Wi-Fi, 2 BlueTooth), encoding item, label item.</summary>
+        static string SetupPrinter(App app, int conn, int coding, int label)
+        {
+            app.Run("tap Печать", "tap Подключение", $"item {conn}");
+            if (conn == 1)
+                app.Run("type Адрес принтера 127.0.0.1", $"type Порт {app.Server.PrinterPort}");
+            else
+                app.Run("tap BlueTooth принтер", "item 1");
+            return app.Run("tap Кодировка", $"item {coding}", "tap Тип ценника", $"item {label}");
+        }
+
+        /// <summary>The seed template of a label type filled as the printer must get it.</summary>
+        static string Label(App app, int type, string title, string price, string barcode, string article)
+        {
+            var template = string.Join("\r\n", app.Server.State.Seed.labels.First(l => l.pricecard_type == type).template) + "\r\n";
+            return template.Replace("{title}", title).Replace("{price}", price).Replace("{old_price}", "")
+                .Replace("{barcode}", barcode).Replace("{article}", article)
+                .Replace("{date}", DateTime.Now.ToString("dd.MM.yyyy"));
+        }
+
+        /// <summary>What the Wi-Fi printer of the server stand-in received in its first n connections
+        /// (it records each on disconnect).</summary>
+        static byte[] WiFiPrinted(App app, int n)
+        {
+            var sw = Stopwatch.StartNew();
+            while (sw.ElapsedMilliseconds < 3000)
+            {
+                var posted = app.Server.State.Posts.Where(p => p.Kind == "printer-wifi").ToList();
+                if (posted.Count >= n)
+                    return posted.SelectMany(p => p.Bytes).ToArray();
+                Thread.Sleep(20);
+            }
+            return new byte[0];
+        }
+
+        static string Output(App app, string file)
+        {
+            var path = Path.Combine(app.Out, file);
+            return File.Exists(path) ? File.ReadAllText(path) : "";
+        }
+
+        static string Tag(App app, string name) => Output(app, "ble-" + name.Replace('@', '_') + ".bin");
+
+        const string VolumeFrame = "+SET-DEVICE:{\"Hardware\":{\"volume\":90}}\r\n";
+        const string IpFrame = "+GET-DEVICE:{\"types\":\"ip\"}\r\n";
+
+        static string WiFiFrame(string ssid, string pwd) => $"+SET-DEVICE:{{\"WIFI\":{{\"ssid\":\"{ssid}\",\"passwd\":\"{pwd}\"}}}}\r\n";
+
+        [Fact]
+        public void J38_EquipmentMenuOffersPrinterAndElectronicTag()
+        {
+            using var app = Equipment();
+            Assert.Contains("Настройка оборудования", app.Screen);
+            Assert.Contains("Печать", app.Screen);
+            Assert.Contains("Электронный ценник", app.Screen);
+            Assert.Contains("Принтер ценников", app.Send("tap Печать"));
+        }
+
+        [Fact]
+        public void J39_WiFiPrinterTestPrintServerPdfAndSettingsKept()
+        {
+            using var app = Equipment();
+            SetupPrinter(app, 1, 3, 1);
+            Assert.Contains("Тестовый ценник передан на принтер.", app.Send("tap Тестовая печать"));
+            var expected = Label(app, 1, "Тестовый ценник", "100.00", "0000000000000", "000000");
+            var label = Encoding.GetEncoding(866).GetBytes(expected);
+            Assert.Equal(label, WiFiPrinted(app, 1));
+
+            // label type 2 has a server design: the server makes the PDF, the app prints it
+            app.Run("tap ОК", "tap Тип ценника", "item 2", "tap Тестовая печать");
+            var pdf = app.Server.State.Posts.Single(p => p.Kind == "pdf");
+            Assert.Contains("дизайн 1", pdf.Line);
+            Assert.Equal(pdf.Bytes, WiFiPrinted(app, 2).Skip(label.Length));
+
+            app.Send("back");
+            var screen = app.Send("tap Печать");
+            Assert.Contains("entry = \"Wi-Fi\"", screen);
+            Assert.Contains("entry = \"127.0.0.1\"", screen);
+            Assert.Contains($"entry = \"{app.Server.PrinterPort}\"", screen);
+            Assert.Contains("entry = \"DOS (866)\"", screen);
+            Assert.Contains("entry = \"Ценник 2\"", screen);
+        }
+
+        /// <summary>Test labels in each encoding in turn: the filled template, encoded, on the
+        /// bonded Bluetooth printer.</summary>
+        [Fact]
+        public void J39_TestLabelFilledInChosenEncodingOnBluetoothPrinter()
+        {
+            using var app = Equipment();
+            SetupPrinter(app, 2, 1, 1);
+            var expected = Label(app, 1, "Тестовый ценник", "100.00", "0000000000000", "000000");
+            var printed = new MemoryStream();
+            foreach (var (coding, codePage) in new[] { (1, 1251), (2, 65001), (3, 866) })
+            {
+                app.Run("tap Кодировка", $"item {coding}", "tap Тестовая печать", "tap ОК");
+                printed.Write(Encoding.GetEncoding(codePage).GetBytes(expected));
+            }
+            Assert.Equal(printed.ToArray(), File.ReadAllBytes(Path.Combine(app.Out, "bt-LabelPrinter-58.bin")));
+        }
+
+        [Fact]
+        public void J39_PrinterNotSetOrUnreachableReported()
+        {
+            using var app = Equipment();
+            Assert.Contains("Не выбрано подключение принтера.", app.Run("tap Печать", "tap Тестовая печать"));
+            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            int port = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            app.Run("tap ОК", "tap Подключение", "item 1", "type Адрес принтера 127.0.0.1", $"type Порт {port}", "tap Тип ценника", "item 1");
+            Assert.Contains($"Нет соединения с принтером 127.0.0.1:{port}.", app.Send("tap Тестовая печать"));
+        }
+
+        [Fact]
+        public void J41_TagTypeKeptAndScansRouted()
+        {
+            using var app = Equipment();
+            app.Send("tap Электронный ценник");
+            Assert.Contains("entry = \"ESL\" (Ценник)", app.Screen);
+            foreach (var (code, field) in new[] { ("4607001000013", "Штрихкод товара (EAN)"), ("46070029", "Штрихкод товара (EAN)"),
+                ("4607001000014", "Серийный номер"), ("SN-000123", "Серийный номер") })
+                Assert.Contains($"entry = \"{code}\" ({field})", app.Send("scan " + code));
+
+            app.Run("tap Ценник", "item 2");
+            var screen = app.Send("scan {\"name\":\"" + Tag2 + "\"}");
+            Assert.Contains($"entry = \"{Tag2}\" (BlueTooth адрес)", screen);
+
+            app.Run("back", "tap Электронный ценник");
+            Assert.Contains("entry = \"TFT\" (Ценник)", app.Screen);
+        }
+
+        [Fact]
+        public void J43_BleSearchListsTagsAndConnectionWritesFrames()
+        {
+            using var app = Equipment();
+            app.Run("tap Электронный ценник", "tap Ценник", "item 2", "tap BlueTooth адрес");
+            var list = app.Send("wait");
+            Assert.Contains("1. " + Tag1, list);
+            Assert.Contains("2. " + Tag2, list);
+            Assert.DoesNotContain("Fitness-Band", list);
+            Assert.Contains("TFT ценник", app.Send("item 1"));
+            Assert.Equal(VolumeFrame + IpFrame, Tag(app, Tag1));
+
+            app.Run("back", "scan {\"name\":\"" + Tag2 + "\"}");
+            Assert.Contains("TFT ценник", app.Send("tap Соединение"));
+            Assert.Equal(VolumeFrame + IpFrame, Tag(app, Tag2));
+        }
+
+        [Fact]
+        public void J44_WiFiNetworkAndPasswordSentToTagAndKept()
+        {
+            using var app = Equipment();
+            app.Run("tap Электронный ценник", "tap Ценник", "item 2", "scan {\"name\":\"" + Tag1 + "\"}", "tap Соединение");
+            var networks = app.Send("tap WiFi ценника");
+            Assert.Contains("1. Store-Floor", networks);
+            Assert.Contains("3. Guest", networks);
+            app.Run("item 2", "type Пароль WiFi ценника s3cret");
+            app.Send("tap Передать данные");
+            Assert.EndsWith(WiFiFrame("Store-Office", "s3cret"), Tag(app, Tag1));
+
+            var screen = app.Run("back", "tap Соединение");
+            Assert.Contains("entry = \"Store-Office\" (WiFi ценника)", screen);
+            Assert.Contains("entry = \"s3cret\" (Пароль WiFi ценника)", screen);
+        }
+
+        /// <summary>A write without response holds 20 bytes: frames of 60, 61 and 70 bytes (a
+        /// two-byte letter across a boundary) reach the tag whole.</summary>
+        [Fact]
+        public void BleFramesSplitInto20ByteWrites()
+        {
+            using var app = Equipment();
+            app.Run("tap Электронный ценник", "tap Ценник", "item 2", "scan {\"name\":\"" + Tag2 + "\"}", "tap Соединение",
+                "tap WiFi ценника", "item 1");
+            var frames = VolumeFrame + IpFrame;
+            foreach (var pwd in new[] { "abc", "abcd", "xпароль" })
+            {
+                app.Run("type Пароль WiFi ценника " + pwd, "tap Передать данные");
+                frames += WiFiFrame("Store-Floor", pwd);
+            }
+            Assert.Equal(frames, Tag(app, Tag2));
+        }
+    }
+}
