@@ -137,6 +137,33 @@ namespace BraroZo.Tests
             Assert.Contains($"Нет соединения с принтером 127.0.0.1:{port}.", app.Send("tap Тестовая печать"));
         }
 
+        /// <summary>Postpones the open task 101 and takes it up again (the processing page is built anew).</summary>
+        static string ResumeTask(App app) =>
+            app.Run("menu", "tap Отложить задание", "tap Отложить", "tap Пересчёт молочного отдела", "tap Продолжить");
+
+        [Fact]
+        public void J40_JournalCardsLabelsPrintedAndPrintedQuantityKept()
+        {
+            using var app = new App();
+            app.Start();
+            app.Run("menu", "tap Место хранения не задано!", "item 1", "back", "menu", "tap Настройка оборудования");
+            SetupPrinter(app, 1, 1, 1);
+            // printing off: the row's label stays unprinted
+            app.Run("back", "back", "back", "tap Пересчёт молочного отдела", "tap Взять в работу", "scan 46070029", "tap Добавить");
+
+            app.Run("menu", "tap Настройка оборудования", "tap Печать", "tap Печать ценников", "back", "back", "back");
+            app.Run("scan 4607001000013", "scan 4607001000013", "tap Добавить");
+            var win = Encoding.GetEncoding(1251);
+            var milk = win.GetBytes(Label(app, 1, "Молоко 3,2% 1 л", "89.90", "4607001000013", "10001"));
+            Assert.Equal(milk.Concat(milk), WiFiPrinted(app, 1));
+
+            Assert.Contains("В журнале есть товары без напечатанных ценников: 1 поз. Напечатать?", ResumeTask(app));
+            app.Send("tap Да");
+            var kefir = win.GetBytes(Label(app, 1, "Кефир 1% 900 г", "74.50", "46070029", "10002"));
+            Assert.Equal(milk.Concat(milk).Concat(kefir), WiFiPrinted(app, 2));
+            Assert.DoesNotContain("без напечатанных ценников", ResumeTask(app));
+        }
+
         [Fact]
         public void J41_TagTypeKeptAndScansRouted()
         {
