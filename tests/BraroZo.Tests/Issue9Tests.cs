@@ -175,6 +175,8 @@ namespace BraroZo.Tests
                 Assert.Contains($"entry = \"{code}\" ({field})", app.Send("scan " + code));
 
             app.Run("tap Ценник", "item 2");
+            Assert.Contains("Штрихкод \"SN-000123\" не содержит BlueTooth адрес!", app.Send("scan SN-000123"));
+            app.Send("tap ОК");
             var screen = app.Send("scan {\"name\":\"" + Tag2 + "\"}");
             Assert.Contains($"entry = \"{Tag2}\" (BlueTooth адрес)", screen);
 

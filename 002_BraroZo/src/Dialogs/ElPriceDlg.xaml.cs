@@ -128,8 +128,7 @@ namespace BraroZo.Dialogs
                 try
                 {
                     // A TFT tag barcode is expected to hold JSON whose name field is the Bluetooth
-                    // device name. Parse errors other than JsonSerializationException, such as
-                    // malformed JSON, are not caught here.
+                    // device name.
                     TFTPriceJsonBT data = (TFTPriceJsonBT)JsonConvert.DeserializeObject(e, typeof(TFTPriceJsonBT));
                     if (data == null || String.IsNullOrEmpty(data.name))
                     {
@@ -142,7 +141,7 @@ namespace BraroZo.Dialogs
 
                     }
                 }
-                catch (JsonSerializationException)
+                catch (JsonException)
                 {
                     MessageBox.Show(String.Format("Штрихкод \"{0}\" не содержит BlueTooth адрес!", e), "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 }
