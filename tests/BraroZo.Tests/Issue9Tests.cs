@@ -188,7 +188,9 @@ namespace BraroZo.Tests
         public void J43_BleSearchListsTagsAndConnectionWritesFrames()
         {
             using var app = Equipment();
-            app.Run("tap Электронный ценник", "tap Ценник", "item 2", "tap BlueTooth адрес");
+            app.Run("tap Электронный ценник", "tap Ценник", "item 2");
+            Assert.Contains("Не задано Bluetooth устройство ценника", app.Send("tap Соединение"));
+            app.Run("tap ОК", "tap BlueTooth адрес");
             var list = app.Send("wait");
             Assert.Contains("1. " + Tag1, list);
             Assert.Contains("2. " + Tag2, list);

@@ -297,8 +297,7 @@ namespace BraroZo.Dialogs
         /* Соединение с ценником TFT */
         void OnConnectTFT(object sender, EventArgs e)
         {
-            // If the field's Text is null, Trim throws before the empty check is reached.
-            string deviceName = eBlueTooth.Text.Trim();
+            string deviceName = eBlueTooth.Text?.Trim();
             if (string.IsNullOrEmpty(deviceName))
             {
                 MessageBox.Show("Не задано Bluetooth устройство ценника", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
