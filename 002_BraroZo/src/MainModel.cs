@@ -16,7 +16,8 @@ namespace BraroZo
         #region События
         /// <summary>Выбрано место хранения</summary>
         public event EventHandler<DataStore> OnSelectStore;
-        /// <summary>Возврат из обработки задания (или переход к нему); true - перечитать список заданий</summary>
+        /// <summary>Возврат из обработки задания (или переход к нему); список заданий читается при
+        /// построении страницы, true - прочитать его ещё раз</summary>
         public event EventHandler<bool> OnReturnFromProc;
         /// <summary>Изменены настройки</summary>
         public event EventHandler<bool> OnRefreshSettings;
@@ -107,7 +108,7 @@ namespace BraroZo
         public void ReturnToTaskList()
         {
             CurTaskData = null;
-            OnReturnFromProc?.Invoke(this, true);
+            OnReturnFromProc?.Invoke(this, false);
         }
 
         public void SelectStore(DataStore store)
