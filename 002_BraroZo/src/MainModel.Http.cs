@@ -38,11 +38,12 @@ namespace BraroZo
         }
 
         /// <summary>
-        /// Чтение списка заданий; задания, отложенные в локальной базе, отмечаются
+        /// Чтение списка заданий; задания, отложенные в локальной базе, отмечаются. Без места
+        /// хранения - сообщение и меню с выбором места
         /// </summary>
         public void HTTP_ReadTasks(EventHandler<DataTaskEx> isReadEvent)
         {
-            if (Store == null)
+            if (!CheckStore())
             {
                 isReadEvent?.Invoke(this, null);
                 return;

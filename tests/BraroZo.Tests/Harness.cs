@@ -61,12 +61,15 @@ namespace BraroZo.Tests
                 "back");
         }
 
-        /// <summary>From the login page: the user logged in (the update notice closed).</summary>
+        /// <summary>From the login page: the user logged in (the update notice closed; with no store
+        /// chosen yet, its notice and the menu it opens closed too).</summary>
         public string Login(string user = "ivanov", string password = "1111")
         {
             Run($"type Пользователь {user}", $"type Пароль {password}");
             if (Screen.Contains("Доступна новая версия"))
                 Send("tap ОК");
+            if (Screen.Contains("Не задано место хранения"))
+                Run("tap ОК", "back");
             return Screen;
         }
 
