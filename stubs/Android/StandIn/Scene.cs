@@ -246,8 +246,18 @@ namespace StandIn
             }
         }
 
+        // the item each list was last scrolled to (ScrollTo brings it to view on the device)
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Xamarin.Forms.ListView, object[]> _scrolled =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<Xamarin.Forms.ListView, object[]>();
+
         void ReadList(Xamarin.Forms.ListView lv)
         {
+            var scrolled = _scrolled.GetValue(lv, l =>
+            {
+                var box = new object[1];
+                l.ScrollToRequested += (s, a) => box[0] = ((ITemplatedItemsListScrollToRequestedEventArgs)a).Item;
+                return box;
+            });
             var items = ((ITemplatedItemsView<Cell>)lv).TemplatedItems;
             for (int i = 0; i < items.Count; i++)
             {
@@ -273,6 +283,8 @@ namespace StandIn
                 else if (cell is TextCell tc)
                     texts.Add(tc.Text);
                 Lines[at] += " " + string.Join(" | ", texts.Where(x => !string.IsNullOrEmpty(x)));
+                if (scrolled[0] != null && cell.BindingContext == scrolled[0])
+                    Lines[at] += " [scrolled to]";
             }
         }
 
