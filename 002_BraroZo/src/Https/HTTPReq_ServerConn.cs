@@ -30,7 +30,6 @@ namespace BraroZo.Https
             _loginObj = new Http_PostLogin_Obj(new DataInLogin() { key = key, login = login, password = password });
             _updateObj = new Http_PostCheckUpdate_Obj();
             AddObj(_loginObj);
-            AddObj(new Http_GetTaskTypes_Obj());
             AddObj(new Http_GetTaskPart_Obj());
             AddObj(new Http_GetWeightBCPrefs_Obj());
             AddObj(new Http_GetLocations_Obj());
