@@ -246,14 +246,24 @@ namespace StandIn
             }
         }
 
+        // the item each list was last scrolled to (ScrollTo brings it to view on the device)
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Xamarin.Forms.ListView, object[]> _scrolled =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<Xamarin.Forms.ListView, object[]>();
+
         void ReadList(Xamarin.Forms.ListView lv)
         {
+            var scrolled = _scrolled.GetValue(lv, l =>
+            {
+                var box = new object[1];
+                l.ScrollToRequested += (s, a) => box[0] = ((ITemplatedItemsListScrollToRequestedEventArgs)a).Item;
+                return box;
+            });
             var items = ((ITemplatedItemsView<Cell>)lv).TemplatedItems;
             for (int i = 0; i < items.Count; i++)
             {
                 var cell = items[i];
                 int index = i;
-                Rows.Add(() => lv.NotifyRowTapped(index, cell));
+                Rows.Add(() => TapRow(lv, index, cell));
                 int at = Lines.Count;
                 Lines.Add($"  {Rows.Count}.");
                 var texts = new List<string>();
@@ -273,7 +283,29 @@ namespace StandIn
                 else if (cell is TextCell tc)
                     texts.Add(tc.Text);
                 Lines[at] += " " + string.Join(" | ", texts.Where(x => !string.IsNullOrEmpty(x)));
+                if (scrolled[0] != null && cell.BindingContext == scrolled[0])
+                    Lines[at] += " [scrolled to]";
             }
+        }
+
+        /// <summary>A touch on a row goes to the card filling it when the card has a tap gesture
+        /// (as on the device), else to the list (ItemTapped/SelectedItem).</summary>
+        static void TapRow(Xamarin.Forms.ListView lv, int index, Cell cell)
+        {
+            var v = (cell as ViewCell)?.View;
+            if (v is SwipeView sv)
+                v = sv.Content;
+            for (; v != null; v = (v as ContentView)?.Content)
+            {
+                var taps = v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                if (taps.Count > 0)
+                {
+                    foreach (var g in taps)
+                        g.SendTapped(v);
+                    return;
+                }
+            }
+            lv.NotifyRowTapped(index, cell);
         }
 
         /// <summary>For a thing inside a list row: the row number.</summary>
