@@ -41,9 +41,11 @@ namespace BraroZo.Https
                     }
                     if (isGetPrice)
                     {
-                        var priceObj = new Http_GetPrice_Obj(card.article, storeId);
+                        var priceObj = new Http_GetPriceEx_Obj(card.article, storeId);
                         Send(respBuilder, priceObj);
                         card.price = priceObj.Price;
+                        card.old_price = priceObj.OutData?.old_price;
+                        card.pricecard_type = priceObj.OutData?.pricecard_type ?? 0;
                     }
                     if (isGetGoods)
                     {

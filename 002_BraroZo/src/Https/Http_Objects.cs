@@ -123,6 +123,21 @@ namespace BraroZo.Https
         }
     }
 
+    public class Http_GetPriceEx_Obj : Http_GetPrice_Obj  // Чтение цены товара со старой ценой и типом ценника
+    {
+        public DataPice OutData { get; private set; }  // Выходные данные
+
+        public Http_GetPriceEx_Obj(string article, string storeId)
+        : base(article, storeId)
+        { }
+
+        public override void SaveResult(string jsonResult, HttpsConnection http_Conn, MainModel model, SQLiteConn conn)
+        {
+            OutData = (DataPice)JsonConvert.DeserializeObject(jsonResult, typeof(DataPice));
+            base.SaveResult(jsonResult, http_Conn, model, conn);
+        }
+    }
+
     public class Http_GetGoods_Obj : Http_Obj  // Чтение остатка товара
     {
         public DataGoods OutData { get; private set; }  // Выходные данные
