@@ -236,7 +236,7 @@ namespace BraroZo.Dialogs
         SpecCardViewLight crd = (SpecCardViewLight)sender;
         if (crd is not null)
         {
-          var t = crd.Parent as ViewCell;
+          var t = crd.Parent.Parent as ViewCell;
           if (t.View is not null)
           {
             return t.BindingContext as DataCardEx;
