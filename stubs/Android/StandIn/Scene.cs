@@ -253,7 +253,7 @@ namespace StandIn
             {
                 var cell = items[i];
                 int index = i;
-                Rows.Add(() => lv.NotifyRowTapped(index, cell));
+                Rows.Add(() => TapRow(lv, index, cell));
                 int at = Lines.Count;
                 Lines.Add($"  {Rows.Count}.");
                 var texts = new List<string>();
@@ -274,6 +274,26 @@ namespace StandIn
                     texts.Add(tc.Text);
                 Lines[at] += " " + string.Join(" | ", texts.Where(x => !string.IsNullOrEmpty(x)));
             }
+        }
+
+        /// <summary>A touch on a row goes to the card filling it when the card has a tap gesture
+        /// (as on the device), else to the list (ItemTapped/SelectedItem).</summary>
+        static void TapRow(Xamarin.Forms.ListView lv, int index, Cell cell)
+        {
+            var v = (cell as ViewCell)?.View;
+            if (v is SwipeView sv)
+                v = sv.Content;
+            for (; v != null; v = (v as ContentView)?.Content)
+            {
+                var taps = v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                if (taps.Count > 0)
+                {
+                    foreach (var g in taps)
+                        g.SendTapped(v);
+                    return;
+                }
+            }
+            lv.NotifyRowTapped(index, cell);
         }
 
         /// <summary>For a thing inside a list row: the row number.</summary>

@@ -360,7 +360,7 @@ namespace StandIn
                         g.SendTapped(v);
                     return null;
                 }
-                if (s.RowOf.TryGetValue(n, out var row))
+                if (n is Cell && s.RowOf.TryGetValue(e, out var row))
                 {
                     s.Rows[row - 1]();
                     return null;
