@@ -226,6 +226,10 @@ namespace StandIn
                     if (sv.Content != null)
                         Walk(sv.Content);
                     break;
+                case Image img when ImageName(img) is string file && System.IO.Path.IsPathRooted(file):
+                    // a picture from a file (a photo), not an icon of the app
+                    Lines.Add($"[image {System.IO.Path.GetFileName(file)}]");
+                    break;
                 default:
                     if (CheckedOf(e) is bool on)
                         Lines.Add($"[{(on ? "x" : " ")}] {NameOf(e)}");
@@ -272,7 +276,7 @@ namespace StandIn
                 }
                 else if (cell is TextCell tc)
                     texts.Add(tc.Text);
-                Lines[at] += " " + string.Join(" | ", texts.Where(x => !string.IsNullOrEmpty(x)));
+                Lines[at] += (Shifted(cell) || lv.SelectedItem != null && lv.SelectedItem == cell.BindingContext ? " >" : "") + " " + string.Join(" | ", texts.Where(x => !string.IsNullOrEmpty(x)));
             }
         }
 
@@ -296,6 +300,19 @@ namespace StandIn
             lv.NotifyRowTapped(index, cell);
         }
 
+        /// <summary>The card filling the row is drawn moved right (how the app marks its current row;
+        /// a selected row of the list is marked too).</summary>
+        static bool Shifted(Cell cell)
+        {
+            var v = (cell as ViewCell)?.View;
+            if (v is SwipeView sv)
+                v = sv.Content;
+            for (; v != null; v = (v as ContentView)?.Content)
+                if (v.Margin.Left > 0)
+                    return true;
+            return false;
+        }
+
         /// <summary>For a thing inside a list row: the row number.</summary>
         public readonly Dictionary<object, int> RowOf = new Dictionary<object, int>();
 
@@ -310,7 +327,8 @@ namespace StandIn
             var sc = new Scene();
             if (si is SwipeItemView siv && siv.Content != null)
                 sc.Walk(siv.Content);
-            return sc.Lines.Count > 0 ? string.Join(" ", sc.Lines) : NameOf(si) ?? "swipe";
+            return sc.Lines.Count > 0 ? string.Join(" ", sc.Lines)
+                : NameOf(si) ?? sc.Targets.OfType<Element>().Select(ImageName).FirstOrDefault(n => n != null) ?? "swipe";
         }
 
         internal static IEnumerable<Element> Children(Element e) =>

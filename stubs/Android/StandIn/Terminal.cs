@@ -20,6 +20,9 @@ namespace StandIn
     public static class Terminal
     {
         static MainLoop _loop;
+        /// <summary>The list row last swiped open (swipe X left/right/up/down on a SwipeView): its
+        /// items are named before those of the other rows.</summary>
+        static SwipeView _swiped;
 
         /// <summary>The app is finished (launcher activity gone).</summary>
         public static bool Closed => Windows.Closed;
@@ -28,6 +31,7 @@ namespace StandIn
         public static void Start(Assembly app)
         {
             Stop();
+            _swiped = null;
             Windows.Reset();
             Camera.Reset();
             Android.Content.Broadcasts.Clear();
@@ -282,8 +286,8 @@ namespace StandIn
         static string Tap(string x)
         {
             var s = Scene.Take();
-            // swipe items are not on the screen until swiped; let them be named
-            foreach (var sv in s.Targets.OfType<SwipeView>().ToList())
+            // swipe items are not on the screen until swiped; let them be named, the swiped row's first
+            foreach (var sv in s.Targets.OfType<SwipeView>().OrderBy(v => v != _swiped).ToList())
                 foreach (var si in Scene.SwipeItems(sv))
                 {
                     s.Targets.Add(si);
@@ -429,6 +433,13 @@ namespace StandIn
                     {
                         foreach (var r in g)
                             r.SendSwiped(v, d);
+                        return null;
+                    }
+                    // a row swiped open shows the items of the side it uncovers
+                    if (v is SwipeView sv && (d == SwipeDirection.Left ? sv.RightItems : d == SwipeDirection.Right ? sv.LeftItems
+                        : d == SwipeDirection.Up ? sv.BottomItems : sv.TopItems) is SwipeItems items && items.Count > 0)
+                    {
+                        _swiped = sv;
                         return null;
                     }
                 }
