@@ -604,12 +604,13 @@ namespace BraroZo
         }
 
         /// <summary>
-        /// Сумма журнала текущего задания по артикулу
+        /// Сумма журнала текущего задания по артикулу; exceptTime - без строки с этим временем сканирования
+        /// (изменяемой)
         /// </summary>
-        public decimal BD_CardSums(string article)
+        public decimal BD_CardSums(string article, DateTime? exceptTime = null)
         {
             return WithConn(null, c => c.ScalarDecimal("SELECT SUM(quantity_scan * quantity_barcode * IFNULL(price, 0)) FROM log "
-                + "WHERE task_id = @p0 AND article = @p1", TaskId, article));
+                + "WHERE task_id = @p0 AND article = @p1 AND (@p2 IS NULL OR DateScan != @p2)", TaskId, article, exceptTime));
         }
 
         /// <summary>
