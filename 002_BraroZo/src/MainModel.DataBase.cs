@@ -524,14 +524,14 @@ namespace BraroZo
         }
 
         /// <summary>
-        /// Записать изменённую строку журнала (по её времени сканирования); isOneLogRow - количество
-        /// заменяет все строки артикула одной строкой (ноль - удаляет). При превышении плана для типа
+        /// Записать изменённую строку журнала (по её времени сканирования); isOneLogRow - строка
+        /// артикула из спецификации добавляется в журнал (ноль - не добавляется). При превышении плана для типа
         /// с контролем количества спрашивает подтверждение; onDone(true) - записано
         /// </summary>
         public void TryUpdateLog(SQLiteConn conn, int taskId, DataCardEx card, EventHandler<bool> onDone, bool isOneLogRow)
         {
-            // одна строка не суммируется с записанными
-            string addSql = isOneLogRow ? " AND 0 = 1" : SqlText.Format(" AND DateScan != {0:T}", card.time);
+            // новая строка суммируется со всеми записанными
+            string addSql = isOneLogRow ? "" : SqlText.Format(" AND DateScan != {0:T}", card.time);
             IsQuantityExeedBD(conn, taskId, card.article, card.quantity_scan, card.quantity_barcode, out decimal qty, out decimal full, addSql);
             if (CurTaskData.tasktype.with_quantity && qty > full)
             {
@@ -554,9 +554,6 @@ namespace BraroZo
             {
                 if (isOneLogRow)
                 {
-                    // неизвестный товар - по штрихкоду
-                    c.Execute("DELETE FROM log WHERE task_id = @p0 AND IFNULL(article, '') = IFNULL(@p1, '') AND (IFNULL(@p1, '') <> '' OR barcode = @p2)",
-                        taskId, card.article, card.barcode);
                     if (card.AllQty > 0)
                         InsertLog(c, taskId, card);
                 }

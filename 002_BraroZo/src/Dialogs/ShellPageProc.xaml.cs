@@ -369,6 +369,7 @@ namespace BraroZo.Dialogs
       // QtyRest is the amount still open for the article. When it is zero or below, only the
       // barcode quantity is set and quantity_scan keeps its earlier value.
       MainModel.IsQuantityExeedBD(null, MainModel.TaskId, item1.article, 0, 0, out QtyRest, out QtyAll);
+      QtyRest = QtyAll - QtyRest;
       if (QtyRest > 0)
       {
         item1.quantity_scan = QtyRest;
@@ -388,7 +389,7 @@ namespace BraroZo.Dialogs
       _cardLogViewDlg = null;
       _cardLogViewDlg = new CardLogViewDlg(item1, MainModel, (sndr3, ev3) =>
       {
-        RefreshLogSpec(true);
+        RefreshLogSpec(false);
         item1.Refresh();
       }, true);
     }
