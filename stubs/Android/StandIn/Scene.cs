@@ -259,7 +259,7 @@ namespace StandIn
                 int index = i;
                 Rows.Add(() => TapRow(lv, index, cell));
                 int at = Lines.Count;
-                Lines.Add($"  {Rows.Count}.");
+                Lines.Add($"  {Rows.Count}." + (Shifted(cell) || lv.SelectedItem != null && lv.SelectedItem == cell.BindingContext ? " >" : ""));
                 var texts = new List<string>();
                 if (cell is ViewCell vc && vc.View != null)
                 {
@@ -276,7 +276,7 @@ namespace StandIn
                 }
                 else if (cell is TextCell tc)
                     texts.Add(tc.Text);
-                Lines[at] += (Shifted(cell) || lv.SelectedItem != null && lv.SelectedItem == cell.BindingContext ? " >" : "") + " " + string.Join(" | ", texts.Where(x => !string.IsNullOrEmpty(x)));
+                Lines[at] += " " + string.Join(" | ", texts.Where(x => !string.IsNullOrEmpty(x)));
             }
         }
 
