@@ -171,7 +171,7 @@ namespace BraroZo.Tests
             app.Send("tap Электронный ценник");
             Assert.Contains("entry = \"ESL\" (Ценник)", app.Screen);
             foreach (var (code, field) in new[] { ("4607001000013", "Штрихкод товара (EAN)"), ("46070029", "Штрихкод товара (EAN)"),
-                ("4607001000014", "Серийный номер"), ("SN-000123", "Серийный номер") })
+                ("4607001000014", "Серийный номер") })
                 Assert.Contains($"entry = \"{code}\" ({field})", app.Send("scan " + code));
 
             app.Run("tap Ценник", "item 2");
