@@ -206,6 +206,7 @@ namespace BraroZo.Tests
             app.ConnectServer();
             BraroZo.UserSettings.UserSettings.SetDevID("9999"); // registered at another server
             app.Login();
+            ChooseStore(app); // task types come with the first task list
             var seed = app.Server.State.Seed;
             using (var db = new SqliteConnection("Data Source=" + Path.Combine(app.Data, "files", "sm3.db3")))
             {
@@ -239,7 +240,7 @@ namespace BraroZo.Tests
             app.ConnectServer();
             var screen = app.Run("type Пользователь ivanov", "type Пароль 1111");
             if (offered == null)
-                Assert.Contains("Задания", screen);
+                Assert.Contains("Не задано место хранения", screen);
             else
                 Assert.Contains($"Доступна новая версия программы:{System.Environment.NewLine}{app.Server.Url}/files/apk/{offered}", screen);
         }
