@@ -50,10 +50,11 @@ namespace BraroZo.Tests
             Assert.Contains("1. Магазин №1, ул. Ленина, 10", picker);
             Assert.Contains("2. Магазин №2, пр. Мира, 25", picker);
             Assert.Contains("Магазин №2, пр. Мира, 25 [tap]", app.Send("item 2"));
-            Assert.Equal("201,203,204", string.Join(",", Tasks(app.Send("back")).Split(',').OrderBy(x => x)));
+            var tasks = string.Join(",", Tasks(app.Send("back")).Split(',').OrderBy(x => x));
+            Assert.Equal("201,203,204,205", tasks);
 
             Restart(app);
-            Assert.Equal(3, Tasks(app.Login()).Split(',').Length);
+            Assert.Equal(tasks, string.Join(",", Tasks(app.Login()).Split(',').OrderBy(x => x)));
             Assert.Contains("Магазин №2, пр. Мира, 25 [tap]", app.Send("menu"));
         }
 
