@@ -1,0 +1,245 @@
+using System.Linq;
+using System.Threading;
+using BraroZo.Controls;
+using StandIn;
+using Xamarin.Forms;
+using Xunit;
+
+namespace BraroZo.Tests
+{
+    /// <summary>Issue 8, J21–J27: scanning a task taken to work, the goods card, quantities, the journal.</summary>
+    public class Issue8ScanTests
+    {
+        // seed: task 101 "Пересчёт товара" (counting, prices, sums), 106 "Приёмка по списку" (strict
+        // list with a specification, not counting), 205 "Пересчёт по списку" (counting with a
+        // specification and quantities, store 2)
+        const string Recount = "Пересчёт молочного отдела";
+        const string Acceptance = "Приёмка: молочная продукция и маркированный товар";
+        const string ListRecount = "Пересчёт по списку: бакалея";
+
+        /// <summary>Logged in (the label printer set up if asked), the store chosen, the task opened and
+        /// taken to work: the processing page.</summary>
+        static string TakeTask(App app, string comment, int store = 1, bool printer = false)
+        {
+            app.Start();
+            if (printer)
+                SetWifiPrinter(app);
+            app.Run("menu", "tap Место хранения не задано!", $"item {store}", "back", $"tap {comment}");
+            return app.Send("tap Взять в работу");
+        }
+
+        /// <summary>The Wi-Fi label printer (the server stand-in's port), label type 1, printing on adding.</summary>
+        static void SetWifiPrinter(App app)
+        {
+            app.Run("menu", "tap Настройка оборудования", "tap Печать", "tap Подключение", "item 1",
+                "type Адрес принтера 127.0.0.1", $"type Порт {app.Server.PrinterPort}",
+                "tap Тип ценника", "item 1", "tap Печать ценников", "back", "back");
+            if (app.Screen.Contains("== menu =="))
+                app.Send("back");
+        }
+
+        /// <summary>Background of the card's total ("X из Y"): the colour is not on the text screen.</summary>
+        static Color TotalColour()
+        {
+            var page = Shell.Current.CurrentPage;
+            return page.FindByName<CardCardView>("CardCard").FindByName<LabelRounded>("lAll").BackgroundColor;
+        }
+
+        [Fact]
+        public void J21_ScanShowsCardSameAddsQuantityAnotherLogsPrevious()
+        {
+            using var app = new App();
+            Assert.Contains("Начинайте сканировать", TakeTask(app, Recount));
+
+            var s = app.Send("scan 4607001000013");
+            Assert.Contains("Молоко 3,2% 1 л", s);
+            Assert.Contains("10001", s);
+            Assert.Contains("Цена | 89.90", s);
+            Assert.Contains("InputQty = \"1\"", s);
+
+            Assert.Contains("InputQty = \"2\"", app.Send("scan 4607001000013"));
+
+            s = app.Send("scan 46070029");
+            Assert.Contains("Кефир 1% 900 г", s);
+            Assert.Contains("10001 Молоко 3,2% 1 л | 2", s);
+
+            s = app.Send("scan 2220345012349");
+            Assert.Contains("Сыр Российский весовой", s);
+            Assert.Contains("1.234", s);
+            Assert.Contains("10002 Кефир 1% 900 г | 1", s);
+
+            s = app.Send("scan 4600000000000");
+            Assert.Contains("Неизвестный товар", s);
+            Assert.Contains("20345 Сыр Российский весовой | 1x1.234", s);
+        }
+
+        [Fact]
+        public void J21_UnknownBarcodeOnStrictListTaskIsNotFound()
+        {
+            using var app = new App();
+            TakeTask(app, Acceptance);
+            var s = app.Send("scan 4600000000000");
+            Assert.Contains("Штрихкод 4600000000000 не найден!", s);
+            Assert.DoesNotContain("Неизвестный товар", app.Send("tap ОК"));
+        }
+
+        [Fact]
+        public void J22_CameraScanShowsCardAsTheScanner()
+        {
+            using var app = new App();
+            TakeTask(app, Recount);
+            Assert.Contains("(camera: waiting for a code)", app.Send("tap Начинайте сканировать"));
+            var s = app.Send("camera 46070036");
+            Assert.Contains("Хлеб Бородинский 400 г", s);
+            Assert.Contains("Цена | 52.00", s);
+        }
+
+        [Fact]
+        public void J23_ManualEntryOfArticleAndBarcode()
+        {
+            using var app = new App();
+            TakeTask(app, Recount);
+            app.Send("tap btFind");
+            var s = app.Send("type eFindProc 10002");
+            Assert.Contains("Кефир 1% 900 г", s);
+            s = app.Send("type eFindProc 46070036");
+            Assert.Contains("Хлеб Бородинский 400 г", s);
+            Assert.Contains("10002 Кефир 1% 900 г | 1", s);
+            Assert.Contains("Начинайте сканировать", app.Send("tap btCloseFindProc"));
+        }
+
+        [Fact]
+        public void J24_MarksAttachedCheckedAndRefused()
+        {
+            using var app = new App();
+            TakeTask(app, Recount);
+            Assert.Contains("Введите код маркированного товара", app.Send("scan 4607001000051"));
+            var s = app.Send("scan 0104607001000051215aB7cD9eF1gH2");
+            Assert.DoesNotContain("Введите код маркированного товара", s);
+            Assert.Contains("0104607001000051215aB7cD9eF1gH2", app.Send("tap iBC"));
+
+            s = app.Send("scan 0104607001000051217Zx1Yw2Vu3Ts4");
+            Assert.Contains("Товар выведен из оборота", s);
+            Assert.Contains("10005 Вода питьевая 1,5 л | 1", s);
+
+            Assert.Contains("Введите марку алкогольного товара", app.Send("scan 4607001000075"));
+            s = app.Send("scan 22N0000154NZ1K7R2M4P8D3Q0612010000123456789ABCDEFGHJKLMNPQRSTUVWXYZ1");
+            Assert.Contains("Водка «Берёзка» 0,5 л", s);
+            Assert.DoesNotContain("Введите марку алкогольного товара", s);
+        }
+
+        [Fact]
+        public void J25_PlusMinusAndTypedQuantityShowOfPlan()
+        {
+            using var app = new App();
+            TakeTask(app, ListRecount, 2);
+            Assert.Contains("1 из 3", app.Send("scan 46070036"));
+            Assert.Contains("2 из 3", app.Send("tap lbMax"));
+            Assert.Contains("3 из 3", app.Send("tap lbMax"));
+            var s = app.Send("tap lbMin");
+            Assert.Contains("2 из 3", s);
+            Assert.Contains("InputQty = \"2\"", s);
+            Assert.Contains("5 из 3", app.Send("type InputQty 5"));
+        }
+
+        [Fact]
+        public void J26_AddWritesJournalSumAndPrintsLabel()
+        {
+            using var app = new App();
+            TakeTask(app, Recount, printer: true);
+            app.Run("scan 4607001000013", "tap lbMax");
+            var s = app.Send("tap Добавить");
+            Assert.Contains("Начинайте сканировать", s);
+            Assert.Contains("10001 Молоко 3,2% 1 л | 2", s);
+            Assert.Contains("179.80", s);
+
+            string label = null;
+            for (int i = 0; i < 100 && label == null; i++, Thread.Sleep(20))
+                label = app.Server.State.Posts.FirstOrDefault(p => p.Kind == "printer-wifi")?.Line;
+            Assert.NotNull(label);
+            Assert.Contains("Молоко 3,2% 1 л", label);
+            Assert.Equal(2, label.Split("PRINT 1,1").Length - 1);
+        }
+
+        [Fact]
+        public void J27_TabsSwipesAndTheKeptMode()
+        {
+            using var app = new App();
+            TakeTask(app, Acceptance);
+            var s = app.Send("tap Спецификация");
+            Assert.Contains("Кроссовки мужские", s);
+            Assert.DoesNotContain("Кроссовки мужские", app.Send("swipe BottomStack left"));
+            Assert.Contains("Кроссовки мужские", app.Send("swipe BottomStack right"));
+            s = app.Send("swipe BottomStack up");
+            Assert.DoesNotContain("Начинайте сканировать", s);
+            Assert.Contains("{swipe}", s);
+            Assert.Contains("Начинайте сканировать", app.Send("back"));
+            app.Send("swipe BottomStack down");
+            Assert.DoesNotContain("Спецификация", app.Send("swipe BottomStack down"));
+
+            // the app started again on its data: the task in work, the panel still hidden
+            Terminal.Stop();
+            Terminal.Start(typeof(MainActivity).Assembly);
+            s = app.Login();
+            Assert.Contains("Начинайте сканировать", s);
+            Assert.DoesNotContain("Спецификация", s);
+            Assert.Contains("Спецификация", app.Send("swipe BottomStack up"));
+        }
+    
+        static string[] Lines(string screen) => screen.Replace("\r", "").Split('\n');
+
+        [Theory]
+        [InlineData("2220345012349", "Сыр Российский весовой", "1.234")]              // prefix 22, article 20345, 1234 g
+        [InlineData("222034600500", "Колбаса докторская весовая", "0.5")]             // 12 digits, no check digit
+        [InlineData("2220346000009", "Колбаса докторская весовая", "InputQty1 = \"0\"")] // no weight: typed in
+        public void WeightBarcodeGivesArticleAndWeight(string code, string title, string weight)
+        {
+            using var app = new App();
+            TakeTask(app, Recount);
+            var s = app.Send("scan " + code);
+            Assert.Contains(title, s);
+            Assert.Contains(weight, Lines(s));
+        }
+
+        [Theory]
+        [InlineData("0104607001000051215aB7cD9eF1gH2", 31, "4607001000051\nВода питьевая")]     // "01" GTIN "21" serial, valid
+        [InlineData("04607001000068", 29, "Код маркировки не найден")]                           // GTIN first, checked
+        [InlineData("010460700100005121", 24, "Код маркировки не найден")]                       // shortest mark
+        [InlineData("22N", 68, "Введён штрихкод алкогольной марки неизвестного товара.")]        // excise PDF417
+        [InlineData("22N", 150, "Введён штрихкод алкогольной марки неизвестного товара.")]       // excise DataMatrix
+        [InlineData("22N", 67, "Неизвестный товар")]                                             // neither: a barcode
+        public void MarkAndAlcoholCodeLengths(string start, int length, string expected)
+        {
+            using var app = new App();
+            TakeTask(app, Recount);
+            Assert.Contains(expected, app.Send("scan " + start.PadRight(length, 'X')));
+        }
+
+        [Theory]
+        [InlineData(0, 2, "2 из 3", 0)]
+        [InlineData(0, 3, "3 из 3", 1)]
+        [InlineData(2, 2, "4 из 3", 2)]   // with what the journal holds: over the plan
+        public void QuantityOverTheTasksPlan(int inJournal, int typed, string total, int colour)
+        {
+            using var app = new App();
+            TakeTask(app, ListRecount, 2);
+            if (inJournal > 0)
+                app.Run("scan 46070036", $"type InputQty {inJournal}", "tap Добавить");
+            app.Send("scan 46070036");
+            Assert.Contains(total, app.Send($"type InputQty {typed}"));
+            Assert.Equal(new[] { BaseControl.BgrdProcParamColor, BaseControl.GoodColor, BaseControl.AlertColor }[colour], TotalColour());
+        }
+
+        [Fact]
+        public void JournalSumCountsPackQuantityAndWeight()
+        {
+            using var app = new App();
+            TakeTask(app, Recount);
+            Assert.Contains("12", Lines(app.Send("scan 4607001001010")));   // a pack of 12
+            app.Run("scan 2220345012349", "scan 4600000000000");
+            var s = app.Send("tap Добавить");
+            Assert.Contains("10001 Молоко 3,2% 1 л | 1x12", s);
+            Assert.Contains("2003.07", Lines(s));                            // 12 × 89.90 + 1.234 × 749.00 + 0
+        }
+    }
+}
