@@ -30,7 +30,6 @@ namespace BraroZo.Https
             _loginObj = new Http_PostLogin_Obj(new DataInLogin() { key = key, login = login, password = password });
             _updateObj = new Http_PostCheckUpdate_Obj();
             AddObj(_loginObj);
-            AddObj(new Http_GetTaskTypes_Obj());
             AddObj(new Http_GetTaskPart_Obj());
             AddObj(new Http_GetWeightBCPrefs_Obj());
             AddObj(new Http_GetLocations_Obj());
@@ -46,9 +45,10 @@ namespace BraroZo.Https
                 return new Tuple<bool, string>(true, string.Empty);
             }, err => new Tuple<bool, string>(false, err), (sndr, res) =>
             {
+                // false вызывающему - только отсутствие WiFi; ошибку входа видит пользователь
                 if (!res.Item1)
                 {
-                    isConnecEvent?.Invoke(this, res);
+                    ShowError(res.Item2);
                     return;
                 }
                 _model.Connection = _connection;
