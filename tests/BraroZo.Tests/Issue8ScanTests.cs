@@ -71,6 +71,8 @@ namespace BraroZo.Tests
             s = app.Send("scan 4600000000000");
             Assert.Contains("Неизвестный товар", s);
             Assert.Contains("20345 Сыр Российский весовой | 1x1.234", s);
+
+            Assert.Contains("Старая цена | 119.90", app.Send("scan 4607001000044"));
         }
 
         [Fact]
@@ -172,7 +174,8 @@ namespace BraroZo.Tests
             Assert.Contains("Кроссовки мужские", app.Send("swipe BottomStack right"));
             s = app.Send("swipe BottomStack up");
             Assert.DoesNotContain("Начинайте сканировать", s);
-            Assert.Contains("{swipe}", s);
+            Assert.Contains("Кроссовки мужские", s);
+            Assert.Contains("> Кроссовки мужские", app.Send("tap Кроссовки мужские"));   // the row selected
             Assert.Contains("Начинайте сканировать", app.Send("back"));
             app.Send("swipe BottomStack down");
             Assert.DoesNotContain("Спецификация", app.Send("swipe BottomStack down"));
