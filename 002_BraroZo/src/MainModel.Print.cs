@@ -239,14 +239,7 @@ namespace BraroZo
                     }
                 }
                 ev.Result = true;
-            },
-            (sndr, ev) =>
-            {
-                if (ev.Error != null)
-                {
-                    MessageBox.Show(ev.Error.GetBaseException().Message, "Ошибка печати", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                }
-            });
+            }, null);
         }
 
         static string GetPrinterError()
