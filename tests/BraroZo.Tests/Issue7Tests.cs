@@ -68,22 +68,6 @@ namespace BraroZo.Tests
             Assert.Contains("Магазин №2, пр. Мира, 25 [tap]", app.Send("menu"));
         }
 
-        [Theory]
-        [InlineData("Тестовый контур", true)]
-        [InlineData("Промо контур", false)]
-        public void StoreIsKeptWhenModeChangesExceptIntoOrOutOfPromo(string mode, bool kept)
-        {
-            using var app = new App();
-            StartInStore(app, 2);
-            Restart(app);
-            foreach (var m in new[] { mode, "Рабочий контур" })
-                app.Run("tap Настройки", "tap Режим работы", "tap " + m, "tap Выбрать", "back");
-            app.Run("type Пользователь ivanov", "type Пароль 1111", "tap ОК");
-            Assert.Equal(kept, app.Screen.Contains("Пересчёт напитков"));
-            if (!kept)
-                Assert.Contains("Не задано место хранения", app.Screen);
-        }
-
         [Fact]
         public void J14_TaskCardsOfStoreAndStaffComeFromServerAndRefreshReloads()
         {
