@@ -1,5 +1,4 @@
 // Stand-in for the organisation server: the requests the app makes, answered from the seed and the state.
-using System.Globalization;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -83,8 +82,6 @@ namespace BraroZo.Server
                 }
             });
 
-            app.MapGet("/version", () => J(new { version = typeof(Api).Assembly.GetName().Version?.ToString(), title = seed.org["cust_title"] }));
-
             // --- session ---
 
             app.MapPost("/api/auth/login", async (HttpContext c) =>
@@ -124,16 +121,8 @@ namespace BraroZo.Server
             app.MapGet("/api/classifier", () => J(seed.classifier));
             app.MapGet("/api/apk", (HttpContext c) => J(seed.apk.Select(a => new { url = $"{Base(c.Request)}/files/apk/{a}" })));
 
-            IResult LabelList(HttpContext c) =>
-                J(seed.labels.Select(l => new { l.pricecard_type, l.pricecard_design, l.title, url = $"{Base(c.Request)}/files/labels/{l.file}" }));
-            IResult LabelOne(HttpContext c, int type) =>
-                seed.labels.FirstOrDefault(l => l.pricecard_type == type) is { } l
-                    ? J(new { url = $"{Base(c.Request)}/files/labels/{l.file}" })
-                    : Err(404, $"Ценник типа {type} не найден");
-            app.MapGet("/api/labels", LabelList);
-            app.MapGet("/api/pricecards", LabelList);
-            app.MapGet("/api/labels/{type:int}", LabelOne);
-            app.MapGet("/api/pricecards/{type:int}", LabelOne);
+            app.MapGet("/api/labels", (HttpContext c) =>
+                J(seed.labels.Select(l => new { l.pricecard_type, l.pricecard_design, url = $"{Base(c.Request)}/files/labels/{l.file}" })));
 
             // --- cards, prices, stock ---
 
@@ -299,8 +288,6 @@ namespace BraroZo.Server
                         return Err(409, $"Задание {id} не взято в работу");
                     if (!t.LogPosted)
                         return Err(409, $"Журнал задания {id} не передан");
-                    var endtime = (string)d["endtime"];
-                    t.TimeEnd = DateTime.TryParse(endtime, CultureInfo.InvariantCulture, DateTimeStyles.None, out var e) ? e : DateTime.Now;
                 }
                 t.status = status;
                 st.Add("state", id, me.login, $"задание {id}: {StatusText[old]} → {StatusText[status]}, {me.login}, ТСД {Q(c, "tsd_id") ?? "-"}", d?.ToJsonString());
@@ -412,8 +399,6 @@ namespace BraroZo.Server
                 seed.labels.FirstOrDefault(l => l.file == file) is { } l
                     ? Results.Text(string.Join("\r\n", l.template) + "\r\n", "text/plain; charset=utf-8")
                     : Err(404, "Файл не найден"));
-            app.MapGet("/files/apk/{file}", (string file) =>
-                seed.apk.Contains(file) ? Results.Bytes(Files.Apk(file), "application/vnd.android.package-archive") : Err(404, "Файл не найден"));
             app.MapGet("/files/pdf/{file}", (string file) =>
                 st.Pdfs.TryGetValue(file, out var pdf) ? Results.Bytes(pdf, "application/pdf") : Err(404, "Файл не найден"));
             app.MapGet("/files/images/{file}", (string file) =>

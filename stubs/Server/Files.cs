@@ -1,4 +1,4 @@
-// Stand-in for the organisation server: the files it hands out (label PDFs, goods images, apk files).
+// Stand-in for the organisation server: the files it hands out (label PDFs, goods images).
 using System.Globalization;
 using System.Text;
 
@@ -19,17 +19,6 @@ namespace BraroZo.Server
         /// <summary>1×1 PNG used as every goods picture.</summary>
         public static readonly byte[] Png = Convert.FromBase64String(
             "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
-
-        /// <summary>An empty zip archive (an apk is a zip) with the file name as its comment.</summary>
-        public static byte[] Apk(string name)
-        {
-            var comment = Encoding.ASCII.GetBytes(name);
-            var b = new byte[22 + comment.Length];
-            b[0] = (byte)'P'; b[1] = (byte)'K'; b[2] = 5; b[3] = 6;
-            b[20] = (byte)comment.Length;
-            comment.CopyTo(b, 22);
-            return b;
-        }
 
         /// <summary>PDF with one 58×40 mm page per label copy; text in Courier re-encoded for Cyrillic.</summary>
         public static byte[] LabelsPdf(IEnumerable<LabelIn> labels, int design)

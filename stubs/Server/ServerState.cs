@@ -76,7 +76,7 @@ namespace BraroZo.Server
         public string taken_by { get; set; }          // staff_id of the worker while status 1
         public List<SpecLine> spec { get; set; } = [];
         public int spec_generated { get; set; }
-        public DateTime? TimePlan, TimeStart, TimeEnd;
+        public DateTime? TimePlan, TimeStart;
         public bool LogPosted;
     }
 
@@ -84,7 +84,6 @@ namespace BraroZo.Server
     {
         public int pricecard_type { get; set; }
         public int pricecard_design { get; set; }
-        public string title { get; set; }
         public string file { get; set; }
         public string[] template { get; set; }
     }
@@ -137,7 +136,7 @@ namespace BraroZo.Server
         class Token { public User User; public DateTime Expires; public string Pair; }
 
         public Seed Seed { get; }
-        public int AccessTokenSeconds { get; set; }
+        public int AccessTokenSeconds { get; }
         public int RefreshTokenSeconds { get; set; } = 86400;
         internal string OutDir { get; }
         internal readonly Dictionary<string, Tsd> Tsds = [];
@@ -202,8 +201,6 @@ namespace BraroZo.Server
                 }
                 if (t.status == 1)
                     t.TimeStart = DateTime.Now.AddHours(-1);
-                if (t.status == 2)
-                    t.TimeEnd = DateTime.Now.AddHours(-2);
             }
         }
 
