@@ -211,7 +211,6 @@ namespace BraroZo.Server
                 time_start = Iso(t.TimeStart),
                 t.workduration,
                 t.taskprops,
-                isWaiting = false,
                 t.status
             };
 
