@@ -28,7 +28,7 @@ namespace Plugin.Permissions
             lock (_status)
             {
                 foreach (var permission in permissions)
-                    results[permission] = _status[permission] = permission == Permission.Unknown ? PermissionStatus.Unknown : PermissionStatus.Granted;
+                    results[permission] = _status[permission] = PermissionStatus.Granted;
             }
             return Task.FromResult(results);
         }

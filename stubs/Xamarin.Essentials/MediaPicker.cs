@@ -86,21 +86,16 @@ namespace Xamarin.Essentials
 
     public class FileResult
     {
+        readonly string _fullPath;
+
         public FileResult(string fullPath)
         {
-            FullPath = fullPath;
-        }
-
-        public string FullPath { get; }
-
-        public string FileName
-        {
-            get { return Path.GetFileName(FullPath); }
+            _fullPath = fullPath;
         }
 
         public Task<Stream> OpenReadAsync()
         {
-            return Task.FromResult<Stream>(File.OpenRead(FullPath));
+            return Task.FromResult<Stream>(File.OpenRead(_fullPath));
         }
     }
 }

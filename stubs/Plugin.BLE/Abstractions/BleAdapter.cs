@@ -81,7 +81,7 @@ namespace Plugin.BLE.Abstractions
             var ble = (BleDevice)device;
             await Task.Delay(AdvertisingMs);
             if (!InRange().Contains(ble))
-                throw new DeviceConnectionException(ble.Id, ble.Name, $"Device {ble.Name} is out of range");
+                throw new DeviceConnectionException($"Device {ble.Name} is out of range");
             ble.IsConnected = true;
         }
 

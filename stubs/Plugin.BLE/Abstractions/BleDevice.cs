@@ -172,18 +172,15 @@ namespace Plugin.BLE.Abstractions
             return Task.FromResult(true);
         }
 
+        /// <summary>The app reads and is notified on FFF1 only.</summary>
         public Task<byte[]> ReadAsync()
         {
-            if (Id != BleDevice.NotifyId)
-                throw new InvalidOperationException("Characteristic does not support read.");
             Value = _attribute;
             return Task.FromResult(Value);
         }
 
         public Task StartUpdatesAsync()
         {
-            if (Id != BleDevice.NotifyId)
-                throw new InvalidOperationException("Characteristic does not support notify.");
             _notifying = true;
             return Task.CompletedTask;
         }

@@ -46,7 +46,6 @@ namespace Plugin.BLE.Abstractions.Contracts
     public enum CharacteristicWriteType
     {
         Default,
-        WithResponse,
         WithoutResponse,
     }
 }
@@ -75,13 +74,8 @@ namespace Plugin.BLE.Abstractions.Exceptions
 {
     public class DeviceConnectionException : Exception
     {
-        public DeviceConnectionException(Guid deviceId, string deviceName, string message) : base(message)
+        public DeviceConnectionException(string message) : base(message)
         {
-            DeviceId = deviceId;
-            DeviceName = deviceName;
         }
-
-        public Guid DeviceId { get; }
-        public string DeviceName { get; }
     }
 }

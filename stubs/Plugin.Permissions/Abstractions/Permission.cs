@@ -3,7 +3,6 @@ namespace Plugin.Permissions.Abstractions
 {
     public enum Permission
     {
-        Unknown,
         Camera,
         Storage,
     }
@@ -11,9 +10,6 @@ namespace Plugin.Permissions.Abstractions
     public enum PermissionStatus
     {
         Denied,
-        Disabled,
         Granted,
-        Restricted,
-        Unknown,
     }
 }
