@@ -1,7 +1,6 @@
 // Stands in for android.app: activities (start for result, finish, back), the application context,
 // dialogs shown on the stand-in screen, and the [Activity] attribute.
 using System;
-using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
 using Android.Views;
@@ -12,13 +11,7 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        FirstUser = 1,
         Ok = -1
-    }
-
-    public enum LaunchMode
-    {
-        Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
@@ -26,21 +19,9 @@ namespace Android.App
     {
         public bool MainLauncher { get; set; }
         public string Label { get; set; }
-        public string Icon { get; set; }
-        public string RoundIcon { get; set; }
-        public string Theme { get; set; }
-        public string Name { get; set; }
-        public bool Exported { get; set; }
-        public bool NoHistory { get; set; }
-        public bool AlwaysRetainTaskState { get; set; }
-        public bool ClearTaskOnLaunch { get; set; }
-        public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
-        public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
-        public LaunchMode LaunchMode { get; set; }
-        public SoftInput WindowSoftInputMode { get; set; }
     }
 
-    public class Application : ContextWrapper
+    public class Application : Context
     {
         static Application _context;
 
@@ -50,27 +31,14 @@ namespace Android.App
         internal static void Reset() => _context = null;
     }
 
-    public class Activity : ContextWrapper
+    public class Activity : Context
     {
         Activity _starter;
         int _requestCode = -1;
         Result _resultCode = Result.Canceled;
         Intent _resultData;
 
-        public Intent Intent { get; set; }
-
         public bool IsFinishing { get; private set; }
-
-        public Window Window { get; } = new Window();
-
-        internal View ContentView { get; private set; }
-
-        public virtual void SetContentView(View view) => ContentView = view;
-
-        public virtual void SetContentView(int layoutResId) =>
-            ContentView = new LayoutInflater(this).Inflate(layoutResId, null);
-
-        public T FindViewById<T>(int id) where T : View => ContentView?.FindViewById<T>(id);
 
         public void SetTitle(string title) => Title = title;
 
@@ -80,31 +48,7 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnStart()
-        {
-        }
-
-        protected virtual void OnResume()
-        {
-        }
-
-        protected virtual void OnPause()
-        {
-        }
-
-        protected virtual void OnStop()
-        {
-        }
-
-        protected virtual void OnDestroy()
-        {
-        }
-
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data)
-        {
-        }
-
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
         {
         }
 
@@ -114,18 +58,21 @@ namespace Android.App
             Finish();
         }
 
-        public void RunOnUiThread(Action action)
+        /// <summary>Starts the activity the intent names by its Java class name; its result comes
+        /// back to OnActivityResult.</summary>
+        public void StartActivityForResult(Intent intent, int requestCode)
         {
-            var loop = MainLoop.Current;
-            if (loop == null || loop.IsMainThread)
-                action();
-            else
-                loop.Post(action);
+            var type = Activities.Find(intent.ComponentName)
+                ?? throw new ActivityNotFoundException("no activity is registered as " + intent.ComponentName);
+            Run(() =>
+            {
+                var activity = (Activity)Activator.CreateInstance(type, true);
+                activity._starter = this;
+                activity._requestCode = requestCode;
+                Windows.AddActivity(activity);
+                activity.PerformCreate(null);
+            });
         }
-
-        public override void StartActivity(Intent intent) => Launch(this, intent, -1);
-
-        public void StartActivityForResult(Intent intent, int requestCode) => Launch(this, intent, requestCode);
 
         public void SetResult(Result resultCode)
         {
@@ -145,45 +92,13 @@ namespace Android.App
             IsFinishing = true;
             Run(() =>
             {
-                OnPause();
-                OnStop();
-                OnDestroy();
                 Windows.RemoveActivity(this);
                 if (_starter != null && _requestCode >= 0)
                     _starter.OnActivityResult(_requestCode, _resultCode, _resultData);
             });
         }
 
-        /// <summary>Finishes this activity and those below it in the task.</summary>
-        public void FinishAffinity()
-        {
-            foreach (var a in Windows.Activities)
-                a.Finish();
-        }
-
-        internal void PerformCreate(Bundle state)
-        {
-            OnCreate(state);
-            OnStart();
-            OnResume();
-        }
-
-        /// <summary>Starts the activity the intent names (a type, or a registered Java class name).</summary>
-        internal static void Launch(Activity starter, Intent intent, int requestCode)
-        {
-            var type = intent.ComponentType ?? Activities.Find(intent.ComponentName ?? intent.Action);
-            if (type == null)
-                throw new ActivityNotFoundException("No Activity found to handle " + (intent.ComponentName ?? intent.Action));
-            Run(() =>
-            {
-                var activity = (Activity)Activator.CreateInstance(type, true);
-                activity.Intent = intent;
-                activity._starter = starter;
-                activity._requestCode = requestCode;
-                Windows.AddActivity(activity);
-                activity.PerformCreate(null);
-            });
-        }
+        internal void PerformCreate(Bundle state) => OnCreate(state);
 
         static void Run(Action action)
         {
@@ -206,10 +121,7 @@ namespace Android.App
     {
         public Dialog(Context context)
         {
-            Context = context;
         }
-
-        public Context Context { get; }
 
         public Window Window { get; } = new Window();
 
@@ -218,14 +130,6 @@ namespace Android.App
         internal bool Cancelable { get; private set; } = true;
 
         internal View ContentView { get; private set; }
-
-        internal string Title { get; private set; }
-
-        public event EventHandler DismissEvent;
-
-        public event EventHandler CancelEvent;
-
-        public void SetTitle(string title) => Title = title;
 
         public void SetContentView(View view) => ContentView = view;
 
@@ -249,123 +153,32 @@ namespace Android.App
                 return;
             IsShowing = false;
             Windows.RemoveDialog(this);
-            DismissEvent?.Invoke(this, EventArgs.Empty);
-        }
-
-        public void Hide() => Dismiss();
-
-        public void Cancel()
-        {
-            CancelEvent?.Invoke(this, EventArgs.Empty);
-            Dismiss();
         }
     }
 
     public class AlertDialog : Dialog
     {
-        internal readonly List<(string text, EventHandler<DialogClickEventArgs> handler, int which)> Buttons =
-            new List<(string, EventHandler<DialogClickEventArgs>, int)>();
-
-        internal string[] Items;
-        internal EventHandler<DialogClickEventArgs> ItemsHandler;
-
         public AlertDialog(Context context) : base(context)
         {
-        }
-
-        internal string Message { get; private set; }
-
-        public void SetMessage(string message) => Message = message;
-
-        /// <summary>Runs a built-in button or list item: its handler, then the dialog closes.</summary>
-        internal void Click(EventHandler<DialogClickEventArgs> handler, int which)
-        {
-            handler?.Invoke(this, new DialogClickEventArgs(which));
-            Dismiss();
         }
 
         public class Builder : Java.Lang.Object
         {
             readonly Context _context;
-            string _title, _message;
-            bool _cancelable = true;
-            View _view;
-            string[] _items;
-            EventHandler<DialogClickEventArgs> _itemsHandler;
-            readonly List<(string, EventHandler<DialogClickEventArgs>, int)> _buttons =
-                new List<(string, EventHandler<DialogClickEventArgs>, int)>();
 
             public Builder(Context context)
             {
                 _context = context;
             }
 
-            public Builder SetTitle(string title) { _title = title; return this; }
-            public Builder SetMessage(string message) { _message = message; return this; }
-            public Builder SetCancelable(bool cancelable) { _cancelable = cancelable; return this; }
-            public Builder SetView(View view) { _view = view; return this; }
-
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { _buttons.Add((text, handler, -1)); return this; }
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { _buttons.Add((text, handler, -2)); return this; }
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { _buttons.Add((text, handler, -3)); return this; }
-
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
-            {
-                _items = items;
-                _itemsHandler = handler;
-                return this;
-            }
-
-            public AlertDialog Create()
-            {
-                var d = new AlertDialog(_context);
-                if (_title != null) d.SetTitle(_title);
-                d.SetMessage(_message);
-                d.SetCancelable(_cancelable);
-                if (_view != null) d.SetContentView(_view);
-                d.Buttons.AddRange(_buttons);
-                d.Items = _items;
-                d.ItemsHandler = _itemsHandler;
-                return d;
-            }
-
-            public AlertDialog Show()
-            {
-                var d = Create();
-                d.Show();
-                return d;
-            }
+            public AlertDialog Create() => new AlertDialog(_context);
         }
-    }
-}
-
-namespace Android.Content
-{
-    public class DialogClickEventArgs : EventArgs
-    {
-        public DialogClickEventArgs(int which)
-        {
-            Which = which;
-        }
-
-        public int Which { get; }
     }
 }
 
 namespace AndroidX.Fragment.App
 {
     public class FragmentActivity : Android.App.Activity
-    {
-    }
-
-    public class Fragment : Java.Lang.Object
-    {
-    }
-}
-
-namespace AndroidX.AppCompat.App
-{
-    public class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity
     {
     }
 }

@@ -1,5 +1,6 @@
 // Stands in for the radios and media of the handheld: Bluetooth (bonded devices, RFCOMM socket whose
-// bytes go to StandIn.DeviceOutput), Wi-Fi scans and the media scanner; devices from stubs/devices.json.
+// bytes go to StandIn.DeviceOutput), Wi-Fi scans, tones and the media scanner; devices from
+// stubs/devices.json.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,30 +26,19 @@ namespace Android.Bluetooth
         public bool IsEnabled => true;
 
         public ICollection<BluetoothDevice> BondedDevices =>
-            Devices.List("bluetooth").Select(d => new BluetoothDevice(d.GetValueOrDefault("name"), d.GetValueOrDefault("address"))).ToList();
-
-        public BluetoothDevice GetRemoteDevice(string address) =>
-            BondedDevices.FirstOrDefault(d => string.Equals(d.Address, address, StringComparison.OrdinalIgnoreCase))
-            ?? new BluetoothDevice(null, address);
-
-        public bool CancelDiscovery() => true;
+            Devices.List("bluetooth").Select(d => new BluetoothDevice(d.GetValueOrDefault("name"))).ToList();
     }
 
     public class BluetoothDevice : Java.Lang.Object
     {
-        internal BluetoothDevice(string name, string address)
+        internal BluetoothDevice(string name)
         {
             Name = name;
-            Address = address;
         }
 
         public string Name { get; }
 
-        public string Address { get; }
-
         public BluetoothSocket CreateRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
-
-        public BluetoothSocket CreateInsecureRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
     }
 
     public class BluetoothSocket : Java.Lang.Object
@@ -63,13 +53,9 @@ namespace Android.Bluetooth
 
         public bool IsConnected { get; private set; }
 
-        public BluetoothDevice RemoteDevice => _device;
-
-        /// <summary>Only bonded devices (devices.json) answer.</summary>
+        /// <summary>The device is a bonded one of devices.json: it answers.</summary>
         public void Connect()
         {
-            if (_device.Name == null)
-                throw new Java.IO.IOException("read failed, socket might closed or timeout, read ret: -1");
             IsConnected = true;
         }
 
@@ -83,19 +69,10 @@ namespace Android.Bluetooth
             }
         }
 
-        public Stream InputStream => new MemoryStream(new byte[0], false);
-
         public void Close()
         {
             _out?.Flush();
             IsConnected = false;
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-                Close();
-            base.Dispose(disposing);
         }
     }
 
@@ -179,12 +156,7 @@ namespace Android.Net.Wifi
         {
             MainLoop.Current?.PostDelayed(() =>
             {
-                _results = Devices.List("wifi").Select(w => new ScanResult
-                {
-                    Ssid = w.GetValueOrDefault("ssid") ?? "",
-                    Bssid = w.GetValueOrDefault("bssid") ?? "",
-                    Level = int.TryParse(w.GetValueOrDefault("level"), out var l) ? l : -60
-                }).ToList();
+                _results = Devices.List("wifi").Select(w => new ScanResult { Ssid = w.GetValueOrDefault("ssid") ?? "" }).ToList();
                 Broadcasts.Send(new Intent(ScanResultsAvailableAction));
             }, 100);
             return true;
@@ -197,17 +169,11 @@ namespace Android.Net.Wifi
 
         /// <summary>Connected to the first network of devices.json; -1 when there is none.</summary>
         public int NetworkId => Devices.List("wifi").Count > 0 ? 1 : -1;
-
-        public string SSID => Devices.List("wifi").Select(w => "\"" + w.GetValueOrDefault("ssid") + "\"").FirstOrDefault() ?? "<unknown ssid>";
     }
 
     public class ScanResult : Java.Lang.Object
     {
         public string Ssid { get; internal set; }
-        public string Bssid { get; internal set; }
-        public int Level { get; internal set; }
-
-        public override string ToString() => $"SSID: {Ssid}, BSSID: {Bssid}, level: {Level}";
     }
 }
 
@@ -217,35 +183,23 @@ namespace Android.Media
     {
         public interface IOnScanCompletedListener
         {
-            void OnScanCompleted(string path, Android.Net.Uri uri);
         }
 
-        /// <summary>Makes the files known to the media store; nothing indexes them here, the listener
-        /// is told each path exists.</summary>
+        /// <summary>Makes the files known to the phone's media store; there is none here, and the app
+        /// passes no listener.</summary>
         public static void ScanFile(Context context, string[] paths, string[] mimeTypes, IOnScanCompletedListener callback)
         {
-            if (callback == null || paths == null)
-                return;
-            foreach (var p in paths)
-            {
-                var uri = File.Exists(p) || Directory.Exists(p) ? Android.Net.Uri.FromFile(new Java.IO.File(p)) : null;
-                MainLoop.Current?.Post(() => callback.OnScanCompleted(p, uri));
-            }
         }
     }
-}
 
-namespace Android.Media
-{
     public enum Stream
     {
-        VoiceCall = 0, System = 1, Ring = 2, Music = 3, Alarm = 4, Notification = 5, Dtmf = 8
+        Notification
     }
 
     public enum Tone
     {
-        Dtmf0 = 0, PropBeep = 24, PropAck = 25, PropNack = 26, PropPrompt = 27, PropBeep2 = 28,
-        SupError = 37, SupConfirm = 32, CdmaAlertCallGuard = 93
+        PropAck, PropNack, SupError
     }
 
     /// <summary>Tones are not heard here: each one is a line on the screen.</summary>
@@ -260,34 +214,5 @@ namespace Android.Media
             DeviceOutput.Note($"[tone] {toneType} {durationMs} ms");
             return true;
         }
-
-        public bool StartTone(Tone toneType) => StartTone(toneType, -1);
-
-        public void StopTone()
-        {
-        }
-
-        public void Release()
-        {
-        }
-    }
-}
-
-namespace Android.Net
-{
-    public class Uri : Java.Lang.Object
-    {
-        readonly string _text;
-
-        Uri(string text)
-        {
-            _text = text;
-        }
-
-        public static Uri Parse(string uriString) => new Uri(uriString);
-
-        public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
-
-        public override string ToString() => _text;
     }
 }

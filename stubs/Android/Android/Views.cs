@@ -1,5 +1,5 @@
 // Stands in for android.view: views with ids, visibility, layout params, click/touch listeners,
-// view groups, the layout inflater (reads the app's layout XML files) and dialog windows.
+// view groups and dialog windows (the layout inflater is in Inflater.cs).
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -16,33 +16,28 @@ namespace Android.Views
 
     public enum TextAlignment
     {
-        Inherit = 0, Gravity = 1, TextStart = 2, TextEnd = 3, Center = 4, ViewStart = 5, ViewEnd = 6
+        Center
     }
 
-    [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0, CenterHorizontal = 1, Left = 3, Right = 5, CenterVertical = 16, Top = 48, Bottom = 80,
-        Center = 17, Start = 8388611, End = 8388613, FillHorizontal = 7, FillVertical = 112, Fill = 119
+        Center, Right
     }
 
     [Flags]
     public enum WindowManagerFlags
     {
-        AllowLockWhileScreenOn = 1, DimBehind = 2, NotFocusable = 8, NotTouchable = 16, KeepScreenOn = 128,
-        Fullscreen = 1024, AltFocusableIm = 131072
+        NotFocusable = 1, KeepScreenOn = 2, AltFocusableIm = 4
     }
 
-    [Flags]
     public enum SoftInput
     {
-        StateUnspecified = 0, StateUnchanged = 1, StateHidden = 2, StateAlwaysHidden = 3, StateVisible = 4,
-        StateAlwaysVisible = 5, AdjustResize = 16, AdjustPan = 32
+        StateVisible, StateAlwaysVisible
     }
 
     public enum MotionEventActions
     {
-        Down = 0, Up = 1, Move = 2, Cancel = 3
+        Down, Up
     }
 
     public sealed class MotionEvent : Java.Lang.Object
@@ -86,20 +81,30 @@ namespace Android.Views
 
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
 
-        public Drawable Background { get; set; }
+        // How the view is drawn: nothing is drawn here, so these keep nothing.
+        public Drawable Background { set { } }
 
-        public TextAlignment TextAlignment { get; set; }
+        public TextAlignment TextAlignment { set { } }
 
-        public int MinimumWidth { get; private set; }
+        public void SetBackgroundColor(Android.Graphics.Color color)
+        {
+        }
 
-        public int MinimumHeight { get; private set; }
+        public void SetBackground(Drawable background)
+        {
+        }
 
-        public int PaddingLeft { get; private set; }
-        public int PaddingTop { get; private set; }
-        public int PaddingRight { get; private set; }
-        public int PaddingBottom { get; private set; }
+        public void SetPadding(int left, int top, int right, int bottom)
+        {
+        }
 
-        public bool IsFocused { get; private set; }
+        public void SetMinimumWidth(int minWidth)
+        {
+        }
+
+        public void SetMinimumHeight(int minHeight)
+        {
+        }
 
         public event EventHandler Click;
 
@@ -107,26 +112,10 @@ namespace Android.Views
 
         internal bool HasTouch => _touch != null;
 
-        public void SetBackgroundColor(Android.Graphics.Color color) => Background = new ColorDrawable(color);
-
-        public void SetBackground(Drawable background) => Background = background;
-
-        public void SetPadding(int left, int top, int right, int bottom)
-        {
-            PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom;
-        }
-
-        public void SetMinimumWidth(int minWidth) => MinimumWidth = minWidth;
-
-        public void SetMinimumHeight(int minHeight) => MinimumHeight = minHeight;
-
         public void SetOnTouchListener(IOnTouchListener listener) => _touch = listener;
 
-        public bool RequestFocus()
-        {
-            IsFocused = true;
-            return true;
-        }
+        /// <summary>The text screen has no focus to move; the view takes it.</summary>
+        public bool RequestFocus() => true;
 
         public bool PerformClick()
         {
@@ -157,18 +146,6 @@ namespace Android.Views
         public T FindViewById<T>(int id) where T : View => Find(id) as T;
 
         internal virtual View Find(int id) => Id == id ? this : null;
-
-        /// <summary>Shown: this view and every parent visible.</summary>
-        internal bool IsShown
-        {
-            get
-            {
-                for (View v = this; v != null; v = v.ParentGroup)
-                    if (v.Visibility != ViewStates.Visible)
-                        return false;
-                return true;
-            }
-        }
     }
 
     public class ViewGroup : View
@@ -179,30 +156,13 @@ namespace Android.Views
         {
         }
 
-        public int ChildCount => _children.Count;
-
-        public View GetChildAt(int index) => index >= 0 && index < _children.Count ? _children[index] : null;
-
         internal IReadOnlyList<View> Children => _children;
 
-        public void AddView(View child)
+        /// <summary>A child of the layout being inflated.</summary>
+        internal void AddView(View child)
         {
-            child.ParentGroup?.RemoveView(child);
             _children.Add(child);
             child.ParentGroup = this;
-        }
-
-        public void RemoveView(View child)
-        {
-            if (_children.Remove(child))
-                child.ParentGroup = null;
-        }
-
-        public void RemoveAllViews()
-        {
-            foreach (var c in _children)
-                c.ParentGroup = null;
-            _children.Clear();
         }
 
         internal override View Find(int id)
@@ -221,17 +181,15 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
+            // Sizes and margins place the view when it is drawn: nothing is drawn here.
             public LayoutParams(int width, int height)
             {
-                Width = width;
-                Height = height;
             }
 
-            public int Width { get; set; }
-            public int Height { get; set; }
+            public int Width { set { } }
+            public int Height { set { } }
         }
 
         public class MarginLayoutParams : LayoutParams
@@ -240,36 +198,36 @@ namespace Android.Views
             {
             }
 
-            public int LeftMargin { get; set; }
-            public int TopMargin { get; set; }
-            public int RightMargin { get; set; }
-            public int BottomMargin { get; set; }
+            public int TopMargin { set { } }
 
             public void SetMargins(int left, int top, int right, int bottom)
             {
-                LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom;
             }
         }
     }
 
+    /// <summary>A dialog's window on the phone's screen (size, background, keyboard, screen-on): the
+    /// text screen shows the dialog's views whatever its window is, so it keeps nothing.</summary>
     public class Window : Java.Lang.Object
     {
-        public WindowManagerFlags Flags { get; private set; } = WindowManagerFlags.NotFocusable | WindowManagerFlags.AltFocusableIm;
-        public SoftInput SoftInputMode { get; private set; }
-        public int Width { get; private set; } = ViewGroup.LayoutParams.WrapContent;
-        public int Height { get; private set; } = ViewGroup.LayoutParams.WrapContent;
-        public Drawable BackgroundDrawable { get; private set; }
+        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask)
+        {
+        }
 
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-        public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
-        public void SetBackgroundDrawable(Drawable drawable) => BackgroundDrawable = drawable;
+        public void ClearFlags(WindowManagerFlags flags)
+        {
+        }
+
+        public void SetSoftInputMode(SoftInput mode)
+        {
+        }
+
+        public void SetBackgroundDrawable(Drawable drawable)
+        {
+        }
 
         public void SetLayout(int width, int height)
         {
-            Width = width;
-            Height = height;
         }
     }
 }
@@ -292,11 +250,5 @@ namespace Android.Text
 {
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(string text)
-        {
-            Text = text;
-        }
-
-        public string Text { get; }
     }
 }

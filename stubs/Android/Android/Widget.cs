@@ -1,5 +1,5 @@
-// Stands in for android.widget: text views, edits, buttons, images, progress bars, layouts, list
-// views with adapters and toasts, holding what the app sets so the text screen can show and drive it.
+// Stands in for android.widget: text views, edits, buttons, images, progress bars, layouts and list
+// views with adapters, holding what the app sets that the text screen shows and drives.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -22,29 +22,23 @@ namespace Android.Widget
             set
             {
                 _text = value ?? "";
-                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(_text));
+                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs());
             }
         }
-
-        public string Hint { get; set; }
-
-        public Color CurrentTextColor { get; private set; } = Color.Black;
-
-        public float TextSize => Paint.TextSize;
 
         public Paint Paint { get; } = new Paint();
 
         public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
 
-        public void SetTextColor(Color color) => CurrentTextColor = color;
-
-        public void SetText(string text) => Text = text;
+        /// <summary>Colours are not shown on the text screen.</summary>
+        public void SetTextColor(Color color)
+        {
+        }
 
         public void SetTextSize(Android.Util.ComplexUnitType unit, float size)
         {
             var m = Context?.Resources?.DisplayMetrics ?? Android.Content.Res.Resources.System.DisplayMetrics;
-            Paint.TextSize = unit == Android.Util.ComplexUnitType.Sp ? size * m.ScaledDensity
-                : unit == Android.Util.ComplexUnitType.Dip ? size * m.Density : size;
+            Paint.TextSize = unit == Android.Util.ComplexUnitType.Sp ? size * m.ScaledDensity : size;
         }
     }
 
@@ -54,18 +48,13 @@ namespace Android.Widget
         {
         }
 
-        public int SelectionStart { get; private set; }
-
-        public int SelectionEnd { get; private set; }
-
         public void SetSelection(int index) => SetSelection(index, index);
 
+        /// <summary>The text screen shows no cursor; a selection outside the text is an error.</summary>
         public void SetSelection(int start, int stop)
         {
             if (start < 0 || stop > Text.Length)
-                throw new IndexOutOfRangeException($"setSpan ({start} ... {stop}) ends beyond length {Text.Length}");
-            SelectionStart = start;
-            SelectionEnd = stop;
+                throw new IndexOutOfRangeException($"selection {start}..{stop} is outside the text of length {Text.Length}");
         }
     }
 
@@ -76,90 +65,48 @@ namespace Android.Widget
         }
     }
 
-    public class CompoundButton : Button
-    {
-        bool _checked;
-
-        public CompoundButton(Context context) : base(context)
-        {
-            Click += (s, e) => Checked = !Checked;
-        }
-
-        public bool Checked
-        {
-            get => _checked;
-            set
-            {
-                if (_checked == value)
-                    return;
-                _checked = value;
-                CheckedChange?.Invoke(this, EventArgs.Empty);
-            }
-        }
-
-        public event EventHandler CheckedChange;
-    }
-
-    public class Switch : CompoundButton
+    /// <summary>No layout of the app holds a switch; the app only names the type.</summary>
+    public class Switch : Button
     {
         public Switch(Context context) : base(context)
         {
         }
     }
 
-    public class CheckBox : CompoundButton
-    {
-        public CheckBox(Context context) : base(context)
-        {
-        }
-    }
-
+    /// <summary>Pictures are not shown on the text screen, so the image and its sizing keep nothing.</summary>
     public class ImageView : View
     {
         public ImageView(Context context) : base(context)
         {
         }
 
-        public int ImageResource { get; private set; }
+        public void SetImageResource(int resId)
+        {
+        }
 
-        public Bitmap ImageBitmap { get; private set; }
+        public void SetImageBitmap(Bitmap bm)
+        {
+        }
 
-        public int MaxWidth { get; private set; } = int.MaxValue;
+        public void SetMaxWidth(int maxWidth)
+        {
+        }
 
-        public int MaxHeight { get; private set; } = int.MaxValue;
+        public void SetMaxHeight(int maxHeight)
+        {
+        }
 
-        public bool AdjustViewBounds { get; private set; }
+        public void SetAdjustViewBounds(bool adjustViewBounds)
+        {
+        }
 
-        public ScaleType Scale { get; private set; } = ScaleType.FitCenter;
-
-        public void SetImageResource(int resId) => ImageResource = resId;
-
-        public void SetImageBitmap(Bitmap bm) => ImageBitmap = bm;
-
-        public void SetMaxWidth(int maxWidth) => MaxWidth = maxWidth;
-
-        public void SetMaxHeight(int maxHeight) => MaxHeight = maxHeight;
-
-        public void SetAdjustViewBounds(bool adjustViewBounds) => AdjustViewBounds = adjustViewBounds;
-
-        public void SetScaleType(ScaleType scaleType) => Scale = scaleType;
+        public void SetScaleType(ScaleType scaleType)
+        {
+        }
 
         public sealed class ScaleType : Java.Lang.Object
         {
-            readonly string _name;
-
-            ScaleType(string name)
-            {
-                _name = name;
-            }
-
-            public static readonly ScaleType Center = new ScaleType("CENTER");
-            public static readonly ScaleType CenterCrop = new ScaleType("CENTER_CROP");
-            public static readonly ScaleType CenterInside = new ScaleType("CENTER_INSIDE");
-            public static readonly ScaleType FitCenter = new ScaleType("FIT_CENTER");
-            public static readonly ScaleType FitXy = new ScaleType("FIT_XY");
-
-            public override string ToString() => _name;
+            public static readonly ScaleType FitCenter = new ScaleType();
         }
     }
 
@@ -175,9 +122,9 @@ namespace Android.Widget
 
         public bool Indeterminate { get; set; } = true;
 
-        public Android.Graphics.Drawables.Drawable IndeterminateDrawable { get; set; } = new Android.Graphics.Drawables.Drawable();
+        public Android.Graphics.Drawables.Drawable IndeterminateDrawable { get; } = new Android.Graphics.Drawables.Drawable();
 
-        public Android.Content.Res.ColorStateList ProgressTintList { get; set; }
+        public Android.Content.Res.ColorStateList ProgressTintList { set { } }
     }
 
     public class LinearLayout : ViewGroup
@@ -186,29 +133,14 @@ namespace Android.Widget
         {
         }
 
-        public Orientation Orientation { get; set; }
-
         public new class LayoutParams : ViewGroup.MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height)
             {
             }
 
-            public LayoutParams(int width, int height, float weight) : base(width, height)
-            {
-                Weight = weight;
-            }
-
-            public GravityFlags Gravity { get; set; }
-
-            public float Weight { get; set; }
+            public GravityFlags Gravity { set { } }
         }
-    }
-
-    public enum Orientation
-    {
-        Horizontal = 0,
-        Vertical = 1
     }
 
     public class RelativeLayout : ViewGroup
@@ -225,20 +157,11 @@ namespace Android.Widget
         }
     }
 
-    public class FrameLayout : ViewGroup
-    {
-        public FrameLayout(Context context) : base(context)
-        {
-        }
-    }
-
     public interface IListAdapter
     {
         int Count { get; }
 
         Java.Lang.Object GetItem(int position);
-
-        long GetItemId(int position);
 
         View GetView(int position, View convertView, ViewGroup parent);
     }
@@ -262,7 +185,8 @@ namespace Android.Widget
     {
         public abstract T this[int position] { get; }
 
-        /// <summary>The item as a Java object: a string as itself, anything else wrapped (property Instance).</summary>
+        /// <summary>The item as a Java object: a Java object as itself, anything else wrapped (property
+        /// Instance, ToString its text).</summary>
         public override Java.Lang.Object GetItem(int position) => StandIn.JavaWrapper.Wrap(this[position]);
     }
 
@@ -274,18 +198,12 @@ namespace Android.Widget
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            public ItemClickEventArgs(int position)
             {
-                Parent = parent;
-                View = view;
                 Position = position;
-                Id = id;
             }
 
-            public AdapterView Parent { get; }
-            public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
     }
 
@@ -312,9 +230,10 @@ namespace Android.Widget
             }
         }
 
-        public Android.Graphics.Drawables.Drawable Divider { get; set; }
+        // How the rows are separated on the phone: nothing is drawn here.
+        public Android.Graphics.Drawables.Drawable Divider { set { } }
 
-        public int DividerHeight { get; set; }
+        public int DividerHeight { set { } }
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
 
@@ -345,30 +264,9 @@ namespace Android.Widget
         {
             if (_adapter == null || position < 0 || position >= _adapter.Count)
                 return false;
-            _rows.TryGetValue(position, out var row);
-            ItemClick?.Invoke(this, new ItemClickEventArgs(this, row, position, _adapter.GetItemId(position)));
+            ItemClick?.Invoke(this, new ItemClickEventArgs(position));
             return true;
         }
-    }
-
-    public enum ToastLength
-    {
-        Short = 0,
-        Long = 1
-    }
-
-    public class Toast : Java.Lang.Object
-    {
-        readonly string _text;
-
-        Toast(string text)
-        {
-            _text = text;
-        }
-
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
-
-        public void Show() => StandIn.DeviceOutput.Note("[toast] " + _text);
     }
 }
 
@@ -379,7 +277,6 @@ namespace Android
         public sealed class Id
         {
             public const int Text1 = 0x01020014;
-            public const int Text2 = 0x01020015;
         }
     }
 }

@@ -19,16 +19,7 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
-        public static Context Context { get; private set; }
-
-        public static void Init(Context activity, Bundle bundle)
-        {
-            Context = activity;
-            FormsPlatform.Init();
-            IsInitialized = true;
-        }
+        public static void Init(Context activity, Bundle bundle) => FormsPlatform.Init();
     }
 }
 
@@ -38,30 +29,15 @@ namespace Xamarin.Forms.Platform.Android
     {
         public static global::Android.Graphics.Color ToAndroid(this XColor self) =>
             new global::Android.Graphics.Color((byte)(255 * self.R), (byte)(255 * self.G), (byte)(255 * self.B), (byte)(255 * self.A));
-
-        public static global::Android.Graphics.Color ToAndroid(this XColor self, XColor defaultColor) =>
-            self.IsDefault ? defaultColor.ToAndroid() : self.ToAndroid();
     }
 
-    public class FormsAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
+    public class FormsAppCompatActivity : AndroidX.Fragment.App.FragmentActivity
     {
-        Application _application;
-
-        public static int TabLayoutResource { get; set; }
-
-        public static int ToolbarResource { get; set; }
-
-        protected override void OnCreate(Bundle savedInstanceState)
-        {
-            base.OnCreate(savedInstanceState);
-        }
-
         /// <summary>Shows the application's MainPage; modal pages go on the stand-in's modal stack.</summary>
         protected void LoadApplication(Application application)
         {
             if (application == null)
                 throw new ArgumentNullException(nameof(application));
-            _application = application;
             Application.SetCurrentApplication(application);
             FormsPlatform.Load(application);
             MainLoop.Current?.Post(() => application.SendStart());
@@ -73,12 +49,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (!FormsPlatform.HandleBack())
                 base.OnBackPressed();
-        }
-
-        protected override void OnDestroy()
-        {
-            _application?.SendSleep();
-            base.OnDestroy();
         }
     }
 }
@@ -286,19 +256,17 @@ namespace StandIn
                     loop.Invoke(a);
             }
 
-            public void InsertPageBefore(Page page, Page before) =>
-                throw new InvalidOperationException("InsertPageBefore is not supported globally on Android, please use a NavigationPage.");
-            public Task<Page> PopAsync() => PopAsync(true);
-            public Task<Page> PopAsync(bool animated) =>
-                throw new InvalidOperationException("PopAsync is not supported globally on Android, please use a NavigationPage.");
-            public Task PopToRootAsync() => PopToRootAsync(true);
-            public Task PopToRootAsync(bool animated) =>
-                throw new InvalidOperationException("PopToRootAsync is not supported globally on Android, please use a NavigationPage.");
-            public Task PushAsync(Page page) => PushAsync(page, true);
-            public Task PushAsync(Page page, bool animated) =>
-                throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
-            public void RemovePage(Page page) =>
-                throw new InvalidOperationException("RemovePage is not supported globally on Android, please use a NavigationPage.");
+            // Only modal pages are the platform's: a page stack belongs to a Shell section.
+            static Exception NoStack() => new InvalidOperationException("no page stack outside a Shell or navigation page");
+
+            public void InsertPageBefore(Page page, Page before) => throw NoStack();
+            public Task<Page> PopAsync() => throw NoStack();
+            public Task<Page> PopAsync(bool animated) => throw NoStack();
+            public Task PopToRootAsync() => throw NoStack();
+            public Task PopToRootAsync(bool animated) => throw NoStack();
+            public Task PushAsync(Page page) => throw NoStack();
+            public Task PushAsync(Page page, bool animated) => throw NoStack();
+            public void RemovePage(Page page) => throw NoStack();
         }
 
         sealed class Services : IPlatformServices

@@ -252,15 +252,8 @@ namespace StandIn
 
         internal static Type Find(string name)
         {
-            if (name == null)
-                return null;
             lock (_types)
-            {
-                if (_types.TryGetValue(name, out var t))
-                    return t;
-                var shortName = name.Substring(name.LastIndexOf('.') + 1);
-                return _types.FirstOrDefault(p => p.Key.EndsWith("." + shortName) || p.Key == shortName).Value;
-            }
+                return name != null && _types.TryGetValue(name, out var t) ? t : null;
         }
     }
 }

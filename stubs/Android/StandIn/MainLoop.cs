@@ -25,7 +25,6 @@ namespace StandIn
         bool _running;
 
         public static MainLoop Current { get; private set; }
-        public Exception LastError { get; private set; }
         public event Action AfterBatch;
 
         public MainLoop()
@@ -145,7 +144,6 @@ namespace StandIn
                 }
                 catch (Exception e)
                 {
-                    LastError = e;
                     Console.Error.WriteLine("[main] unhandled: " + e);
                     DeviceOutput.Note("[error] " + (e.InnerException ?? e).Message);
                 }

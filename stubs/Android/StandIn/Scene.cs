@@ -46,8 +46,6 @@ namespace StandIn
             if (act != null && !(act is Xamarin.Forms.Platform.Android.FormsAppCompatActivity))
             {
                 Lines.Add("== " + (act.Title ?? act.GetType().Name) + " ==");
-                if (act.ContentView != null)
-                    ReadNative(act.ContentView);
                 if (Camera.IsWaiting)
                     Lines.Add("(camera: waiting for a code)");
                 return;
@@ -77,29 +75,12 @@ namespace StandIn
 
         // ---- native ----
 
+        /// <summary>The app's dialogs show their own views (set with SetContentView).</summary>
         void ReadDialog(Dialog d)
         {
-            var ad = d as AlertDialog;
             Lines.Add("== dialog ==");
-            if (!string.IsNullOrEmpty(d.Title))
-                Lines.Add(d.Title);
-            if (!string.IsNullOrEmpty(ad?.Message))
-                Lines.Add(ad.Message);
             if (d.ContentView != null)
                 ReadNative(d.ContentView);
-            if (ad?.Items != null)
-                for (int i = 0; i < ad.Items.Length; i++)
-                {
-                    int which = i;
-                    Rows.Add(() => ad.Click(ad.ItemsHandler, which));
-                    Lines.Add($"  {Rows.Count}. {ad.Items[i]}");
-                }
-            if (ad != null)
-                foreach (var b in ad.Buttons)
-                {
-                    Targets.Add(b);
-                    Lines.Add($"[ {b.text} ]");
-                }
         }
 
         void ReadNative(AView v)
@@ -122,10 +103,7 @@ namespace StandIn
                     }
                     return;
                 case AWidget.EditText et:
-                    Lines.Add($"{et.IdName ?? "edit"} = \"{et.Text}\"" + (string.IsNullOrEmpty(et.Hint) ? "" : $" ({et.Hint})"));
-                    return;
-                case AWidget.CompoundButton cb:
-                    Lines.Add($"[{(cb.Checked ? "x" : " ")}] {cb.Text}");
+                    Lines.Add($"{et.IdName ?? "edit"} = \"{et.Text}\"");
                     return;
                 case AWidget.Button b:
                     Lines.Add($"[ {b.Text} ]" + (b.Enabled ? "" : " (disabled)"));

@@ -227,7 +227,7 @@ namespace StandIn
             if (d != null)
             {
                 if (d.Cancelable)
-                    d.Cancel();
+                    d.Dismiss();
                 return null;
             }
             var a = Windows.TopActivity;
@@ -277,8 +277,7 @@ namespace StandIn
                 case RadioButton rb: yield return rb.Content?.ToString(); break;
                 case BaseShellItem si: yield return si.Title; break;
                 case SwipeItem sw: yield return sw.Text; break;
-                case ValueTuple<string, EventHandler<Android.Content.DialogClickEventArgs>, int> nb: yield return nb.Item1; break;
-                case AWidget.EditText et: yield return et.Hint; break;
+                case AWidget.EditText _: break; // named by its id, not by what is typed in it
                 case AWidget.TextView tv: yield return tv.Text; break;
             }
             if (t is Element e && Scene.ImageName(e) is string img)
@@ -305,9 +304,6 @@ namespace StandIn
             {
                 case null:
                     return "? not found: " + x;
-                case ValueTuple<string, EventHandler<Android.Content.DialogClickEventArgs>, int> nb:
-                    ((AlertDialog)Windows.TopDialog).Click(nb.Item2, nb.Item3);
-                    return null;
                 case AView v:
                     for (var n = v; n != null; n = n.ParentGroup)
                         if (n.HasClick || n.HasTouch)

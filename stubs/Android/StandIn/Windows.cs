@@ -59,17 +59,6 @@ namespace StandIn
             get { lock (_lock) return _dialogs.LastOrDefault(); }
         }
 
-        /// <summary>Top first.</summary>
-        public static List<Activity> Activities
-        {
-            get { lock (_lock) return Enumerable.Reverse(_activities).ToList(); }
-        }
-
-        public static List<Dialog> Dialogs
-        {
-            get { lock (_lock) return _dialogs.ToList(); }
-        }
-
         public static void Reset()
         {
             lock (_lock)
