@@ -23,8 +23,6 @@ namespace Java.Net
             using (var http = new System.Net.Http.HttpClient())
                 return new MemoryStream(http.GetByteArrayAsync(uri).GetAwaiter().GetResult());
         }
-
-        public override string ToString() => _spec;
     }
 }
 
@@ -40,14 +38,6 @@ namespace Java.Util
         }
 
         public static UUID FromString(string name) => new UUID(Guid.Parse(name));
-
-        public static UUID RandomUUID() => new UUID(Guid.NewGuid());
-
-        public override string ToString() => _value.ToString();
-
-        public override bool Equals(object obj) => obj is UUID u && u._value == _value;
-
-        public override int GetHashCode() => _value.GetHashCode();
     }
 }
 
@@ -62,33 +52,13 @@ namespace Java.IO
 {
     public class File : Java.Lang.Object
     {
+        readonly string _path;
+
         public File(string path)
         {
-            Path = path;
+            _path = path;
         }
 
-        public File(File dir, string name) : this(System.IO.Path.Combine(dir.Path, name))
-        {
-        }
-
-        public string Path { get; }
-
-        public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-
-        public string Name => System.IO.Path.GetFileName(Path);
-
-        public bool Exists() => System.IO.File.Exists(Path) || Directory.Exists(Path);
-
-        public bool IsDirectory => Directory.Exists(Path);
-
-        public bool Mkdirs()
-        {
-            if (Directory.Exists(Path))
-                return false;
-            Directory.CreateDirectory(Path);
-            return true;
-        }
-
-        public override string ToString() => Path;
+        public string AbsolutePath => System.IO.Path.GetFullPath(_path);
     }
 }

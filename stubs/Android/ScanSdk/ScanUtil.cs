@@ -10,13 +10,10 @@ namespace StandIn.ScanSdk
     {
         public const string RESULT = "SCAN_RESULT";
         public const int SUCCESS = 0;
-        public const int ERROR_INVALID_PARAM = 1;
 
         /// <summary>Starts the scan activity for requestCode; its result comes to activity.OnActivityResult.</summary>
         public static int startScan(Activity activity, int requestCode, TorrelioScanAnalyzerOptions options)
         {
-            if (activity == null || options == null)
-                return ERROR_INVALID_PARAM;
             StandIn.Activities.Register(ScanKitActivity.Name, typeof(ScanKitActivity));
             activity.StartActivityForResult(new Intent().SetClassName(activity, ScanKitActivity.Name), requestCode);
             return SUCCESS;

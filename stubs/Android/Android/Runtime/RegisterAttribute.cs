@@ -3,24 +3,19 @@ using System;
 
 namespace Android.Runtime
 {
-    /// <summary>Names the Java class, method or field a binding member stands for.</summary>
+    /// <summary>Names the Java class, method or field a binding member stands for. The stand-in Java
+    /// VM finds members by the names the binding passes in its calls, so nothing reads it.</summary>
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Constructor | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = false)]
     public sealed class RegisterAttribute : Attribute
     {
         public RegisterAttribute(string name)
         {
-            Name = name;
         }
 
-        public RegisterAttribute(string name, string signature, string connector) : this(name)
+        public RegisterAttribute(string name, string signature, string connector)
         {
-            Signature = signature;
-            Connector = connector;
         }
 
-        public string Name { get; }
-        public string Signature { get; }
-        public string Connector { get; }
         public bool DoNotGenerateAcw { get; set; }
     }
 

@@ -25,17 +25,15 @@ namespace Java.Interop
     }
 
     /// <summary>
-    /// A java.lang.Class: the JNI name and the C# type that implements it.
+    /// A java.lang.Class: the C# type that implements it.
     /// </summary>
     internal sealed class JavaClass
     {
-        public JavaClass(string name, Type type)
+        public JavaClass(Type type)
         {
-            Name = name;
             Type = type;
         }
 
-        public string Name { get; }
         public Type Type { get; }
         public IntPtr Handle { get; set; }
     }
@@ -106,14 +104,13 @@ namespace Java.Interop
                 {
                     _classes = new Dictionary<string, JavaClass>
                     {
-                        ["java/lang/Object"] = new JavaClass("java/lang/Object", typeof(object)),
-                        ["java/lang/String"] = new JavaClass("java/lang/String", typeof(string)),
+                        ["java/lang/Object"] = new JavaClass(typeof(object)),
                     };
                     foreach (var type in typeof(JavaVm).Assembly.GetTypes())
                     {
                         var attr = type.GetCustomAttribute<JavaClassAttribute>();
                         if (attr != null)
-                            _classes.Add(attr.JniName, new JavaClass(attr.JniName, type));
+                            _classes.Add(attr.JniName, new JavaClass(type));
                     }
                 }
                 if (!_classes.TryGetValue(name, out var cls))
