@@ -82,6 +82,8 @@ namespace BraroZo.Server
                 }
             });
 
+            app.MapGet("/version", () => J(new { version = typeof(Api).Assembly.GetName().Version?.ToString(), title = seed.org["cust_title"] }));
+
             // --- session ---
 
             app.MapPost("/api/auth/login", async (HttpContext c) =>
@@ -121,8 +123,16 @@ namespace BraroZo.Server
             app.MapGet("/api/classifier", () => J(seed.classifier));
             app.MapGet("/api/apk", (HttpContext c) => J(seed.apk.Select(a => new { url = $"{Base(c.Request)}/files/apk/{a}" })));
 
-            app.MapGet("/api/labels", (HttpContext c) =>
-                J(seed.labels.Select(l => new { l.pricecard_type, l.pricecard_design, url = $"{Base(c.Request)}/files/labels/{l.file}" })));
+            IResult LabelList(HttpContext c) =>
+                J(seed.labels.Select(l => new { l.pricecard_type, l.pricecard_design, url = $"{Base(c.Request)}/files/labels/{l.file}" }));
+            IResult LabelOne(HttpContext c, int type) =>
+                seed.labels.FirstOrDefault(l => l.pricecard_type == type) is { } l
+                    ? J(new { url = $"{Base(c.Request)}/files/labels/{l.file}" })
+                    : Err(404, $"Ценник типа {type} не найден");
+            app.MapGet("/api/labels", LabelList);
+            app.MapGet("/api/pricecards", LabelList);
+            app.MapGet("/api/labels/{type:int}", LabelOne);
+            app.MapGet("/api/pricecards/{type:int}", LabelOne);
 
             // --- cards, prices, stock ---
 
