@@ -31,7 +31,6 @@ namespace BraroZo.Dialogs
             btBack.ImageSource = _baseControl.BorderWidth == 1 ? "BackS.png" : "Back.png";
             SetupStack.BackgroundColor = BaseControl.BorderNoActive;
             lbOrg.TextColor = BaseControl.ColorMustard;
-            lbError.TextColor = BaseControl.AlertColor;
             ePassword.EntryCtrl.IsPassword = true;
             SetServerValue();
         }
@@ -60,52 +59,17 @@ namespace BraroZo.Dialogs
         void OnOK()
         {
             var login = eLogin.Text.AvoidNull().Trim();
-            var password = ePassword.Text.AvoidNull().Trim();
-            if (string.IsNullOrEmpty(login))
-            {
-                SetError("Не задан пользователь.");
-                return;
-            }
-            if (string.IsNullOrEmpty(password))
-            {
-                SetError("Не задан пароль.");
-                return;
-            }
             string server = UserSettings.UserSettings.GetModeWork() == 1 ? UserSettings.UserSettings.GetHTTPServerPromo() : UserSettings.UserSettings.GetHTTPServer();
-            if (string.IsNullOrEmpty(server))
-            {
-                SetError("Не задан сервер организации. Выполните подключение к серверу организации.");
-                return;
-            }
-
-            lbError.IsVisible = false;
             var model = _mainPage.CreateMainModel();
-            new HttpsConnection(server).ConnectServer(model, UserSettings.UserSettings.GetKeyOrg(), login, password, (sndr, ev) =>
+            new HttpsConnection(server).ConnectServer(model, UserSettings.UserSettings.GetKeyOrg(), login, ePassword.Text.AvoidNull().Trim(), (sndr, ev) =>
             {
-                if (ev != null && ev.Item1)
-                {
-                    UserSettings.UserSettings.AddUser(login);
-                    _onLoginHandler(this, new Tuple<bool, string>(true, login));
-                    return;
-                }
-                SetError(ev?.Item2);
+                UserSettings.UserSettings.AddUser(login);
+                _onLoginHandler(this, new Tuple<bool, string>(true, login));
             });
-        }
-
-        void SetError(string mess)
-        {
-            ServiceFunc.PlayError();
-            lbError.Text = string.IsNullOrEmpty(mess) ? "Ошибка входа." : mess;
-            lbError.IsVisible = true;
         }
 
         void OnSelectUser(object sender, EventArgs e)
         {
-            if (UserSettings.UserSettings.GetUsers().Length == 0)
-            {
-                MessageBox.Show("Список пользователей пуст.", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                return;
-            }
             new PickerLoginDlg((sndr, val) =>
             {
                 if (val != null)
@@ -157,13 +121,6 @@ namespace BraroZo.Dialogs
         {
             _onLoginHandler(this, new Tuple<bool, string>(false, string.Empty));
             return true;
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            eLogin.HideKeyboard = true;
-            ePassword.HideKeyboard = true;
         }
 
         void OnLoginComplet(object sender, EventArgs e)
