@@ -15,8 +15,6 @@ namespace BraroZo.Https
         /// </summary>
         public const string CANCEL = "ОТМЕНА";
 
-        protected const string REFRESH_TOKEN_ERR = "Refresh token was expired";
-
         protected HttpsConnection _connection;
         protected MainModel _model;
         protected List<Http_Obj> _objects = new List<Http_Obj>();
@@ -36,7 +34,6 @@ namespace BraroZo.Https
             {
                 _connection.Token = null;
                 _connection.Refresh_token = null;
-                _connection.LogData = null;
                 _connection.LoginFullData = null;
             }
         }
@@ -99,21 +96,13 @@ namespace BraroZo.Https
         }
 
         /// <summary>
-        /// Один запрос; при просроченном refresh токене - повторный логин и повтор запроса
+        /// Один запрос
         /// </summary>
         protected void Send(Http_Builder builder, Http_Obj obj)
         {
             _progress.Operation = obj.Description;
             Report();
-            try
-            {
-                builder.GetResponseEx(obj);
-            }
-            catch (Exception ex) when (ex.GetBaseException().Message.Contains(REFRESH_TOKEN_ERR) && _connection.LogData != null)
-            {
-                builder.GetResponseEx(new Http_PostLogin_Obj(_connection.LogData));
-                builder.GetResponseEx(obj);
-            }
+            builder.GetResponseEx(obj);
         }
 
         /// <summary>

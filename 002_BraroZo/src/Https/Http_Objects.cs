@@ -8,19 +8,16 @@ namespace BraroZo.Https
 {
     public class Http_PostLogin_Obj : Http_Obj  // Вход на сервер
     {
-        private DataInLogin _logData;
         public DataOutLogin OutData { get; private set; }  // Выходные данные
 
         public Http_PostLogin_Obj(DataInLogin logData)
         {
-            _logData = logData;
             Initialize("Вход на сервер", "/api/auth/login", null, JsonConvert.SerializeObject(logData), HttpMethod.Post, false);
         }
 
         public override void SaveResult(string jsonResult, HttpsConnection http_Conn, MainModel model, SQLiteConn conn)
         {
             OutData = (DataOutLogin)JsonConvert.DeserializeObject(jsonResult, typeof(DataOutLogin));
-            http_Conn.LogData = _logData;
             http_Conn.Token = OutData.token;
             http_Conn.Refresh_token = OutData.refresh_token;
             http_Conn.LoginFullData = OutData;
