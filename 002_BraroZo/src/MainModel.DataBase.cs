@@ -81,31 +81,10 @@ namespace BraroZo
             {
                 c.Execute("DELETE FROM tasktypes");
                 foreach (var t in types)
-                {
-                    var ex = t as DataTaskTypeEx;
                     c.Execute("INSERT OR REPLACE INTO tasktypes (tasktype_id, title, with_goods, with_price, with_sum, with_quantity, "
-                        + "is_strict_list, is_allow_interrupt, part_ids, cardprop_names) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9)",
-                        t.tasktype_id, t.title, t.with_goods, t.with_price, t.with_sum, t.with_quantity, t.is_strict_list,
-                        t.is_allow_interrupt, ex?.part_idsstr, JsonConvert.SerializeObject(ex?.cardprop_names));
-                }
+                        + "is_strict_list, is_allow_interrupt) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)",
+                        t.tasktype_id, t.title, t.with_goods, t.with_price, t.with_sum, t.with_quantity, t.is_strict_list, t.is_allow_interrupt);
             }));
-        }
-
-        public DataTaskType[] BD_GetTaskTypes()
-        {
-            return WithConn(null, c => c.Query("SELECT * FROM tasktypes ORDER BY title", r => (DataTaskType)new DataTaskTypeEx
-            {
-                tasktype_id = GetInt(r, "tasktype_id"),
-                title = GetStr(r, "title"),
-                with_goods = GetInt(r, "with_goods") == 1,
-                with_price = GetInt(r, "with_price") == 1,
-                with_sum = GetInt(r, "with_sum") == 1,
-                with_quantity = GetInt(r, "with_quantity") == 1,
-                is_strict_list = GetInt(r, "is_strict_list") == 1,
-                is_allow_interrupt = GetInt(r, "is_allow_interrupt") == 1,
-                part_idsstr = GetStr(r, "part_ids"),
-                cardprop_names = JsonConvert.DeserializeObject<string[]>(GetStr(r, "cardprop_names") ?? "null")
-            }).ToArray());
         }
 
         public void BD_InsertTaskPart(DataTaskPart[] parts)

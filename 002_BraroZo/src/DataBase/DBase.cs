@@ -16,7 +16,7 @@ namespace BraroZo.DataBase
 CREATE TABLE IF NOT EXISTS stores (store_id TEXT PRIMARY KEY, title TEXT);
 CREATE TABLE IF NOT EXISTS tasktypes (tasktype_id INTEGER PRIMARY KEY, title TEXT,
     with_goods INTEGER, with_price INTEGER, with_sum INTEGER, with_quantity INTEGER,
-    is_strict_list INTEGER, is_allow_interrupt INTEGER, part_ids TEXT, cardprop_names TEXT);
+    is_strict_list INTEGER, is_allow_interrupt INTEGER);
 CREATE TABLE IF NOT EXISTS taskparts (part_id INTEGER PRIMARY KEY, title TEXT, comment TEXT);
 CREATE TABLE IF NOT EXISTS tasks (task_id INTEGER PRIMARY KEY, tasktype_id INTEGER, tasktype_title TEXT,
     comment TEXT, store_id TEXT, staff_id TEXT, post_id TEXT, time_plan TEXT, time_start TEXT,

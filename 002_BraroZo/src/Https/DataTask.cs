@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Newtonsoft.Json;
 using Xamarin.Forms;
 using BraroZo.Controls;
 using BraroZo.Objects;
@@ -12,7 +11,6 @@ namespace BraroZo.Https
     /// <summary>
     /// Тип задания
     /// </summary>
-    [JsonConverter(typeof(DataTaskTypeConverter))]
     public class DataTaskType
     {
         public int tasktype_id { get; set; }
@@ -29,34 +27,6 @@ namespace BraroZo.Https
         public bool is_strict_list { get; set; }
         /// <summary>Можно отложить</summary>
         public bool is_allow_interrupt { get; set; }
-    }
-
-    /// <summary>
-    /// Сервер присылает типы с частями (DataTaskTypeEx): читаем их сразу в расширенный класс,
-    /// чтобы части не терялись при чтении DataTaskType[]
-    /// </summary>
-    class DataTaskTypeConverter : JsonConverter
-    {
-        public override bool CanWrite => false;
-
-        public override bool CanConvert(Type objectType)
-        {
-            return typeof(DataTaskType).IsAssignableFrom(objectType);
-        }
-
-        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
-        {
-            if (reader.TokenType == JsonToken.Null)
-                return null;
-            var res = new DataTaskTypeEx();
-            serializer.Populate(reader, res);
-            return res;
-        }
-
-        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
-        {
-            throw new NotSupportedException();
-        }
     }
 
     /// <summary>
