@@ -490,9 +490,6 @@ namespace BraroZo
                 err = "Введите код маркированного товара";
             else if (IsCheckMark && card.marktype == 1 && string.IsNullOrEmpty(card.pdf417))
                 err = "Введите марку алкогольного товара";
-            else if (!string.IsNullOrEmpty(card.markcode)
-                && WithConn(conn, c => c.Scalar("SELECT 1 FROM log WHERE task_id = @p0 AND markcode = @p1", taskId, card.markcode)) != null)
-                err = "Марка уже добавлена в журнал";
             if (err != null)
             {
                 MessageBox.Show(err, "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
