@@ -506,9 +506,9 @@ namespace BraroZo
         /// </summary>
         public void TryUpdateLog(SQLiteConn conn, int taskId, DataCardEx card, EventHandler<bool> onDone, bool isOneLogRow)
         {
-            // новая строка суммируется со всеми записанными
-            string addSql = isOneLogRow ? "" : SqlText.Format(" AND DateScan != {0:T}", card.time);
-            IsQuantityExeedBD(conn, taskId, card.article, card.quantity_scan, card.quantity_barcode, out decimal qty, out decimal full, addSql);
+            // новая строка суммируется со всеми записанными, изменяемая - без себя
+            IsQuantityExeedBD(conn, taskId, card.article, card.quantity_scan, card.quantity_barcode, out decimal qty, out decimal full, "",
+                isOneLogRow ? (DateTime?)null : card.time);
             if (CurTaskData.tasktype.with_quantity && qty > full)
             {
                 MessageBox.Show($"Количество {qty} превышает плановое {full}. Сохранить?", "Внимание!", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
@@ -587,15 +587,16 @@ namespace BraroZo
         }
 
         /// <summary>
-        /// quantity - в журнале по артикулу (без строк по условию addSql) плюс новое scanQty * barcodeQty,
-        /// quantityFull - по спецификации; true - план превышен
+        /// quantity - в журнале по артикулу (без строк по условию addSql и строки со временем exceptTime)
+        /// плюс новое scanQty * barcodeQty, quantityFull - по спецификации; true - план превышен
         /// </summary>
         public bool IsQuantityExeedBD(SQLiteConn conn, int taskId, string article, decimal scanQty, decimal barcodeQty,
-            out decimal quantity, out decimal quantityFull, string addSql = "")
+            out decimal quantity, out decimal quantityFull, string addSql = "", DateTime? exceptTime = null)
         {
             decimal[] res = WithConn(conn, c => new[]
             {
-                c.ScalarDecimal("SELECT SUM(quantity_scan * quantity_barcode) FROM log WHERE task_id = @p0 AND article = @p1" + addSql, taskId, article),
+                c.ScalarDecimal("SELECT SUM(quantity_scan * quantity_barcode) FROM log WHERE task_id = @p0 AND article = @p1 "
+                    + "AND (@p2 IS NULL OR DateScan != @p2)" + addSql, taskId, article, exceptTime),
                 c.ScalarDecimal("SELECT SUM(quantity) FROM spec WHERE task_id = @p0 AND article = @p1", taskId, article)
             });
             quantity = res[0] + scanQty * barcodeQty;
