@@ -14,7 +14,7 @@ namespace BraroZo.DataBase
         public const string DateFormat = "yyyy-MM-dd HH:mm:ss.fff";
 
         /// <summary>
-        /// Форматы: без формата - по типу значения, T - дата и время
+        /// Формат T - дата и время
         /// </summary>
         public static string Format(string format, params object[] args)
         {
@@ -32,24 +32,9 @@ namespace BraroZo.DataBase
 
             public string Format(string format, object arg, IFormatProvider formatProvider)
             {
-                if (!string.IsNullOrEmpty(format) && !(format == "T" && arg is DateTime))
+                if (format != "T" || !(arg is DateTime d))
                     throw new SqlFormatterException();
-                switch (arg)
-                {
-                    case null:
-                    case DBNull _:
-                        return "NULL";
-                    case string s:
-                        return "'" + s.Replace("'", "''") + "'";
-                    case DateTime d:
-                        return "'" + d.ToString(DateFormat, CultureInfo.InvariantCulture) + "'";
-                    case bool b:
-                        return b ? "1" : "0";
-                    case IFormattable f:
-                        return f.ToString(null, CultureInfo.InvariantCulture);
-                    default:
-                        throw new SqlFormatterException();
-                }
+                return "'" + d.ToString(DateFormat, CultureInfo.InvariantCulture) + "'";
             }
         }
     }
