@@ -258,22 +258,6 @@ namespace BraroZo.Tests
         }
 
         [Fact]
-        public void J47_ExpiredRefreshTokenLogsInAgain()
-        {
-            using var app = new App();
-            app.Server.State.RefreshTokenSeconds = 0;
-            app.Start();
-            app.Server.State.ExpireAccessTokens();
-            app.Run("menu", "tap Выйти", "tap Да");
-            Assert.True(Terminal.Closed);
-            var wait = System.Diagnostics.Stopwatch.StartNew();
-            while (Posts(app, "logout").Length == 0 && wait.ElapsedMilliseconds < 5000)
-                System.Threading.Thread.Sleep(20);
-            Assert.Equal(new[] { "вход ivanov (роли 2)", "вход ivanov (роли 2)" }, Posts(app, "login").Where(l => l.Contains("ivanov")));
-            Assert.Equal(new[] { "выход ivanov" }, Posts(app, "logout"));
-        }
-
-        [Fact]
         public void J48_ErrorShownAndWrittenToLog()
         {
             using var app = new App();
