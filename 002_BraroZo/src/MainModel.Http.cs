@@ -39,12 +39,14 @@ namespace BraroZo
 
         /// <summary>
         /// Чтение списка заданий; задания, отложенные в локальной базе, отмечаются. Без места
-        /// хранения - сообщение и меню с выбором места
+        /// хранения - меню с выбором места
         /// </summary>
         public void HTTP_ReadTasks(EventHandler<DataTaskEx> isReadEvent)
         {
-            if (!CheckStore())
+            if (Store == null)
             {
+                // меню открывается, когда страница списка уже показана
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => OnViewShell?.Invoke(this, true));
                 isReadEvent?.Invoke(this, null);
                 return;
             }

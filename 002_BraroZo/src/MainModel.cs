@@ -122,20 +122,6 @@ namespace BraroZo
             OnRefreshSettings?.Invoke(this, true);
         }
 
-        /// <summary>
-        /// Без места хранения список заданий не читается: сообщение и меню с выбором места
-        /// </summary>
-        public bool CheckStore()
-        {
-            if (Store != null)
-            {
-                return true;
-            }
-            MessageBox.Show("Не задано место хранения. Выберите место хранения в меню.", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Exclamation,
-                (sndr, ev) => OnViewShell?.Invoke(this, true));
-            return false;
-        }
-
         public void CloseApp()
         {
             MessageBox.Show("Закрыть приложение?", "Внимание!", MessageBoxButtons.YesNo, MessageBoxIcon.Question, (sndr, ev) =>

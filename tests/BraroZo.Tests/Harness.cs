@@ -62,14 +62,14 @@ namespace BraroZo.Tests
         }
 
         /// <summary>From the login page: the user logged in (the update notice closed; with no store
-        /// chosen yet, its notice and the menu it opens closed too).</summary>
+        /// chosen yet, the menu it opens closed too).</summary>
         public string Login(string user = "ivanov", string password = "1111")
         {
             Run($"type Пользователь {user}", $"type Пароль {password}");
             if (Screen.Contains("Доступна новая версия"))
                 Send("tap ОК");
-            if (Screen.Contains("Не задано место хранения"))
-                Run("tap ОК", "back");
+            if (Screen.Contains("Место хранения не задано!"))
+                Send("back");
             return Screen;
         }
 

@@ -64,7 +64,7 @@ namespace BraroZo.Tests
                 Assert.Contains("Отсутствует WiFi соединение. Продолжить работу с использованием мобильного интернета?", screen);
                 Assert.Contains("Вход в систему", app.Send("tap Нет"));
                 app.Send("tap Войти");
-                Assert.Contains("Не задано место хранения", app.Run("tap Да", "tap ОК"));
+                Assert.Contains("Место хранения не задано!", app.Run("tap Да", "tap ОК"));
             }
             finally
             {

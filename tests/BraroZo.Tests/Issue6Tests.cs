@@ -240,7 +240,7 @@ namespace BraroZo.Tests
             app.ConnectServer();
             var screen = app.Run("type Пользователь ivanov", "type Пароль 1111");
             if (offered == null)
-                Assert.Contains("Не задано место хранения", screen);
+                Assert.Contains("Место хранения не задано!", screen);
             else
                 Assert.Contains($"Доступна новая версия программы:{System.Environment.NewLine}{app.Server.Url}/files/apk/{offered}", screen);
         }
