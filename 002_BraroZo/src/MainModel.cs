@@ -265,12 +265,10 @@ namespace BraroZo
         #endregion
 
         /// <summary>
-        /// Сортирует файлы установки по убыванию версии: "…DraneRex_3_3.1.0.apk" - версия 3.1.0
+        /// Сортирует файлы установки по убыванию версии: "…_3.1.0.apk" - версия 3.1.0
         /// </summary>
         public class InstFileComparer : IComparer<string>
         {
-            const string FilePrefix = "DraneRex_3_";
-
             public int Compare(string x, string y)
             {
                 return GetVersFile(y).CompareTo(GetVersFile(x));
@@ -278,13 +276,9 @@ namespace BraroZo
 
             public static Version GetVersFile(string path)
             {
-                int start = path.LastIndexOf(FilePrefix) + FilePrefix.Length;
+                int start = path.LastIndexOf('_') + 1;
                 int end = path.LastIndexOf(".apk");
-                if (start < FilePrefix.Length || end <= start)
-                {
-                    return new Version(0, 0);
-                }
-                return Version.TryParse(path.Substring(start, end - start), out var vers) ? vers : new Version(0, 0);
+                return end > start && Version.TryParse(path.Substring(start, end - start), out var vers) ? vers : new Version(0, 0);
             }
         }
     }
