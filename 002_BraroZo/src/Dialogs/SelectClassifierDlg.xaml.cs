@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BraroZo.Controls;
-using BraroZo.Dialogs;
 using BraroZo.Https;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -80,27 +79,13 @@ namespace BraroZo.Model
             {
                 ClassifTree.AddNode(new ClassifTreeNode(ClassifTree, root));
             }
-            if (nodes.Count == 0)
-            {
-                lbInfo.Text = "Классификатор пуст";
-            }
         }
 
         void OnOK(object sender, EventArgs e)
         {
+            // без разделов задание открывается без загрузки товаров (TaskViewDlg)
             var trees = ClassifTree.SelectedNodes.Select(n => n.Node.Tree).Distinct().ToList();
-            if (trees.Count > 0)
-            {
-                _onSelectHandler(this, new Tuple<bool, List<string>>(true, trees));
-                return;
-            }
-            MessageBox.Show("Разделы не выбраны. Продолжить без загрузки товаров?", "Внимание!", MessageBoxButtons.YesNo, MessageBoxIcon.Question, (sndr, ev) =>
-            {
-                if (ev == DialogResult.Yes)
-                {
-                    _onSelectHandler(this, new Tuple<bool, List<string>>(true, trees));
-                }
-            });
+            _onSelectHandler(this, new Tuple<bool, List<string>>(true, trees));
         }
 
         void OnBack(object sender, EventArgs e)
