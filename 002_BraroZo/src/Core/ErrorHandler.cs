@@ -13,15 +13,9 @@ namespace BraroZo.Core
     public static class ErrorHandler
     {
         public const string LogName = "SmErrorLog";
-        // журнал хранит последние сообщения: при превышении размера остаётся вторая половина
-        private const int MaxLogSize = 64 * 1024;
-        private static readonly object _lock = new object();
 
         public static void Report(Exception ex)
         {
-            if (ex == null)
-                return;
-
             string text = GetMessage(ex);
             WriteLog(text);
 
@@ -54,27 +48,8 @@ namespace BraroZo.Core
 
         private static void WriteLog(string text)
         {
-            try
-            {
-                lock (_lock)
-                {
-                    string logFile = LogFile.FormatLogFileName(License.GetTempPath(), LogName);
-                    File.AppendAllText(logFile, $"{DateTime.Now:dd.MM.yyyy HH:mm:ss} {text}{Environment.NewLine}");
-
-                    var info = new FileInfo(logFile);
-                    if (info.Length > MaxLogSize)
-                    {
-                        string all = File.ReadAllText(logFile);
-                        string tail = all.Substring(all.Length / 2);
-                        int nl = tail.IndexOf('\n');
-                        File.WriteAllText(logFile, nl >= 0 ? tail.Substring(nl + 1) : tail);
-                    }
-                }
-            }
-            catch (IOException)
-            {
-                // журнал недоступен - сообщение всё равно показывается
-            }
+            string logFile = LogFile.FormatLogFileName(License.GetTempPath(), LogName);
+            File.AppendAllText(logFile, $"{DateTime.Now:dd.MM.yyyy HH:mm:ss} {text}{Environment.NewLine}");
         }
     }
 
