@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BraroZo.Objects;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -90,6 +91,18 @@ namespace BraroZo.UserSettings
         /// Логины, с которыми входили на этом устройстве.
         /// </summary>
         public static string[] GetUsers() => Read("Users", new string[0]);
+
+        /// <summary>
+        /// Добавляет логин в список пользователей (PickerLoginDlg)
+        /// </summary>
+        public static void AddUser(string login)
+        {
+            var users = GetUsers();
+            if (!users.Contains(login))
+            {
+                Write("Users", users.Append(login).ToArray());
+            }
+        }
         #endregion
 
         #region Задания
