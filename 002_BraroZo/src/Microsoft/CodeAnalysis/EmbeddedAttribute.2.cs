@@ -1,0 +1,9 @@
+namespace Microsoft.CodeAnalysis
+{
+    /// <summary>
+    /// Marker attribute; it has no members and carries meaning only through where it is applied.
+    /// </summary>
+    sealed class EmbeddedAttribute : System.Attribute
+    {
+    }
+}
