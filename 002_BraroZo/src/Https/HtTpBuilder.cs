@@ -781,7 +781,8 @@ namespace BraroZo.Https
 
         public override void SaveResult(string jsonResult, HttpsConnection http_Conn, MainModel model, SQLiteConn conn)
         {
-            OutData = (DataTaskPart[])JsonConvert.DeserializeObject(jsonResult, typeof(DataTaskPart[]));
+            // This local variable hides the OutData property, which therefore always stays null.
+            DataTaskPart[] OutData = (DataTaskPart[])JsonConvert.DeserializeObject(jsonResult, typeof(DataTaskPart[]));
             if (model != null)
             {
                 model.BD_InsertTaskPart(OutData);
