@@ -9,7 +9,7 @@ using Xamarin.Forms.Xaml;
 namespace BraroZo.Dialogs.DialogsModel
 {
     /// <summary>
-    /// Строки журнала, найденные по тексту: отмеченные строки удаляются или изменяются.
+    /// Строки журнала, найденные по тексту: отмеченные строки удаляются.
     /// Результат: true - журнал изменён; окно закрывает владелец.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
@@ -65,49 +65,16 @@ namespace BraroZo.Dialogs.DialogsModel
             }
         }
 
-        void OnChange(object sender, EventArgs e)
-        {
-            var marked = _rows.Where(r => r.IsChecked).ToList();
-            if (marked.Count != 1)
-            {
-                MessageBox.Show("Отметьте одну запись для изменения.", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                return;
-            }
-            var item = marked[0];
-            if (item.cardprops == null)
-            {
-                item.cardprops = MainModel.BD_GetAddProp(null, item.article);
-            }
-            item.quantity_all = MainModel.BD_GetSumArticle(null, MainModel.TaskId, item.article, item.barcode);
-            new CardLogViewDlg(item, MainModel, (sndr, ev) =>
-            {
-                _isChanged = true;
-                item.Refresh();
-            }, false);
-        }
-
         void OnDelete(object sender, EventArgs e)
         {
             var marked = _rows.Where(r => r.IsChecked).ToList();
-            if (marked.Count == 0)
+            foreach (var item in marked)
             {
-                MessageBox.Show("Отметьте записи для удаления.", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                return;
+                MainModel.BD_DeleteFromLog(null, MainModel.TaskId, item);
+                _rows.Remove(item);
             }
-            MessageBox.Show($"Удалить отмеченные записи ({marked.Count})?", "Внимание!", MessageBoxButtons.YesNo, MessageBoxIcon.Question, (sndr, ev) =>
-            {
-                if (ev != DialogResult.Yes)
-                {
-                    return;
-                }
-                foreach (var item in marked)
-                {
-                    MainModel.BD_DeleteFromLog(null, MainModel.TaskId, item);
-                    _rows.Remove(item);
-                }
-                _isChanged = true;
-                lbFind.Text = $"Удалено записей: {marked.Count}";
-            });
+            _isChanged |= marked.Count > 0;
+            lbFind.Text = $"Удалено записей: {marked.Count}";
         }
 
         void OnBack(object sender, EventArgs e)
