@@ -108,7 +108,7 @@ namespace BraroZo.Tests
 
             s = app.Send("item 1");
             Assert.Contains("[x] CheckBoxCtrl", s);
-            app.Run("tap Удалить", "tap Да");
+            app.Send("tap Удалить");
             s = app.Send("back");
             Assert.Contains("eFindProc", s);
             Assert.Contains("Кефир", s);
