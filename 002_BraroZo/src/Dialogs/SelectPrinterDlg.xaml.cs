@@ -122,37 +122,26 @@ namespace BraroZo.Dialogs
 
         void OnTestPrint(object sender, EventArgs e)
         {
-            if (SaveAddress())
-            {
-                MainModel.TestPrint();
-            }
+            SaveAddress();
+            MainModel.TestPrint();
         }
 
         /// <summary>
-        /// Адрес и порт Wi-Fi принтера; неверный порт не сохраняется
+        /// Адрес и порт Wi-Fi принтера (порт - если это число)
         /// </summary>
-        bool SaveAddress()
+        void SaveAddress()
         {
             Settings.SetPrinterAddress(eAddress.Text.AvoidNull().Trim());
-            if (!int.TryParse(ePort.Text.AvoidNull().Trim(), out int port) || port <= 0 || port > 65535)
+            if (int.TryParse(ePort.Text.AvoidNull().Trim(), out int port))
             {
-                if (Settings.GetPrinterConn() != PickerPrinterConnDlg.CONN_WIFI)
-                {
-                    return true;
-                }
-                MessageBox.Show("Неверный порт принтера.", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                return false;
+                Settings.SetPrinterPort(port);
             }
-            Settings.SetPrinterPort(port);
-            return true;
         }
 
         void OnBack(object sender, EventArgs e)
         {
-            if (SaveAddress())
-            {
-                _onSelectHandler(this, true);
-            }
+            SaveAddress();
+            _onSelectHandler(this, true);
         }
 
         /// <summary>
