@@ -119,10 +119,7 @@ namespace BraroZo
                 Connection.PrintTestPricesNet(this, priceCard.pricecard_design, (sndr, ev) => SendPdf(ev));
                 return;
             }
-            if (TryPrintLabels(type, new[] { label }))
-            {
-                MessageBox.Show("Тестовый ценник передан на принтер.", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-            }
+            TryPrintLabels(type, new[] { label });
         }
 
         bool TryPrintCards(IEnumerable<DataCardEx> cards)
