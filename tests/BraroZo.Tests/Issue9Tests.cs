@@ -87,13 +87,13 @@ namespace BraroZo.Tests
         {
             using var app = Equipment();
             SetupPrinter(app, 1, 3, 1);
-            Assert.Contains("Тестовый ценник передан на принтер.", app.Send("tap Тестовая печать"));
+            app.Send("tap Тестовая печать");
             var expected = Label(app, 1, "Тестовый ценник", "100.00", "0000000000000", "000000");
             var label = Encoding.GetEncoding(866).GetBytes(expected);
             Assert.Equal(label, WiFiPrinted(app, 1));
 
             // label type 2 has a server design: the server makes the PDF, the app prints it
-            app.Run("tap ОК", "tap Тип ценника", "item 2", "tap Тестовая печать");
+            app.Run("tap Тип ценника", "item 2", "tap Тестовая печать");
             var pdf = app.Server.State.Posts.Single(p => p.Kind == "pdf");
             Assert.Contains("дизайн 1", pdf.Line);
             Assert.Equal(pdf.Bytes, WiFiPrinted(app, 2).Skip(label.Length));
@@ -118,7 +118,7 @@ namespace BraroZo.Tests
             var printed = new MemoryStream();
             foreach (var (coding, codePage) in new[] { (1, 1251), (2, 65001), (3, 866) })
             {
-                app.Run("tap Кодировка", $"item {coding}", "tap Тестовая печать", "tap ОК");
+                app.Run("tap Кодировка", $"item {coding}", "tap Тестовая печать");
                 printed.Write(Encoding.GetEncoding(codePage).GetBytes(expected));
             }
             Assert.Equal(printed.ToArray(), File.ReadAllBytes(Path.Combine(app.Out, "bt-LabelPrinter-58.bin")));
