@@ -81,31 +81,10 @@ namespace BraroZo
             {
                 c.Execute("DELETE FROM tasktypes");
                 foreach (var t in types)
-                {
-                    var ex = t as DataTaskTypeEx;
                     c.Execute("INSERT OR REPLACE INTO tasktypes (tasktype_id, title, with_goods, with_price, with_sum, with_quantity, "
-                        + "is_strict_list, is_allow_interrupt, part_ids, cardprop_names) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9)",
-                        t.tasktype_id, t.title, t.with_goods, t.with_price, t.with_sum, t.with_quantity, t.is_strict_list,
-                        t.is_allow_interrupt, ex?.part_idsstr, JsonConvert.SerializeObject(ex?.cardprop_names));
-                }
+                        + "is_strict_list, is_allow_interrupt) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)",
+                        t.tasktype_id, t.title, t.with_goods, t.with_price, t.with_sum, t.with_quantity, t.is_strict_list, t.is_allow_interrupt);
             }));
-        }
-
-        public DataTaskType[] BD_GetTaskTypes()
-        {
-            return WithConn(null, c => c.Query("SELECT * FROM tasktypes ORDER BY title", r => (DataTaskType)new DataTaskTypeEx
-            {
-                tasktype_id = GetInt(r, "tasktype_id"),
-                title = GetStr(r, "title"),
-                with_goods = GetInt(r, "with_goods") == 1,
-                with_price = GetInt(r, "with_price") == 1,
-                with_sum = GetInt(r, "with_sum") == 1,
-                with_quantity = GetInt(r, "with_quantity") == 1,
-                is_strict_list = GetInt(r, "is_strict_list") == 1,
-                is_allow_interrupt = GetInt(r, "is_allow_interrupt") == 1,
-                part_idsstr = GetStr(r, "part_ids"),
-                cardprop_names = JsonConvert.DeserializeObject<string[]>(GetStr(r, "cardprop_names") ?? "null")
-            }).ToArray());
         }
 
         public void BD_InsertTaskPart(DataTaskPart[] parts)
@@ -511,9 +490,6 @@ namespace BraroZo
                 err = "Введите код маркированного товара";
             else if (IsCheckMark && card.marktype == 1 && string.IsNullOrEmpty(card.pdf417))
                 err = "Введите марку алкогольного товара";
-            else if (!string.IsNullOrEmpty(card.markcode)
-                && WithConn(conn, c => c.Scalar("SELECT 1 FROM log WHERE task_id = @p0 AND markcode = @p1", taskId, card.markcode)) != null)
-                err = "Марка уже добавлена в журнал";
             if (err != null)
             {
                 MessageBox.Show(err, "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -530,9 +506,9 @@ namespace BraroZo
         /// </summary>
         public void TryUpdateLog(SQLiteConn conn, int taskId, DataCardEx card, EventHandler<bool> onDone, bool isOneLogRow)
         {
-            // новая строка суммируется со всеми записанными
-            string addSql = isOneLogRow ? "" : SqlText.Format(" AND DateScan != {0:T}", card.time);
-            IsQuantityExeedBD(conn, taskId, card.article, card.quantity_scan, card.quantity_barcode, out decimal qty, out decimal full, addSql);
+            // новая строка суммируется со всеми записанными, изменяемая - без себя
+            IsQuantityExeedBD(conn, taskId, card.article, card.quantity_scan, card.quantity_barcode, out decimal qty, out decimal full, "",
+                isOneLogRow ? (DateTime?)null : card.time);
             if (CurTaskData.tasktype.with_quantity && qty > full)
             {
                 MessageBox.Show($"Количество {qty} превышает плановое {full}. Сохранить?", "Внимание!", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
@@ -611,15 +587,16 @@ namespace BraroZo
         }
 
         /// <summary>
-        /// quantity - в журнале по артикулу (без строк по условию addSql) плюс новое scanQty * barcodeQty,
-        /// quantityFull - по спецификации; true - план превышен
+        /// quantity - в журнале по артикулу (без строк по условию addSql и строки со временем exceptTime)
+        /// плюс новое scanQty * barcodeQty, quantityFull - по спецификации; true - план превышен
         /// </summary>
         public bool IsQuantityExeedBD(SQLiteConn conn, int taskId, string article, decimal scanQty, decimal barcodeQty,
-            out decimal quantity, out decimal quantityFull, string addSql = "")
+            out decimal quantity, out decimal quantityFull, string addSql = "", DateTime? exceptTime = null)
         {
             decimal[] res = WithConn(conn, c => new[]
             {
-                c.ScalarDecimal("SELECT SUM(quantity_scan * quantity_barcode) FROM log WHERE task_id = @p0 AND article = @p1" + addSql, taskId, article),
+                c.ScalarDecimal("SELECT SUM(quantity_scan * quantity_barcode) FROM log WHERE task_id = @p0 AND article = @p1 "
+                    + "AND (@p2 IS NULL OR DateScan != @p2)" + addSql, taskId, article, exceptTime),
                 c.ScalarDecimal("SELECT SUM(quantity) FROM spec WHERE task_id = @p0 AND article = @p1", taskId, article)
             });
             quantity = res[0] + scanQty * barcodeQty;

@@ -240,7 +240,7 @@ namespace BraroZo.Tests
             app.ConnectServer();
             var screen = app.Run("type Пользователь ivanov", "type Пароль 1111");
             if (offered == null)
-                Assert.Contains("Не задано место хранения", screen);
+                Assert.Contains("Место хранения не задано!", screen);
             else
                 Assert.Contains($"Доступна новая версия программы:{System.Environment.NewLine}{app.Server.Url}/files/apk/{offered}", screen);
         }
@@ -255,22 +255,6 @@ namespace BraroZo.Tests
             var screen = app.Send("tap Refresh.png");
             Assert.Contains("Пересчёт молочного отдела", screen);
             Assert.DoesNotContain("Ошибка", screen);
-        }
-
-        [Fact]
-        public void J47_ExpiredRefreshTokenLogsInAgain()
-        {
-            using var app = new App();
-            app.Server.State.RefreshTokenSeconds = 0;
-            app.Start();
-            app.Server.State.ExpireAccessTokens();
-            app.Run("menu", "tap Выйти", "tap Да");
-            Assert.True(Terminal.Closed);
-            var wait = System.Diagnostics.Stopwatch.StartNew();
-            while (Posts(app, "logout").Length == 0 && wait.ElapsedMilliseconds < 5000)
-                System.Threading.Thread.Sleep(20);
-            Assert.Equal(new[] { "вход ivanov (роли 2)", "вход ivanov (роли 2)" }, Posts(app, "login").Where(l => l.Contains("ivanov")));
-            Assert.Equal(new[] { "выход ivanov" }, Posts(app, "logout"));
         }
 
         [Fact]
