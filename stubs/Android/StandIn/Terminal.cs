@@ -20,6 +20,7 @@ namespace StandIn
     public static class Terminal
     {
         static MainLoop _loop;
+        static AsyncHandlers _handlers;
         /// <summary>The list row last swiped open (swipe X left/right/up/down on a SwipeView): its
         /// items are named before those of the other rows.</summary>
         static SwipeView _swiped;
@@ -54,8 +55,11 @@ namespace StandIn
                 if (FormsPlatform.App != null)
                     FormsPlatform.Sync();
             };
+            var handlers = _handlers = new AsyncHandlers();
             _loop.Post(() =>
             {
+                handlers.Inner = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(handlers);
                 var activity = (Activity)Activator.CreateInstance(launcher, true);
                 Windows.AddActivity(activity);
                 activity.PerformCreate(null);
@@ -89,6 +93,7 @@ namespace StandIn
                     Stop();
                     return "(quit)";
                 }
+                long timers = Timer.ActiveCount;
                 try
                 {
                     note = _loop.Invoke(() => Run(verb, rest));
@@ -97,7 +102,7 @@ namespace StandIn
                 {
                     note = "? " + (e.InnerException ?? e).Message;
                 }
-                WaitIdle(verb == "wait" ? 1000 : 150);
+                WaitIdle(verb == "wait" ? 1000 : 150, verb == "wait" ? -1 : timers);
             }
             var screen = _loop == null ? "(stopped)" : _loop.Invoke(() => Text(Scene.Take()));
             var sb = new StringBuilder();
@@ -133,16 +138,44 @@ namespace StandIn
 
         static string Text(Scene s) => string.Join(Environment.NewLine, s.Lines);
 
-        /// <summary>Until the main loop has been idle idleMs, no background work is queued and no
-        /// progress dialog is open (at most 20 s).</summary>
-        static void WaitIdle(int idleMs = 150)
+        /// <summary>The main thread's synchronization context counting the app's async void handlers
+        /// that have begun and not ended: an await in one may wake the app later.</summary>
+        sealed class AsyncHandlers : SynchronizationContext
+        {
+            internal SynchronizationContext Inner;
+            internal int Running;
+
+            public override void Post(SendOrPostCallback d, object state) => Inner.Post(d, state);
+
+            public override void Send(SendOrPostCallback d, object state) => Inner.Send(d, state);
+
+            public override SynchronizationContext CreateCopy() => this;
+
+            public override void OperationStarted() => Interlocked.Increment(ref Running);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref Running);
+        }
+
+        /// <summary>The main loop's idle time that ends a command which left nothing to wake the app.</summary>
+        const int ShortIdleMs = 50;
+
+        /// <summary>Until no background work is queued, no progress dialog is open and the main loop
+        /// has been idle idleMs; or only ShortIdleMs when no timer was set since the command began
+        /// (timers counts them then; -1: not known) and no async void handler is still running: a
+        /// delay, a device scan or a web request's time-out would wake the app later (at most 20 s).</summary>
+        static void WaitIdle(int idleMs = 150, long timers = -1)
         {
             var sw = Stopwatch.StartNew();
+            bool timerSet = false;
             while (sw.ElapsedMilliseconds < 20000 && _loop != null)
             {
-                if (_loop.IsIdle(idleMs) && ThreadPool.PendingWorkItemCount == 0 && !ProgressShown())
+                long active = Timer.ActiveCount;
+                timerSet |= active > timers;
+                timers = active;
+                bool quick = !timerSet && _handlers.Running == 0;
+                if (_loop.IsIdle(quick ? ShortIdleMs : idleMs) && ThreadPool.PendingWorkItemCount == 0 && !ProgressShown())
                     return;
-                Thread.Sleep(20);
+                Thread.Sleep(5);
             }
         }
 
