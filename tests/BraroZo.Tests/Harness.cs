@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using BraroZo.Server;
+using Microsoft.Data.Sqlite;
 using StandIn;
 using Xunit;
 
@@ -49,7 +51,8 @@ namespace BraroZo.Tests
             return Screen;
         }
 
-        /// <summary>From the login page: the organisation server connected by the administrator.</summary>
+        /// <summary>From the login page: the organisation server connected by the administrator
+        /// (typing the password connects).</summary>
         public string ConnectServer()
         {
             return Run("tap Сервер организации",
@@ -57,28 +60,49 @@ namespace BraroZo.Tests
                 $"type Ключ организации {Key}",
                 "type Логин администратора admin",
                 "type Пароль администратора admin",
-                "tap Подключиться",
                 "back");
         }
 
         /// <summary>From the login page: the user logged in (the update notice closed; with no store
-        /// chosen yet, the menu it opens closed too).</summary>
-        public string Login(string user = "ivanov", string password = "1111")
+        /// kept, store N chosen in the menu that opens, or the menu closed).</summary>
+        public string Login(string user = "ivanov", string password = "1111", int store = 0)
         {
             Run($"type Пользователь {user}", $"type Пароль {password}");
             if (Screen.Contains("Доступна новая версия"))
                 Send("tap ОК");
             if (Screen.Contains("Место хранения не задано!"))
-                Send("back");
+                Run(store > 0 ? new[] { "tap Место хранения не задано!", $"item {store}", "back" } : new[] { "back" });
             return Screen;
         }
 
-        /// <summary>Connected and logged in, the first store chosen: the task list.</summary>
-        public string Start(string user = "ivanov", string password = "1111")
+        /// <summary>Connected and logged in, store N chosen (none with 0): the task list.</summary>
+        public string Start(string user = "ivanov", string password = "1111", int store = 0)
         {
             ConnectServer();
-            Login(user, password);
-            return Screen;
+            return Login(user, password, store);
+        }
+
+        /// <summary>The task opened from the list and taken to work: the processing page.</summary>
+        public string Take(string comment) => Run($"tap {comment}", "tap Взять в работу");
+
+        /// <summary>The app closed and started again on the same data and server: the login page.</summary>
+        public string Restart()
+        {
+            Terminal.Start(typeof(BraroZo.MainActivity).Assembly);
+            return Screen = Terminal.Screen;
+        }
+
+        /// <summary>What the server stand-in printed of the posts of one kind.</summary>
+        public string[] Posts(string kind) => Server.State.Posts.Where(p => p.Kind == kind).Select(p => p.Line).ToArray();
+
+        /// <summary>A number read from the app's database.</summary>
+        public long Count(string sql)
+        {
+            using var conn = new SqliteConnection($"Data Source={Path.Combine(Data, "files", "sm3.db3")};Pooling=False");
+            conn.Open();
+            using var cmd = conn.CreateCommand();
+            cmd.CommandText = sql;
+            return (long)cmd.ExecuteScalar();
         }
 
         public void Dispose()
