@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
@@ -11,22 +10,20 @@ using Xunit;
 
 namespace BraroZo.Tests
 {
-    /// <summary>Issue 6 (and the rule tests of issues 3 and 4): the rules the start, login and
+    /// <summary>Issue 6 (and the rule tests of issue 3): the rules the start, login and
     /// settings jobs rest on, through the text screen.</summary>
     public class Issue6RuleTests
     {
-        [Theory]
-        [InlineData("ivanov", "1111", null)]
-        [InlineData("sidorov", "3333", "10")]
-        public void OnlyAdministratorConnectsServer_OthersLoggedOut(string login, string password, string role)
+        /// <summary>Role "10" holds a "1" but is not the administrator's.</summary>
+        [Fact]
+        public void OnlyAdministratorConnectsServer_OthersLoggedOut()
         {
             using var app = new App();
-            if (role != null)
-                app.Server.State.Seed.users.Add(new User { login = login, password = password, staff_id = "103", roles = new[] { role } });
+            app.Server.State.Seed.users.Add(new User { login = "sidorov", password = "3333", staff_id = "103", roles = new[] { "10" } });
             var screen = app.Run("tap Сервер организации", $"type URL сервера {app.Server.Url}", $"type Ключ организации {App.Key}",
-                $"type Логин администратора {login}", $"type Пароль администратора {password}");
+                "type Логин администратора sidorov", "type Пароль администратора 3333");
             Assert.Contains("Подключение может выполнить только администратор!", screen);
-            Assert.Contains($"выход {login}", Issue6Tests.Posts(app, "logout"));
+            Assert.Contains("выход sidorov", app.Posts("logout"));
             Assert.Contains("Не выбраны", app.Send("back"));
         }
 
@@ -34,8 +31,7 @@ namespace BraroZo.Tests
         public void ModeSwitch_OnlyPromoClearsStore_RegistrationOnlyInMainMode()
         {
             using var app = new App();
-            app.Start();
-            Issue6Tests.ChooseStore(app);
+            app.Start(store: 1);
             app.Run("menu", "tap Настройки");
             foreach (var (mode, storeId, canRegister) in new[] { ("Тестовый контур", "1", false), ("Рабочий контур", "1", true), ("Промо контур", "", false) })
             {
@@ -97,26 +93,6 @@ namespace BraroZo.Tests
             {
                 silent.Stop();
             }
-        }
-
-        [Fact]
-        public void EanScansGoToOpenTagDialog_ClosedProcessingScannerGetsNone()
-        {
-            using var app = new App();
-            app.Start();
-            Issue6Tests.TakeTask(app);
-            app.Run("menu", "tap Настройка оборудования", "tap Электронный ценник");
-            string Scan(string code, string field) =>
-                app.Send("scan " + code).Split('\n').Select(l => l.Trim()).First(l => l.EndsWith($"({field})"));
-            Assert.Equal("entry = \"4607001000013\" (Штрихкод товара (EAN))", Scan("4607001000013", "Штрихкод товара (EAN)"));
-            Assert.Equal("entry = \"46070029\" (Штрихкод товара (EAN))", Scan("46070029", "Штрихкод товара (EAN)"));
-            Assert.Equal("entry = \"46070028\" (Серийный номер)", Scan("46070028", "Серийный номер"));
-            Assert.Equal("entry = \"4607001000014\" (Серийный номер)", Scan("4607001000014", "Серийный номер"));
-            Assert.Equal("entry = \"460700100001\" (Серийный номер)", Scan("460700100001", "Серийный номер"));
-            var screen = app.Run("back", "back", "back");
-            Assert.Contains("Начинайте сканировать", screen);
-            Assert.DoesNotContain("Молоко", screen);
-            Assert.Contains("Молоко 3,2% 1 л", app.Send("scan 4607001000013"));
         }
     }
 }

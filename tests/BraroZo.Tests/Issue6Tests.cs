@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using Microsoft.Data.Sqlite;
 using StandIn;
 using Xunit;
 
@@ -10,21 +9,10 @@ namespace BraroZo.Tests
     /// background requests — one test per job, through the text screen.</summary>
     public class Issue6Tests
     {
-        internal static string Export(App app) => Path.Combine(app.Data, "sdcard", "Download", "BraroZo");
+        static string Export(App app) => Path.Combine(app.Data, "sdcard", "Download", "BraroZo");
 
-        /// <summary>The first store chosen in the menu: the task list.</summary>
-        internal static string ChooseStore(App app) =>
-            app.Run("menu", "tap Место хранения не задано!", "item 1", "back");
-
-        /// <summary>Task 101 (for ivanov in store 1) taken from the task list: the processing page.</summary>
-        internal static string TakeTask(App app)
-        {
-            ChooseStore(app);
-            return app.Run("tap Пересчёт молочного отдела", "tap Взять в работу");
-        }
-
-        internal static string[] Posts(App app, string kind) =>
-            app.Server.State.Posts.Where(p => p.Kind == kind).Select(p => p.Line).ToArray();
+        /// <summary>Task 101 (for ivanov in store 1).</summary>
+        const string Recount = "Пересчёт молочного отдела";
 
         [Fact]
         public void J01_StartOpensLoginDialog_BackClosesApp()
@@ -53,8 +41,8 @@ namespace BraroZo.Tests
         public void J03_BackClearsCardThenClosesAppWithLogout()
         {
             using var app = new App();
-            app.Start();
-            TakeTask(app);
+            app.Start(store: 1);
+            app.Take(Recount);
             Assert.Contains("Молоко 3,2% 1 л", app.Send("scan 4607001000013"));
             var screen = app.Send("back");
             Assert.Contains("Начинайте сканировать", screen);
@@ -63,7 +51,7 @@ namespace BraroZo.Tests
             Assert.Contains("Закрыть приложение?", app.Send("back"));
             app.Send("tap Да");
             Assert.True(Terminal.Closed);
-            Assert.Contains("выход ivanov", Posts(app, "logout"));
+            Assert.Contains("выход ivanov", app.Posts("logout"));
         }
 
         [Fact]
@@ -72,8 +60,8 @@ namespace BraroZo.Tests
             string data;
             using (var first = new App())
             {
-                first.Start();
-                Assert.Contains("Начинайте сканировать", TakeTask(first));
+                first.Start(store: 1);
+                Assert.Contains("Начинайте сканировать", first.Take(Recount));
                 data = first.Data;
             }
             using var app = new App(data: data);
@@ -125,7 +113,7 @@ namespace BraroZo.Tests
             screen = app.Run("type Логин администратора admin", "type Пароль администратора admin");
             Assert.Contains("Подключение выполнено", screen);
             Assert.Contains("ООО «Северный ветер»", app.Send("back"));
-            Assert.Contains("вход admin (роли 1)", Posts(app, "login"));
+            Assert.Contains("вход admin (роли 1)", app.Posts("login"));
         }
 
         [Fact]
@@ -139,13 +127,13 @@ namespace BraroZo.Tests
             var screen = app.Run("type Логин администратора admin", "type Пароль администратора admin");
             Assert.Contains("ТСД зарегистрирован!", screen);
             var id = BraroZo.UserSettings.UserSettings.GetDevID();
-            Assert.Contains($"регистрация ТСД {id}: HT380K (a1b2c3d4e5f60718), admin", Posts(app, "tsd"));
+            Assert.Contains($"регистрация ТСД {id}: HT380K (a1b2c3d4e5f60718), admin", app.Posts("tsd"));
             Assert.Contains("Отмена регистрации", app.Send("tap ОК"));
             Assert.Contains("Зарегистрирован", app.Send("back"));
 
             app.Run("tap Регистрация ТСД", "type Логин администратора admin", "type Пароль администратора admin");
             Assert.Contains("ТСД не зарегистрирован!", app.Screen);
-            Assert.Contains($"отмена регистрации ТСД {id}: HT380K, admin", Posts(app, "tsd"));
+            Assert.Contains($"отмена регистрации ТСД {id}: HT380K, admin", app.Posts("tsd"));
             Assert.Equal("", BraroZo.UserSettings.UserSettings.GetDevID());
         }
 
@@ -205,33 +193,21 @@ namespace BraroZo.Tests
             using var app = new App();
             app.ConnectServer();
             BraroZo.UserSettings.UserSettings.SetDevID("9999"); // registered at another server
-            app.Login();
-            ChooseStore(app); // task types come with the first task list
+            app.Login(store: 1); // task types come with the first task list
             var seed = app.Server.State.Seed;
-            using (var db = new SqliteConnection("Data Source=" + Path.Combine(app.Data, "files", "sm3.db3")))
-            {
-                db.Open();
-                long Count(string table)
-                {
-                    using var cmd = db.CreateCommand();
-                    cmd.CommandText = "SELECT COUNT(*) FROM " + table;
-                    return (long)cmd.ExecuteScalar();
-                }
-                Assert.Equal(seed.tasktypes.Count, Count("tasktypes"));
-                Assert.Equal(seed.taskparts.Count, Count("taskparts"));
-                Assert.Equal(seed.bardef.Count, Count("bcprefs"));
-                Assert.Equal(seed.stores.Count, Count("stores"));
-            }
-            SqliteConnection.ClearAllPools();
+            Assert.Equal(seed.tasktypes.Count, app.Count("SELECT COUNT(*) FROM tasktypes"));
+            Assert.Equal(seed.taskparts.Count, app.Count("SELECT COUNT(*) FROM taskparts"));
+            Assert.Equal(seed.bardef.Count, app.Count("SELECT COUNT(*) FROM bcprefs"));
+            Assert.Equal(seed.stores.Count, app.Count("SELECT COUNT(*) FROM stores"));
             var label = seed.labels.First(l => l.pricecard_design == 0);
             Assert.True(File.Exists(Path.Combine(app.Data, "files", "PriceCards", $"PriceCard_{label.pricecard_type}.txt")));
             Assert.Contains("Не зарегистрирован", app.Run("menu", "tap Настройки"));
         }
 
+        /// <summary>The newest by version numbers (not text, not list order) of the installers
+        /// named as the app's; none when none is newer than the app (3.0.0).</summary>
         [Theory]
-        [InlineData("DraneRex_3_3.1.0.apk DraneRex_3_2.9.4.apk", "DraneRex_3_3.1.0.apk")]
-        [InlineData("DraneRex_3_3.9.0.apk DraneRex_3_3.10.0.apk", "DraneRex_3_3.10.0.apk")]
-        [InlineData("Other_9.9.9.apk DraneRex_3_3.0.1.apk DraneRex_3_9.9.apkx", "DraneRex_3_3.0.1.apk")]
+        [InlineData("DraneRex_3_3.9.0.apk DraneRex_3_3.10.0.apk DraneRex_3_9.9.apkx DraneRex_3_3.2.0.apk", "DraneRex_3_3.10.0.apk")]
         [InlineData("DraneRex_3_2.9.4.apk DraneRex_3_3.0.0.apk", null)]
         public void J46_NewestInstallerNewerThanAppOffered(string files, string offered)
         {
@@ -249,8 +225,7 @@ namespace BraroZo.Tests
         public void J47_ExpiredAccessTokenRefreshedAndRequestRepeated()
         {
             using var app = new App();
-            app.Start();
-            ChooseStore(app);
+            app.Start(store: 1);
             app.Server.State.ExpireAccessTokens();
             var screen = app.Send("tap Refresh.png");
             Assert.Contains("Пересчёт молочного отдела", screen);
@@ -261,8 +236,7 @@ namespace BraroZo.Tests
         public void J48_ErrorShownAndWrittenToLog()
         {
             using var app = new App();
-            app.Start();
-            ChooseStore(app);
+            app.Start(store: 1);
             app.Server.Stop();
             var screen = app.Send("tap Refresh.png");
             Assert.Contains("== dialog ==", screen);

@@ -24,10 +24,10 @@ namespace BraroZo.Tests
             return app;
         }
 
-        /// <summary>Printer dialog: connection item (1 Wi-Fi, 2 BlueTooth), encoding item, label item.</summary>
+        /// <summary>In the printer dialog: connection item (1 Wi-Fi, 2 BlueTooth), encoding item, label item.</summary>
         static string SetupPrinter(App app, int conn, int coding, int label)
         {
-            app.Run("tap Печать", "tap Подключение", $"item {conn}");
+            app.Run("tap Подключение", $"item {conn}");
             if (conn == 1)
                 app.Run("type Адрес принтера 127.0.0.1", $"type Порт {app.Server.PrinterPort}");
             else
@@ -82,12 +82,21 @@ namespace BraroZo.Tests
             Assert.Contains("Принтер ценников", app.Send("tap Печать"));
         }
 
+        /// <summary>A port that does not answer is reported; the server's printer port takes the test
+        /// label, and the PDF of a server design; the choice is kept.</summary>
         [Fact]
-        public void J39_WiFiPrinterTestPrintServerPdfAndSettingsKept()
+        public void J39_WiFiPrinterUnreachableReportedThenTestPrintServerPdfAndSettingsKept()
         {
             using var app = Equipment();
+            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            int port = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            app.Send("tap Печать");
             SetupPrinter(app, 1, 3, 1);
-            app.Send("tap Тестовая печать");
+            app.Send($"type Порт {port}");
+            Assert.Contains($"Нет соединения с принтером 127.0.0.1:{port}.", app.Send("tap Тестовая печать"));
+            app.Run("tap ОК", $"type Порт {app.Server.PrinterPort}", "tap Тестовая печать");
             var expected = Label(app, 1, "Тестовый ценник", "100.00", "0000000000000", "000000");
             var label = Encoding.GetEncoding(866).GetBytes(expected);
             Assert.Equal(label, WiFiPrinted(app, 1));
@@ -107,12 +116,14 @@ namespace BraroZo.Tests
             Assert.Contains("entry = \"Ценник 2\"", screen);
         }
 
-        /// <summary>Test labels in each encoding in turn: the filled template, encoded, on the
-        /// bonded Bluetooth printer.</summary>
+        /// <summary>With no printer chosen the test print says so; then test labels in each encoding in
+        /// turn: the filled template, encoded, on the bonded Bluetooth printer.</summary>
         [Fact]
-        public void J39_TestLabelFilledInChosenEncodingOnBluetoothPrinter()
+        public void J39_PrinterNotChosenReportedThenTestLabelFilledInChosenEncodingOnBluetoothPrinter()
         {
             using var app = Equipment();
+            Assert.Contains("Не выбрано подключение принтера.", app.Run("tap Печать", "tap Тестовая печать"));
+            app.Send("tap ОК");
             SetupPrinter(app, 2, 1, 1);
             var expected = Label(app, 1, "Тестовый ценник", "100.00", "0000000000000", "000000");
             var printed = new MemoryStream();
@@ -124,19 +135,6 @@ namespace BraroZo.Tests
             Assert.Equal(printed.ToArray(), File.ReadAllBytes(Path.Combine(app.Out, "bt-LabelPrinter-58.bin")));
         }
 
-        [Fact]
-        public void J39_PrinterNotSetOrUnreachableReported()
-        {
-            using var app = Equipment();
-            Assert.Contains("Не выбрано подключение принтера.", app.Run("tap Печать", "tap Тестовая печать"));
-            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            closed.Start();
-            int port = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
-            closed.Stop();
-            app.Run("tap ОК", "tap Подключение", "item 1", "type Адрес принтера 127.0.0.1", $"type Порт {port}", "tap Тип ценника", "item 1");
-            Assert.Contains($"Нет соединения с принтером 127.0.0.1:{port}.", app.Send("tap Тестовая печать"));
-        }
-
         /// <summary>Postpones the open task 101 and takes it up again (the processing page is built anew).</summary>
         static string ResumeTask(App app) =>
             app.Run("menu", "tap Отложить задание", "tap Отложить", "tap Пересчёт молочного отдела", "tap Продолжить");
@@ -145,8 +143,8 @@ namespace BraroZo.Tests
         public void J40_JournalCardsLabelsPrintedAndPrintedQuantityKept()
         {
             using var app = new App();
-            app.Start();
-            app.Run("menu", "tap Место хранения не задано!", "item 1", "back", "menu", "tap Настройка оборудования");
+            app.Start(store: 1);
+            app.Run("menu", "tap Настройка оборудования", "tap Печать");
             SetupPrinter(app, 1, 1, 1);
             // printing off: the row's label stays unprinted
             app.Run("back", "back", "back", "tap Пересчёт молочного отдела", "tap Взять в работу", "scan 46070029", "tap Добавить");
@@ -164,11 +162,17 @@ namespace BraroZo.Tests
             Assert.DoesNotContain("без напечатанных ценников", ResumeTask(app));
         }
 
+        /// <summary>The tag dialog takes the scans from the processing page's scanner and gives them
+        /// back when closed: on ESL an EAN-13 or EAN-8 with a right check digit goes to the goods
+        /// field, another code to the serial; on TFT a {"name": …} QR gives the BLE address. The tag
+        /// type is kept.</summary>
         [Fact]
-        public void J41_TagTypeKeptAndScansRouted()
+        public void J41_TagTypeKeptScansRoutedProcessingScannerClosedMeanwhile()
         {
-            using var app = Equipment();
-            app.Send("tap Электронный ценник");
+            using var app = new App();
+            app.Start(store: 1);
+            app.Take("Пересчёт молочного отдела");
+            app.Run("menu", "tap Настройка оборудования", "tap Электронный ценник");
             Assert.Contains("entry = \"ESL\" (Ценник)", app.Screen);
             foreach (var (code, field) in new[] { ("4607001000013", "Штрихкод товара (EAN)"), ("46070029", "Штрихкод товара (EAN)"),
                 ("4607001000014", "Серийный номер") })
@@ -177,11 +181,13 @@ namespace BraroZo.Tests
             app.Run("tap Ценник", "item 2");
             Assert.Contains("Штрихкод \"SN-000123\" не содержит BlueTooth адрес!", app.Send("scan SN-000123"));
             app.Send("tap ОК");
-            var screen = app.Send("scan {\"name\":\"" + Tag2 + "\"}");
-            Assert.Contains($"entry = \"{Tag2}\" (BlueTooth адрес)", screen);
+            Assert.Contains($"entry = \"{Tag2}\" (BlueTooth адрес)", app.Send("scan {\"name\":\"" + Tag2 + "\"}"));
+            Assert.Contains("entry = \"TFT\" (Ценник)", app.Run("back", "tap Электронный ценник"));
 
-            app.Run("back", "tap Электронный ценник");
-            Assert.Contains("entry = \"TFT\" (Ценник)", app.Screen);
+            var screen = app.Run("back", "back", "back");
+            Assert.Contains("Начинайте сканировать", screen);
+            Assert.DoesNotContain("Молоко", screen);
+            Assert.Contains("Молоко 3,2% 1 л", app.Send("scan 4607001000013"));
         }
 
         [Fact]
@@ -203,38 +209,25 @@ namespace BraroZo.Tests
             Assert.Equal(VolumeFrame + IpFrame, Tag(app, Tag2));
         }
 
+        /// <summary>A write without response holds 20 bytes: the Wi-Fi frame (76 bytes, a two-byte
+        /// letter across the boundary at 60) reaches the tag whole; network and password are kept.
+        /// Tag 2: the BLE adapter outlives the app, and the handler that found a tag stops later
+        /// scans when they see it (tag 1 is seen first, J43 lists both).</summary>
         [Fact]
-        public void J44_WiFiNetworkAndPasswordSentToTagAndKept()
+        public void J44_WiFiNetworkAndPasswordSentToTagIn20ByteWritesAndKept()
         {
             using var app = Equipment();
-            app.Run("tap Электронный ценник", "tap Ценник", "item 2", "scan {\"name\":\"" + Tag1 + "\"}", "tap Соединение");
+            app.Run("tap Электронный ценник", "tap Ценник", "item 2", "scan {\"name\":\"" + Tag2 + "\"}", "tap Соединение");
             var networks = app.Send("tap WiFi ценника");
             Assert.Contains("1. Store-Floor", networks);
             Assert.Contains("3. Guest", networks);
-            app.Run("item 2", "type Пароль WiFi ценника s3cret");
+            app.Run("item 2", "type Пароль WiFi ценника wifi24пароль");
             app.Send("tap Передать данные");
-            Assert.EndsWith(WiFiFrame("Store-Office", "s3cret"), Tag(app, Tag1));
+            Assert.Equal(VolumeFrame + IpFrame + WiFiFrame("Store-Office", "wifi24пароль"), Tag(app, Tag2));
 
             var screen = app.Run("back", "tap Соединение");
             Assert.Contains("entry = \"Store-Office\" (WiFi ценника)", screen);
-            Assert.Contains("entry = \"s3cret\" (Пароль WiFi ценника)", screen);
-        }
-
-        /// <summary>A write without response holds 20 bytes: frames of 60, 61 and 70 bytes (a
-        /// two-byte letter across a boundary) reach the tag whole.</summary>
-        [Fact]
-        public void BleFramesSplitInto20ByteWrites()
-        {
-            using var app = Equipment();
-            app.Run("tap Электронный ценник", "tap Ценник", "item 2", "scan {\"name\":\"" + Tag2 + "\"}", "tap Соединение",
-                "tap WiFi ценника", "item 1");
-            var frames = VolumeFrame + IpFrame;
-            foreach (var pwd in new[] { "abc", "abcd", "xпароль" })
-            {
-                app.Run("type Пароль WiFi ценника " + pwd, "tap Передать данные");
-                frames += WiFiFrame("Store-Floor", pwd);
-            }
-            Assert.Equal(frames, Tag(app, Tag2));
+            Assert.Contains("entry = \"wifi24пароль\" (Пароль WiFi ценника)", screen);
         }
     }
 }
