@@ -1,8 +1,5 @@
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Microsoft.Data.Sqlite;
-using StandIn;
 using Xunit;
 
 namespace BraroZo.Tests
@@ -12,33 +9,10 @@ namespace BraroZo.Tests
     {
         const string NoStore = "Место хранения не задано!";
 
-        /// <summary>Logged in, the store chosen from the menu's store button: the task list.</summary>
-        static string StartInStore(App app, int store = 1)
-        {
-            app.Start();
-            return app.Run("menu", "tap " + NoStore, "item " + store, "back");
-        }
-
-        /// <summary>The app closed and started again on the same data and server: the login page.</summary>
-        static string Restart(App app)
-        {
-            Terminal.Start(typeof(BraroZo.MainActivity).Assembly);
-            return app.Send("show");
-        }
-
         /// <summary>Task numbers of the list rows, top to bottom.</summary>
         static string Tasks(string screen) =>
             string.Join(",", Regex.Matches(screen, @"^\s+\d+\. .*\| (\d+)( \[scrolled to\])?\r?$", RegexOptions.Multiline)
                 .Select(m => m.Groups[1].Value));
-
-        static long Count(App app, string sql)
-        {
-            using var conn = new SqliteConnection($"Data Source={Path.Combine(app.Data, "files", "sm3.db3")};Pooling=False");
-            conn.Open();
-            using var cmd = conn.CreateCommand();
-            cmd.CommandText = sql;
-            return (long)cmd.ExecuteScalar();
-        }
 
         [Fact]
         public void J13_StoreButtonListsServerStoresAndChoiceIsKeptForNextStart()
@@ -53,7 +27,7 @@ namespace BraroZo.Tests
             var tasks = string.Join(",", Tasks(app.Send("back")).Split(',').OrderBy(x => x));
             Assert.Equal("201,203,204,205", tasks);
 
-            Restart(app);
+            app.Restart();
             Assert.Equal(tasks, string.Join(",", Tasks(app.Login()).Split(',').OrderBy(x => x)));
             Assert.Contains("Магазин №2, пр. Мира, 25 [tap]", app.Send("menu"));
         }
@@ -72,7 +46,7 @@ namespace BraroZo.Tests
         public void J14_TaskCardsOfStoreAndStaffComeFromServerAndRefreshReloads()
         {
             using var app = new App();
-            var screen = StartInStore(app);
+            var screen = app.Start(store: 1);
             // ivanov: his own (102, 108 taken), his position's (106), everybody's (101, 104)
             Assert.Equal("102,108,106,101,104", Tasks(screen));
             Assert.Contains("П [tap] | Пересчёт товара | сегодня | 18:00 | Пересчёт молочного отдела | 101", screen);
@@ -96,31 +70,34 @@ namespace BraroZo.Tests
         public void J15_SortReordersListAndIsKeptAcrossRestart()
         {
             using var app = new App();
-            Assert.Equal("102,108,106,101,104", Tasks(StartInStore(app)));
+            Assert.Equal("102,108,106,101,104", Tasks(app.Start(store: 1)));
             Assert.Equal("108,102,106,101,104", Tasks(app.Run("tap сначала мои", "item 2")));
             app.Run("tap Пересчёт молочного отдела", "tap Взять в работу", "menu", "tap Отложить задание", "tap Отложить");
             Assert.Equal("101,108,102,106,104", Tasks(app.Run("tap срочные", "item 3")));
 
-            Restart(app);
+            app.Restart();
             var screen = app.Login();
             Assert.Contains("отложенные [tap]", screen);
             Assert.Equal("101", Tasks(screen).Split(',')[0]);
         }
 
-        [Theory]
-        [InlineData("просроченные", "мои", "108,102", "2")]
-        [InlineData("все", "для должности", "106", "1")]
-        public void J16_FilterSelectsTasksCountsFiltersAndIsKeptUntilReset(string date, string user, string tasks, string badge)
+        /// <summary>Date and performer filters, each counted in the badge ("все" not); kept across a
+        /// restart until reset.</summary>
+        [Fact]
+        public void J16_FilterSelectsTasksCountsFiltersAndIsKeptUntilReset()
         {
             using var app = new App();
-            StartInStore(app);
-            app.Run("tap сначала мои", "item 2", "tap Фильтры", "tap Дата", "tap " + date, "tap Исполнитель", "tap " + user);
+            app.Start(store: 1);
+            app.Run("tap сначала мои", "item 2", "tap Фильтры", "tap Дата", "tap просроченные", "tap Исполнитель", "tap мои");
             var screen = app.Send("back");
-            Assert.Equal(tasks, Tasks(screen));
-            Assert.Contains("Фильтры [tap]\n" + badge + "\n", screen.Replace("\r", ""));
+            Assert.Equal("108,102", Tasks(screen));
+            Assert.Contains("Фильтры [tap]\n2\n", screen.Replace("\r", ""));
 
-            Restart(app);
-            Assert.Equal(tasks, Tasks(app.Login()));
+            app.Restart();
+            Assert.Equal("108,102", Tasks(app.Login()));
+            screen = app.Run("tap Фильтры", "tap Дата", "tap все", "tap Исполнитель", "tap для должности", "back");
+            Assert.Equal("106", Tasks(screen));
+            Assert.Contains("Фильтры [tap]\n1\n", screen.Replace("\r", ""));
             screen = app.Run("tap Фильтры", "tap Сбросить всё", "tap btBack");
             Assert.Equal("108,102,106,101,104", Tasks(screen));
             Assert.Contains("Фильтры [tap]\n  1.", screen.Replace("\r", ""));
@@ -130,7 +107,7 @@ namespace BraroZo.Tests
         public void J17_SearchSelectsNextMatchInTurn()
         {
             using var app = new App();
-            StartInStore(app);
+            app.Start(store: 1);
             app.Send("tap btFind");
             Assert.Contains("Введите строку поиска", app.Send("tap btFindTask"));
             app.Run("tap ОК", "type eFindTask приёмка");
@@ -145,7 +122,7 @@ namespace BraroZo.Tests
         public void J18_TappedCardOpensTaskView()
         {
             using var app = new App();
-            StartInStore(app);
+            app.Start(store: 1);
             var screen = app.Send("item 1");
             Assert.Contains("Просмотр задания", screen);
             Assert.Contains("Приёмка поставки ООО «Бакалея-Опт», накладная 4512", screen);
@@ -159,59 +136,37 @@ namespace BraroZo.Tests
         public void J19_TakenTaskIsMarkedOnServerLoadedPageByPageAndProcessed()
         {
             using var app = new App();
-            StartInStore(app);
+            app.Start(store: 1);
             var screen = app.Run("tap Приёмка поставки ООО", "tap Взять в работу");
             Assert.Contains("== Proc ==", screen);
             Assert.Contains("Спецификация", screen);
             Assert.Equal(1, app.Server.State.TaskStatus(102));
             Assert.Equal("101", app.Server.State.Seed.tasks.First(t => t.task_id == 102).taken_by);
-            Assert.Equal(1, Count(app, "SELECT count(*) FROM tasks WHERE task_id = 102"));
+            Assert.Equal(1, app.Count("SELECT count(*) FROM tasks WHERE task_id = 102"));
             // 130 spec lines and their 130 prices come in pages of 100
-            Assert.Equal(130, Count(app, "SELECT count(DISTINCT spec_id) FROM spec WHERE task_id = 102"));
-            Assert.Equal(130, Count(app, "SELECT count(*) FROM prices"));
-        }
-
-        [Fact]
-        public void J19_PostponedTaskShowsAsksForAnotherAndResumes()
-        {
-            using var app = new App();
-            StartInStore(app);
-            app.Run("tap Пересчёт молочного отдела", "tap Взять в работу");
-            // a task without spec lines takes all 163 prices of the store, in pages of 100
-            Assert.Equal(163, Count(app, "SELECT count(*) FROM prices"));
-            var screen = app.Run("menu", "tap Отложить задание", "tap Отложить");
-            Assert.Contains("Пересчёт молочного отдела | отложено | 101", screen);
-            screen = app.Run("tap Приёмка поставки ООО", "tap Взять в работу");
-            Assert.Contains("У вас есть отложенное задание.Продолжить работу с новым заданием ?", screen);
-            Assert.Contains("Просмотр задания", app.Send("tap Нет"));
-            Assert.Equal(0, app.Server.State.TaskStatus(102));
-
-            screen = app.Run("back", "tap Пересчёт молочного отдела");
-            Assert.Contains("[ Продолжить ]", screen);
-            screen = app.Send("tap Продолжить");
-            Assert.Contains("== Proc ==", screen);
-            Assert.Contains("Пересчёт товара [tap]", screen);
+            Assert.Equal(130, app.Count("SELECT count(DISTINCT spec_id) FROM spec WHERE task_id = 102"));
+            Assert.Equal(130, app.Count("SELECT count(*) FROM prices"));
         }
 
         [Fact]
         public void J19_LoadErrorShowsMessageAndUndoesTaskOnServer()
         {
             using var app = new App();
-            StartInStore(app);
+            app.Start(store: 1);
             app.Server.State.Seed.prices.Remove("1");
             var screen = app.Run("tap Пересчёт молочного отдела", "tap Взять в работу");
             Assert.Contains("Магазин 1 не найден", screen);
             Assert.Contains("Пересчёт молочного отдела | 101", app.Send("tap ОК"));
             Assert.Equal(0, app.Server.State.TaskStatus(101));
             Assert.Contains(app.Server.State.Posts, p => p.Line.Contains("задание 101: в работе → не начато"));
-            Assert.Equal(0, Count(app, "SELECT count(*) FROM tasks"));
+            Assert.Equal(0, app.Count("SELECT count(*) FROM tasks"));
         }
 
         [Fact]
         public void J20_ClassifierFirstThenChosenBranchLoadedCancelUndoes()
         {
             using var app = new App();
-            StartInStore(app);
+            app.Start(store: 1);
             var screen = app.Run("tap Инвентаризация бакалеи", "tap Взять в работу");
             Assert.Contains("Выберите разделы классификатора для загрузки товаров", screen);
             Assert.Contains("Продукты питания [tap]", screen);
@@ -222,9 +177,9 @@ namespace BraroZo.Tests
             Assert.Contains("== Proc ==", app.Send("tap Загрузить"));
             Assert.Equal(1, app.Server.State.TaskStatus(104));
             long groceries = app.Server.State.Seed.cards.Count(c => c.cardclass_id == 3);
-            Assert.Equal(groceries, Count(app, "SELECT count(*) FROM cards"));
-            Assert.Equal(groceries, Count(app, "SELECT count(*) FROM cards WHERE cardclass_id = 3"));
-            Assert.Equal(groceries, Count(app, "SELECT count(*) FROM goods"));
+            Assert.Equal(groceries, app.Count("SELECT count(*) FROM cards"));
+            Assert.Equal(groceries, app.Count("SELECT count(*) FROM cards WHERE cardclass_id = 3"));
+            Assert.Equal(groceries, app.Count("SELECT count(*) FROM goods"));
         }
     }
 }

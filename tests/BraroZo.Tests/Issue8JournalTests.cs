@@ -25,15 +25,7 @@ namespace BraroZo.Tests
             if (register)
                 app.Run("tap Настройки", "tap Регистрация ТСД", "type Логин администратора admin",
                     "type Пароль администратора admin", "tap ОК", "back", "back");
-            app.Login(user, password);
-            return app.Run("menu", "tap Место хранения не задано!", "item 1", "back");
-        }
-
-        /// <summary>The task opened from the list and taken to work: the processing page.</summary>
-        static string Take(App app, string comment)
-        {
-            app.Run($"tap {comment}", "tap Взять в работу");
-            return app.Screen.Contains("У вас есть отложенное задание") ? app.Send("tap Да") : app.Screen;
+            return app.Login(user, password, store: 1);
         }
 
         /// <summary>Each barcode scanned and its card added to the journal.</summary>
@@ -59,7 +51,7 @@ namespace BraroZo.Tests
         {
             using var app = new App();
             Start(app);
-            Take(app, Recount);
+            app.Take(Recount);
             Add(app, Milk, Kefir);
             OpenPanel(app);
 
@@ -80,7 +72,7 @@ namespace BraroZo.Tests
         {
             using var app = new App();
             Start(app);
-            Take(app, Recount);
+            app.Take(Recount);
             Add(app, Milk, Kefir);
             OpenPanel(app);
 
@@ -91,12 +83,14 @@ namespace BraroZo.Tests
             Assert.Contains("74.50", s);
         }
 
+        /// <summary>FindInLogDlg lists the rows found and deletes those marked; an empty search asks,
+        /// then lists the whole journal.</summary>
         [Fact]
-        public void J30_SearchInJournalFindsRowsAndDeletesMarked()
+        public void J30_SearchInJournalFindsRowsDeletesMarkedEmptyListsAll()
         {
             using var app = new App();
             Start(app);
-            Take(app, Recount);
+            app.Take(Recount);
             Add(app, Milk, Kefir, Milk);
             OpenPanel(app);
 
@@ -113,49 +107,29 @@ namespace BraroZo.Tests
             Assert.Contains("eFindProc", s);
             Assert.Contains("Кефир", s);
             Assert.Single(s.Split('\n'), l => l.Contains("Молоко 3,2% 1 л"));
-        }
 
-        [Fact]
-        public void J30_EmptySearchAsksThenListsWholeJournal()
-        {
-            using var app = new App();
-            Start(app);
-            Take(app, Recount);
-            Add(app, Milk, Kefir);
-            OpenPanel(app);
-
-            app.Send("tap btFind");
-            Assert.Contains("Отобрать все записи журнала?", app.Send("tap btFindProc"));
-            var s = app.Send("tap Да");
+            Assert.Contains("Отобрать все записи журнала?", app.Send("type eFindProc"));
+            s = app.Send("tap Да");
             Assert.Contains("Все записи журнала", s);
             Assert.Contains("Найдено записей: 2", s);
         }
 
-        [Theory]
-        [InlineData("Кефир", "> Кефир 1% 900 г")]
-        [InlineData("4607001001058", "> Вода питьевая 1,5 л")]     // a box barcode: found by its article
-        public void J31_SearchInSpecificationMarksRow(string text, string marked)
-        {
-            using var app = new App();
-            Start(app);
-            Take(app, Acceptance);
-            OpenPanel(app, "Спецификация");
-
-            app.Send("tap btFind");
-            var s = app.Send($"type Поиск в спецификации {text}");
-            Assert.Contains(marked, s);
-            Assert.Single(s.Split('\n'), l => l.Contains(". >"));
-        }
-
+        /// <summary>The row found is marked, a box barcode found by its article; no match is said.</summary>
         [Fact]
-        public void J31_SearchInSpecificationWithoutMatch()
+        public void J31_SearchInSpecificationMarksRowOrSaysNone()
         {
             using var app = new App();
             Start(app);
-            Take(app, Acceptance);
+            app.Take(Acceptance);
             OpenPanel(app, "Спецификация");
 
             app.Send("tap btFind");
+            foreach (var (text, marked) in new[] { ("Кефир", "> Кефир 1% 900 г"), ("4607001001058", "> Вода питьевая 1,5 л") })
+            {
+                var s = app.Send($"type Поиск в спецификации {text}");
+                Assert.Contains(marked, s);
+                Assert.Single(s.Split('\n'), l => l.Contains(". >"));
+            }
             Assert.Contains("Нет позиций соответствующих поиску", app.Send("type Поиск в спецификации Хлеб"));
         }
 
@@ -164,7 +138,7 @@ namespace BraroZo.Tests
         {
             using var app = new App();
             Start(app);
-            Take(app, Acceptance);
+            app.Take(Acceptance);
             OpenPanel(app, "Спецификация");
 
             app.Send("swipe Кефир left");
@@ -180,54 +154,47 @@ namespace BraroZo.Tests
             Assert.Equal(2, s.Split('\n').Count(l => l.Contains("Кефир 1% 900 г")));
         }
 
-        [Theory]
-        [InlineData("Да", "кол | 14 | план | 10")]
-        [InlineData("Нет", "кол | 10 | план | 10")]
-        public void QuantityOverTheTasksAsksBeforeSaving(string answer, string after)
-        {
-            using var app = new App();
-            Start(app);
-            Take(app, Acceptance);
-            OpenPanel(app, "Спецификация");
-            app.Run("swipe Кефир left", "tap AddRow", "tap Обновить");
-
-            // a journal row edited above the plan
-            app.Send("tap Журнал");
-            app.Run("tap Кефир", "type DCLV_etQty 14");
-            Assert.Contains("Количество 14 превышает плановое 10. Сохранить?", app.Send("tap Обновить"));
-            app.Send($"tap {answer}");
-            if (answer == "Нет")
-                app.Send("tap Закрыть");
-            Assert.Contains(after, app.Send("tap Спецификация"));
-        }
-
+        /// <summary>Adding from the specification counts what the journal holds; saving over the
+        /// plan asks, and "Нет" keeps the row as it was.</summary>
         [Fact]
-        public void QuantityOverTheTasksFromSpecificationCountsJournal()
+        public void QuantityOverTheTasksAsksBeforeSaving()
         {
             using var app = new App();
             Start(app);
-            Take(app, Acceptance);
+            app.Take(Acceptance);
             OpenPanel(app, "Спецификация");
             app.Run("swipe Кефир left", "tap AddRow", "type DCLV_etQty 7", "tap Обновить");
 
             app.Run("swipe Кефир left", "tap AddRow", "type DCLV_etQty 5");
             Assert.Contains("Количество 12 превышает плановое 10. Сохранить?", app.Send("tap Обновить"));
+            app.Run("tap Нет", "tap Закрыть");
+            Assert.Contains("кол | 7 | план | 10", app.Screen);
+
+            // a journal row edited above the plan
+            app.Run("tap Журнал", "tap Кефир", "type DCLV_etQty 14");
+            Assert.Contains("Количество 14 превышает плановое 10. Сохранить?", app.Send("tap Обновить"));
+            app.Send("tap Да");
+            Assert.Contains("кол | 14 | план | 10", app.Send("tap Спецификация"));
         }
 
+        /// <summary>A photo taken, listed, viewed and deleted; viewing asks for a photo when there is
+        /// none or none is chosen.</summary>
         [Fact]
         public void J33_PhotoTakenListedViewedDeleted()
         {
             using var app = new App();
             Start(app, "petrova", "2222");
-            Take(app, Photos);
+            app.Take(Photos);
 
             Assert.Contains("[ Фото ]", app.Send("swipe Начинайте сканировать left"));
-            var s = app.Send("tap Фото");
+            Assert.Contains("Файлы вложений отсутствуют!", app.Send("tap Просмотр"));
+            var s = app.Run("tap ОК", "tap Фото");
             var name = s.Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("1. DraneRex ")).Substring(3);
             Assert.Contains($"[image {name}]", s);
             var path = Directory.GetFiles(app.Data, name, SearchOption.AllDirectories).Single();
+            Assert.Contains("Выберите вложение для просмотра!", app.Send("tap Просмотр"));
 
-            Assert.Contains($"1. > {name}", app.Send("item 1"));
+            Assert.Contains($"1. > {name}", app.Run("tap ОК", "item 1"));
             s = app.Send("tap Просмотр");
             Assert.Contains("== ZoomImageDlg ==", s);
             Assert.Contains($"[image {name}]", s);
@@ -239,23 +206,11 @@ namespace BraroZo.Tests
         }
 
         [Fact]
-        public void J33_ViewWithoutChoosingAsks()
-        {
-            using var app = new App();
-            Start(app, "petrova", "2222");
-            Take(app, Photos);
-            app.Send("swipe Начинайте сканировать left");
-            Assert.Contains("Файлы вложений отсутствуют!", app.Send("tap Просмотр"));
-            app.Run("tap ОК", "tap Фото");
-            Assert.Contains("Выберите вложение для просмотра!", app.Send("tap Просмотр"));
-        }
-
-        [Fact]
         public void J34_TaskInformationShowsProgressAndSum()
         {
             using var app = new App();
             Start(app);
-            Take(app, Recount);
+            app.Take(Recount);
             Add(app, MilkBox12, Kefir, Kefir);
 
             var s = app.Send("tap Пересчёт товара").Replace("\r", "");
@@ -267,12 +222,16 @@ namespace BraroZo.Tests
             Assert.Contains("Пересчёт товара [tap]", app.Send("back"));
         }
 
+        /// <summary>The postponed task is listed so, with its journal; taking another one asks first;
+        /// "Продолжить" resumes it (J19).</summary>
         [Fact]
-        public void J35_PostponeThenResume()
+        public void J35_PostponeAskBeforeAnotherThenResume()
         {
             using var app = new App();
             Start(app);
-            Take(app, Recount);
+            app.Take(Recount);
+            // a task without spec lines takes all 163 prices of the store, in pages of 100
+            Assert.Equal(163, app.Count("SELECT count(*) FROM prices"));
             Add(app, Milk);
 
             Assert.Contains("Перевод задания в отложенные", app.Run("menu", "tap Отложить задание"));
@@ -280,7 +239,12 @@ namespace BraroZo.Tests
             Assert.Contains($"{Recount} | отложено | 101", s);
             Assert.Equal(1, app.Server.State.TaskStatus(101));
 
-            Assert.Contains("[ Продолжить ]", app.Send($"tap {Recount}"));
+            s = app.Take("Приёмка поставки ООО");
+            Assert.Contains("У вас есть отложенное задание.Продолжить работу с новым заданием ?", s);
+            Assert.Contains("Просмотр задания", app.Send("tap Нет"));
+            Assert.Equal(0, app.Server.State.TaskStatus(102));
+
+            Assert.Contains("[ Продолжить ]", app.Run("back", $"tap {Recount}"));
             s = app.Send("tap Продолжить");
             Assert.Contains("10001 Молоко 3,2% 1 л | 1", s);
         }
@@ -290,7 +254,7 @@ namespace BraroZo.Tests
         {
             using var app = new App();
             Start(app, "petrova", "2222");
-            Take(app, "Проверка ценников после переоценки");
+            app.Take("Проверка ценников после переоценки");
             Assert.Contains("Данный тип задания не поддерживает прерывание.", app.Run("menu", "tap Отложить задание"));
             Assert.DoesNotContain("отложено", app.Run("tap ОК", "back"));
         }
@@ -300,7 +264,7 @@ namespace BraroZo.Tests
         {
             using var app = new App();
             Start(app);
-            Take(app, Recount);
+            app.Take(Recount);
             Add(app, Milk);
             Assert.Equal(1, app.Server.State.TaskStatus(101));
 
@@ -309,7 +273,7 @@ namespace BraroZo.Tests
             Assert.Contains($"{Recount} | 101", s);
             Assert.Equal(0, app.Server.State.TaskStatus(101));
 
-            Assert.DoesNotContain("Молоко", Take(app, Recount));   // the local journal went with it
+            Assert.DoesNotContain("Молоко", app.Take(Recount));   // the local journal went with it
         }
 
         [Fact]
@@ -317,7 +281,7 @@ namespace BraroZo.Tests
         {
             using var app = new App();
             Start(app, register: true);
-            Take(app, Recount);
+            app.Take(Recount);
             Add(app, MilkBox12, Kefir);
 
             Assert.Contains("Завершение задания", app.Run("menu", "tap Завершить задание"));
@@ -343,7 +307,7 @@ namespace BraroZo.Tests
         {
             using var app = new App();
             Start(app, "petrova", "2222", register: true);
-            Take(app, Photos);
+            app.Take(Photos);
             app.Run("swipe Начинайте сканировать left", "tap Фото", "swipe Фото right", "wait");
 
             app.Run("menu", "tap Завершить задание");
@@ -365,7 +329,7 @@ namespace BraroZo.Tests
         {
             using var app = new App();
             Start(app);
-            Take(app, Recount);
+            app.Take(Recount);
             Add(app, Milk);
 
             app.Run("menu", "tap Завершить задание");
