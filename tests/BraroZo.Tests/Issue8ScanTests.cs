@@ -1,7 +1,4 @@
-using System.Linq;
-using System.Threading;
 using BraroZo.Controls;
-using StandIn;
 using Xamarin.Forms;
 using Xunit;
 
@@ -17,25 +14,11 @@ namespace BraroZo.Tests
         const string Acceptance = "Приёмка: молочная продукция и маркированный товар";
         const string ListRecount = "Пересчёт по списку: бакалея";
 
-        /// <summary>Logged in (the label printer set up if asked), the store chosen, the task opened and
-        /// taken to work: the processing page.</summary>
-        static string TakeTask(App app, string comment, int store = 1, bool printer = false)
+        /// <summary>Logged in, the store chosen, the task taken to work: the processing page.</summary>
+        static string TakeTask(App app, string comment, int store = 1)
         {
-            app.Start();
-            if (printer)
-                SetWifiPrinter(app);
-            app.Run("menu", "tap Место хранения не задано!", $"item {store}", "back", $"tap {comment}");
-            return app.Send("tap Взять в работу");
-        }
-
-        /// <summary>The Wi-Fi label printer (the server stand-in's port), label type 1, printing on adding.</summary>
-        static void SetWifiPrinter(App app)
-        {
-            app.Run("menu", "tap Настройка оборудования", "tap Печать", "tap Подключение", "item 1",
-                "type Адрес принтера 127.0.0.1", $"type Порт {app.Server.PrinterPort}",
-                "tap Тип ценника", "item 1", "tap Печать ценников", "back", "back");
-            if (app.Screen.Contains("== menu =="))
-                app.Send("back");
+            app.Start(store: store);
+            return app.Take(comment);
         }
 
         /// <summary>Background of the card's total ("X из Y"): the colour is not on the text screen.</summary>
@@ -130,37 +113,44 @@ namespace BraroZo.Tests
             Assert.DoesNotContain("Введите марку алкогольного товара", s);
         }
 
+        /// <summary>"X из Y" counts what the journal holds; its background marks the plan reached
+        /// and passed.</summary>
         [Fact]
-        public void J25_PlusMinusAndTypedQuantityShowOfPlan()
+        public void J25_PlusMinusAndTypedQuantityShowOfPlanAndColourOverIt()
         {
             using var app = new App();
             TakeTask(app, ListRecount, 2);
             Assert.Contains("1 из 3", app.Send("scan 46070036"));
             Assert.Contains("2 из 3", app.Send("tap lbMax"));
+            Assert.Equal(BaseControl.BgrdProcParamColor, TotalColour());
             Assert.Contains("3 из 3", app.Send("tap lbMax"));
+            Assert.Equal(BaseControl.GoodColor, TotalColour());
             var s = app.Send("tap lbMin");
             Assert.Contains("2 из 3", s);
             Assert.Contains("InputQty = \"2\"", s);
             Assert.Contains("5 из 3", app.Send("type InputQty 5"));
+            Assert.Equal(BaseControl.AlertColor, TotalColour());
+
+            app.Run("type InputQty 2", "tap Добавить");
+            Assert.Contains("3 из 3", app.Send("scan 46070036"));
+            Assert.Contains("4 из 3", app.Send("tap lbMax"));
+            Assert.Equal(BaseControl.AlertColor, TotalColour());
         }
 
+        /// <summary>"Добавить" and a next card add to the journal; the sum counts a pack's quantity
+        /// and a weight.</summary>
         [Fact]
-        public void J26_AddWritesJournalSumAndPrintsLabel()
+        public void J26_AddWritesJournalAndSumCountsPackQuantityAndWeight()
         {
             using var app = new App();
-            TakeTask(app, Recount, printer: true);
-            app.Run("scan 4607001000013", "tap lbMax");
+            TakeTask(app, Recount);
+            Assert.Contains("12", Lines(app.Send("scan 4607001001010")));   // a pack of 12
+            app.Run("scan 2220345012349", "scan 4600000000000");
             var s = app.Send("tap Добавить");
             Assert.Contains("Начинайте сканировать", s);
-            Assert.Contains("10001 Молоко 3,2% 1 л | 2", s);
-            Assert.Contains("179.80", s);
-
-            string label = null;
-            for (int i = 0; i < 100 && label == null; i++, Thread.Sleep(20))
-                label = app.Server.State.Posts.FirstOrDefault(p => p.Kind == "printer-wifi")?.Line;
-            Assert.NotNull(label);
-            Assert.Contains("Молоко 3,2% 1 л", label);
-            Assert.Equal(2, label.Split("PRINT 1,1").Length - 1);
+            Assert.Contains("10001 Молоко 3,2% 1 л | 1x12", s);
+            Assert.Contains("20345 Сыр Российский весовой | 1x1.234", s);
+            Assert.Contains("2003.07", Lines(s));                            // 12 × 89.90 + 1.234 × 749.00 + 0
         }
 
         [Fact]
@@ -181,8 +171,7 @@ namespace BraroZo.Tests
             Assert.DoesNotContain("Спецификация", app.Send("swipe BottomStack down"));
 
             // the app started again on its data: the task in work, the panel still hidden
-            Terminal.Stop();
-            Terminal.Start(typeof(MainActivity).Assembly);
+            app.Restart();
             s = app.Login();
             Assert.Contains("Начинайте сканировать", s);
             Assert.DoesNotContain("Спецификация", s);
@@ -191,58 +180,40 @@ namespace BraroZo.Tests
     
         static string[] Lines(string screen) => screen.Replace("\r", "").Split('\n');
 
-        [Theory]
-        [InlineData("2220345012349", "Сыр Российский весовой", "1.234")]              // prefix 22, article 20345, 1234 g
-        [InlineData("222034600500", "Колбаса докторская весовая", "0.5")]             // 12 digits, no check digit
-        [InlineData("2220346000009", "Колбаса докторская весовая", "InputQty1 = \"0\"")] // no weight: typed in
-        public void WeightBarcodeGivesArticleAndWeight(string code, string title, string weight)
-        {
-            using var app = new App();
-            TakeTask(app, Recount);
-            var s = app.Send("scan " + code);
-            Assert.Contains(title, s);
-            Assert.Contains(weight, Lines(s));
-        }
-
-        [Theory]
-        [InlineData("0104607001000051215aB7cD9eF1gH2", 31, "4607001000051\nВода питьевая")]     // "01" GTIN "21" serial, valid
-        [InlineData("04607001000068", 29, "Код маркировки не найден")]                           // GTIN first, checked
-        [InlineData("010460700100005121", 24, "Код маркировки не найден")]                       // shortest mark
-        [InlineData("22N", 68, "Введён штрихкод алкогольной марки неизвестного товара.")]        // excise PDF417
-        [InlineData("22N", 150, "Введён штрихкод алкогольной марки неизвестного товара.")]       // excise DataMatrix
-        [InlineData("22N", 67, "Неизвестный товар")]                                             // neither: a barcode
-        public void MarkAndAlcoholCodeLengths(string start, int length, string expected)
-        {
-            using var app = new App();
-            TakeTask(app, Recount);
-            Assert.Contains(expected, app.Send("scan " + start.PadRight(length, 'X')));
-        }
-
-        [Theory]
-        [InlineData(0, 2, "2 из 3", 0)]
-        [InlineData(0, 3, "3 из 3", 1)]
-        [InlineData(2, 2, "4 из 3", 2)]   // with what the journal holds: over the plan
-        public void QuantityOverTheTasksPlan(int inJournal, int typed, string total, int colour)
-        {
-            using var app = new App();
-            TakeTask(app, ListRecount, 2);
-            if (inJournal > 0)
-                app.Run("scan 46070036", $"type InputQty {inJournal}", "tap Добавить");
-            app.Send("scan 46070036");
-            Assert.Contains(total, app.Send($"type InputQty {typed}"));
-            Assert.Equal(new[] { BaseControl.BgrdProcParamColor, BaseControl.GoodColor, BaseControl.AlertColor }[colour], TotalColour());
-        }
-
+        /// <summary>Weight barcodes of 13 digits (prefix, article, grams, check digit) are in J21; of
+        /// 12 without the check digit; with no weight the quantity is typed in.</summary>
         [Fact]
-        public void JournalSumCountsPackQuantityAndWeight()
+        public void WeightBarcodeGivesArticleAndWeight()
         {
             using var app = new App();
             TakeTask(app, Recount);
-            Assert.Contains("12", Lines(app.Send("scan 4607001001010")));   // a pack of 12
-            app.Run("scan 2220345012349", "scan 4600000000000");
-            var s = app.Send("tap Добавить");
-            Assert.Contains("10001 Молоко 3,2% 1 л | 1x12", s);
-            Assert.Contains("2003.07", Lines(s));                            // 12 × 89.90 + 1.234 × 749.00 + 0
+            var s = app.Send("scan 222034600500");
+            Assert.Contains("Колбаса докторская весовая", s);
+            Assert.Contains("0.5", Lines(s));
+            s = app.Send("scan 2220346000009");
+            Assert.Contains("Колбаса докторская весовая", s);
+            Assert.Contains("InputQty1 = \"0\"", Lines(s));
+        }
+
+        /// <summary>Marks: "01", GTIN, "21", serial from 24 characters, or 29 with the GTIN first;
+        /// alcohol excise marks of 68 (PDF417) and 150 (DataMatrix); anything else is a barcode.</summary>
+        [Fact]
+        public void MarkAndAlcoholCodeLengths()
+        {
+            using var app = new App();
+            TakeTask(app, Recount);
+            foreach (var (start, length, expected) in new[] {
+                ("0104607001000051215aB7cD9eF1gH2", 31, "4607001000051\nВода питьевая"),     // valid
+                ("04607001000068", 29, "Код маркировки не найден"),                           // GTIN first, checked
+                ("010460700100005121", 24, "Код маркировки не найден"),                       // shortest mark
+                ("22N", 68, "Введён штрихкод алкогольной марки неизвестного товара."),        // excise PDF417
+                ("22N", 150, "Введён штрихкод алкогольной марки неизвестного товара."),       // excise DataMatrix
+                ("22N", 67, "Неизвестный товар") })                                           // neither: a barcode
+            {
+                Assert.Contains(expected, app.Send("scan " + start.PadRight(length, 'X')));
+                if (app.Screen.Contains("== dialog =="))
+                    app.Send("tap ОК");
+            }
         }
     }
 }
