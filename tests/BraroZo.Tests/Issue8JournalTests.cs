@@ -44,8 +44,6 @@ namespace BraroZo.Tests
             return app.Send($"tap {tab}");
         }
 
-        static string Menu(App app, string item, string button) => app.Run("menu", $"tap {item}", $"tap {button}");
-
         [Fact]
         public void J28_EditJournalRowChangesQuantityAndSum()
         {
