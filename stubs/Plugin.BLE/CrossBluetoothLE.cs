@@ -1,5 +1,4 @@
 // Stands in for Plugin.BLE's CrossBluetoothLE: the one Bluetooth LE adapter of the terminal.
-using System;
 using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
 
@@ -7,11 +6,21 @@ namespace Plugin.BLE
 {
     public static class CrossBluetoothLE
     {
-        static readonly Lazy<IBluetoothLE> _current = new Lazy<IBluetoothLE>(() => new BleImplementation());
+        static IBluetoothLE _current;
+        static int _start;
 
+        // each start of the app is a new process on the device: a new adapter
         public static IBluetoothLE Current
         {
-            get { return _current.Value; }
+            get
+            {
+                if (_current == null || _start != StandIn.Terminal.Starts)
+                {
+                    _current = new BleImplementation();
+                    _start = StandIn.Terminal.Starts;
+                }
+                return _current;
+            }
         }
 
         sealed class BleImplementation : IBluetoothLE

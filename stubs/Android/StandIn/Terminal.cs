@@ -29,9 +29,14 @@ namespace StandIn
         public static bool Closed => Windows.Closed;
 
         /// <summary>Prepares folders, starts the main loop and the app's [Activity(MainLauncher = true)].</summary>
+        /// <summary>How many times the app was started in this process (each start stands for a new
+        /// process of the app: stand-ins outside this assembly start afresh when it changes).</summary>
+        public static int Starts { get; private set; }
+
         public static void Start(Assembly app)
         {
             Stop();
+            Starts++;
             _swiped = null;
             Windows.Reset();
             Camera.Reset();
