@@ -138,20 +138,19 @@ namespace BraroZo
         /// </summary>
         public void GetCardByBarcodeEx(string code, bool isFromServer, bool withPrice, bool withGoods, EventHandler<Tuple<DataCardEx, string>> getCardEvent)
         {
+            if (!isFromServer)
+            {
+                getCardEvent?.Invoke(this, new Tuple<DataCardEx, string>(BD_GetCard(code), string.Empty));
+                return;
+            }
             EventHandler<Tuple<DataCardEx, string>> onCard = (sndr, ev) =>
             {
                 if (ev.Item1 != null)
                 {
-                    ev.Item1.is_task_article = BD_GetSpecForShow(null, TaskId, false)?.Any(s => s.article == ev.Item1.article) == true;
+                    ev.Item1.is_task_article = BD_GetSpecForShow(null, TaskId, true)?.Any(s => s.article == ev.Item1.article) == true;
                 }
                 getCardEvent?.Invoke(this, ev);
             };
-
-            if (!isFromServer)
-            {
-                onCard(this, new Tuple<DataCardEx, string>(BD_GetCard(code), string.Empty));
-                return;
-            }
             string storeId = CurTaskData?.task.store_id ?? Store?.store_id;
             Connection.GetCardByArticle(this, code, storeId, withPrice, withGoods, true, onCard);
         }

@@ -95,6 +95,10 @@ namespace BraroZo.Tests
             var promo = app.Server.Url.Replace("127.0.0.1", "localhost");
             var screen = app.Run("tap Настройки", "tap Режим работы", "tap Промо контур", "tap Выбрать");
             Assert.Contains("Промо контур", screen);
+            // Reopened, the dialog starts at the stored mode: Выбрать keeps it, Back closes without asking
+            screen = app.Run("tap Режим работы", "tap Выбрать", "tap Режим работы", "back");
+            Assert.Contains("Промо контур", screen);
+            Assert.Contains("Регистрация ТСД", screen);
             app.Run("tap Сервер организации", $"type URL сервера {promo}", "tap Изменить", "back", "back");
             Assert.Contains(promo, app.Send("show"));
             screen = app.Run("type Пользователь ivanov", "type Пароль 1111");

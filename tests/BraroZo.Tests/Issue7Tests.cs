@@ -20,7 +20,9 @@ namespace BraroZo.Tests
             using var app = new App();
             app.Start();
             Assert.Equal("", Tasks(app.Screen));
-            var picker = app.Run("menu", "tap " + NoStore);
+            app.Run("menu", "tap " + NoStore);
+            Assert.Contains(NoStore + " [tap]", app.Send("tap Отмена"));
+            var picker = app.Send("tap " + NoStore);
             Assert.Contains("1. Магазин №1, ул. Ленина, 10", picker);
             Assert.Contains("2. Магазин №2, пр. Мира, 25", picker);
             Assert.Contains("Магазин №2, пр. Мира, 25 [tap]", app.Send("item 2"));

@@ -89,6 +89,7 @@ namespace BraroZo.Tests
             Assert.Contains("Кефир 1% 900 г", s);
             s = app.Send("type eFindProc 46070036");
             Assert.Contains("Хлеб Бородинский 400 г", s);
+            Assert.Contains("10002 [tap] | ", s);    // the journal row keeps the code typed, as for a barcode
             Assert.Contains("10002 Кефир 1% 900 г | 1", s);
             Assert.Contains("Начинайте сканировать", app.Send("tap btCloseFindProc"));
         }
@@ -135,6 +136,18 @@ namespace BraroZo.Tests
             Assert.Contains("3 из 3", app.Send("scan 46070036"));
             Assert.Contains("4 из 3", app.Send("tap lbMax"));
             Assert.Equal(BaseControl.AlertColor, TotalColour());
+        }
+
+        /// <summary>Only specification rows make a card a task article: one outside the specification
+        /// stays outside it when scanned again.</summary>
+        [Fact]
+        public void ArticleOutsideSpecificationStaysOutsideOnRescan()
+        {
+            using var app = new App();
+            TakeTask(app, ListRecount, 2);
+            app.Run("scan 4607001000013", "tap Добавить", "scan 4607001000013", "tap Добавить", "scan 46070036", "tap Добавить");
+            Assert.Equal(0, app.Count("SELECT COUNT(*) FROM log WHERE article = '10001' AND is_task_article = 1"));
+            Assert.Equal(1, app.Count("SELECT COUNT(*) FROM log WHERE article = '10003' AND is_task_article = 1"));
         }
 
         /// <summary>"Добавить" and a next card add to the journal; the sum counts a pack's quantity

@@ -99,7 +99,7 @@ namespace BraroZo.Dialogs
         /// </summary>
         public static T Cast<T>(this Java.Lang.Object obj) where T : class
         {
-            var propInfo = obj.GetType().GetProperty("Instance");
+            var propInfo = obj?.GetType().GetProperty("Instance");
             return propInfo == null ? null : propInfo.GetValue(obj, null) as T;
         }
     }

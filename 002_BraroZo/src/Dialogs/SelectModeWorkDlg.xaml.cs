@@ -48,6 +48,8 @@ namespace BraroZo.Dialogs
 			// A negative stored mode is shown in the model as Main.
 			if (mMode < 0)
 				_model.SelectedIndex = (int)ModeWork.Main;
+			else
+				_model.SelectedIndex = mMode;
 
 
 			// The promo button stands for ModeWork.Test and the test button for ModeWork.SandBox;
@@ -175,6 +177,8 @@ namespace BraroZo.Dialogs
 						}
 					});
 			}
+			else
+				onSelectHandler.Invoke(this, mMode);
 		}
 
 		#region OnAppering, OnDisappering

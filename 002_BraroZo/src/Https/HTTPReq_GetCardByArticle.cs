@@ -29,12 +29,7 @@ namespace BraroZo.Https
                     if (cardObj.IsNoContent || card == null)
                         return new Tuple<DataCardEx, string>(null, string.Empty);
 
-                    var bar = card.cardbars?.FirstOrDefault(b => b.barcode == barcodeOrArticle);
-                    if (bar != null)
-                    {
-                        card.barcode = bar.barcode;
-                        card.quantity_barcode = bar.quantity;
-                    }
+                    card = new DataCardEx(card, barcodeOrArticle);
                     if (sqlConn != null)
                     {
                         MainModel.BD_InsertCards(sqlConn, new DataCard[] { card }, true);
