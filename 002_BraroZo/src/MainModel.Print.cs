@@ -137,7 +137,7 @@ namespace BraroZo
                     old_price = c.old_price,
                     quantity = Math.Max(1, (int)Math.Ceiling(c.AllQty - c.print_qty))
                 }).ToArray();
-                if (!TryPrintLabels(group.Key, labels))
+                if (!TryPrintLabels(group.Key, labels, group))
                 {
                     return false;
                 }
@@ -157,7 +157,10 @@ namespace BraroZo
             return Settings.GetPriceCardType();
         }
 
-        bool TryPrintLabels(int type, DataPriceCardLabel[] labels)
+        /// <summary>
+        /// false и для PDF сервера: напечатанное количество строк cards сохраняется, когда PDF передан на принтер
+        /// </summary>
+        bool TryPrintLabels(int type, DataPriceCardLabel[] labels, IEnumerable<DataCardEx> cards = null)
         {
             string err = GetPrinterError();
             var priceCard = PiceCards?.FirstOrDefault(pc => pc.pricecard_type == type);
@@ -174,8 +177,8 @@ namespace BraroZo
             // макет сервера: ценники формирует сервер в PDF
             if (priceCard.pricecard_design != 0)
             {
-                Connection.PrintPricesNet(this, Store?.store_id, priceCard.pricecard_design, labels, (sndr, ev) => SendPdf(ev));
-                return true;
+                Connection.PrintPricesNet(this, Store?.store_id, priceCard.pricecard_design, labels, (sndr, ev) => SendPdf(ev, cards));
+                return false;
             }
 
             string path = PriceCardFile.GetPriceCardFilePath(type);
@@ -220,7 +223,7 @@ namespace BraroZo
         /// <summary>
         /// PDF-файлы ценников с сервера передаются на принтер
         /// </summary>
-        void SendPdf(string[] urls)
+        void SendPdf(string[] urls, IEnumerable<DataCardEx> cards = null)
         {
             if (urls == null || urls.Length == 0)
             {
@@ -236,7 +239,17 @@ namespace BraroZo
                     }
                 }
                 ev.Result = true;
-            }, null);
+            }, (sndr, ev) =>
+            {
+                if (ev.Result && cards != null)
+                {
+                    foreach (var card in cards)
+                    {
+                        UpdatePrintQty(TaskId, card);
+                    }
+                    OnPrintUnprinted?.Invoke(this, EventArgs.Empty);
+                }
+            });
         }
 
         static string GetPrinterError()

@@ -162,6 +162,21 @@ namespace BraroZo.Tests
             Assert.DoesNotContain("без напечатанных ценников", ResumeTask(app));
         }
 
+        /// <summary>A label made from the server's PDF counts as printed only once it reached the printer.</summary>
+        [Fact]
+        public void PdfLabelNotReachingPrinterStaysUnprinted()
+        {
+            using var app = new App();
+            app.Start(store: 1);
+            app.Run("menu", "tap Настройка оборудования", "tap Печать", "tap Подключение", "item 1", "type Адрес принтера 127.0.0.1",
+                "type Порт 1", "tap Тип ценника", "item 1", "tap Печать ценников", "back", "back", "back");
+            // sugar has an old price: its label is the server's PDF
+            app.Run("tap Пересчёт молочного отдела", "tap Взять в работу", "scan 4607001000044", "tap Добавить");
+            Assert.Contains("Нет соединения с принтером 127.0.0.1:1.", app.Screen);
+            app.Send("tap ОК");
+            Assert.Contains("В журнале есть товары без напечатанных ценников: 1 поз.", ResumeTask(app));
+        }
+
         /// <summary>The tag dialog takes the scans from the processing page's scanner and gives them
         /// back when closed: on ESL an EAN-13 or EAN-8 with a right check digit goes to the goods
         /// field, another code to the serial; on TFT a {"name": …} QR gives the BLE address. The tag
