@@ -211,17 +211,21 @@ namespace BraroZo.Tests
             using var app = Equipment();
             app.Run("tap Электронный ценник", "tap Ценник", "item 2");
             Assert.Contains("Не задано Bluetooth устройство ценника", app.Send("tap Соединение"));
-            app.Run("tap ОК", "tap BlueTooth адрес");
+            app.Send("tap ОК");
+            // searches one after another in one run: each one's handler goes with its scan
+            foreach (var tag in new[] { Tag1, Tag2 })
+            {
+                app.Send("scan {\"name\":\"" + tag + "\"}");
+                Assert.Contains("TFT ценник", app.Send("tap Соединение"));
+                Assert.Equal(VolumeFrame + IpFrame, Tag(app, tag));
+                app.Send("back");
+            }
+            app.Send("tap BlueTooth адрес");
             var list = app.Send("wait");
             Assert.Contains("1. " + Tag1, list);
             Assert.Contains("2. " + Tag2, list);
             Assert.DoesNotContain("Fitness-Band", list);
             Assert.Contains("TFT ценник", app.Send("item 1"));
-            Assert.Equal(VolumeFrame + IpFrame, Tag(app, Tag1));
-
-            app.Run("back", "scan {\"name\":\"" + Tag2 + "\"}");
-            Assert.Contains("TFT ценник", app.Send("tap Соединение"));
-            Assert.Equal(VolumeFrame + IpFrame, Tag(app, Tag2));
         }
 
         /// <summary>A write without response holds 20 bytes: the Wi-Fi frame (76 bytes, a two-byte

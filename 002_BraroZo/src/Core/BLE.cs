@@ -367,10 +367,11 @@ namespace BraroZo.Core
                 List<IDevice> deviceList = new List<IDevice>();
                 IAdapter adapter = CrossBluetoothLE.Current.Adapter;
                 adapter.ScanTimeout = 3000;
-                adapter.DeviceDiscovered += (s, a) =>
+                EventHandler<DeviceEventArgs> onDiscovered = (s, a) =>
                 {
                     deviceList.Add(a.Device);
                 };
+                adapter.DeviceDiscovered += onDiscovered;
                 // The scan task is not awaited; the loop below waits by polling IsScanning every
                 // 300 ms until the timeout ends the scan.
                 adapter.StartScanningForDevicesAsync();
@@ -378,6 +379,7 @@ namespace BraroZo.Core
                 {
                     e.Sleep(300);
                 }
+                adapter.DeviceDiscovered -= onDiscovered;
 
                 List<string> devList = new List<string>();
 
@@ -417,7 +419,7 @@ namespace BraroZo.Core
             {
                 IAdapter adapter = CrossBluetoothLE.Current.Adapter;
                 adapter.ScanTimeout = 10000;
-                adapter.DeviceDiscovered += (s, a) =>
+                EventHandler<DeviceEventArgs> onDiscovered = (s, a) =>
                 {
                     if (a != null && a.Device.Name == deviceName)
                     {
@@ -425,11 +427,13 @@ namespace BraroZo.Core
                         adapter.StopScanningForDevicesAsync();
                     }
                 };
+                adapter.DeviceDiscovered += onDiscovered;
                 adapter.StartScanningForDevicesAsync();
                 while (adapter.IsScanning)
                 {
                     e.Sleep(300);
                 }
+                adapter.DeviceDiscovered -= onDiscovered;
 
                 // With no match _device keeps its previous value, so the handler receives the
                 // device this instance already held.

@@ -61,7 +61,7 @@ namespace BraroZo.Dialogs
             // The scan stops on its own after 30000 ms, which is 30 seconds.
             _adapter.ScanTimeout = 30000;
 
-            _adapter.DeviceDiscovered += (s, a) =>
+            EventHandler<DeviceEventArgs> onDiscovered = (s, a) =>
             {
                 // Only devices with a non-empty name beginning with "@" are listed.
                 if (!String.IsNullOrEmpty(a.Device.Name) && a.Device.Name.StartsWith("@"))
@@ -69,8 +69,10 @@ namespace BraroZo.Dialogs
                     _listAdapter.AddItem(a.Device);
                 }
             };
+            _adapter.DeviceDiscovered += onDiscovered;
 
             await _adapter.StartScanningForDevicesAsync();
+            _adapter.DeviceDiscovered -= onDiscovered;
             // When the scan ended with no device listed, the handler receives null and the dialog
             // closes.
             if (!_adapter.IsScanning)
