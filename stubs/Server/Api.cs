@@ -374,13 +374,6 @@ namespace BraroZo.Server
                 var storeId = Q(c, "store_id");
                 int design = int.TryParse(Q(c, "design_id"), out var dd) ? dd : 0;
                 var labels = Parse<List<LabelIn>>(await Body(c)) ?? [];
-                if (labels.Count == 0)
-                {
-                    // test print: the first card with its price in the first store
-                    var card = seed.cards[0];
-                    var p = st.PriceOf(seed.stores[0].store_id, card.article);
-                    labels.Add(new LabelIn { article = card.article, barcode = card.cardbars.FirstOrDefault()?.barcode, title = "Тестовая печать: " + card.title, price = p?.price, old_price = p?.old_price, quantity = 1 });
-                }
                 foreach (var l in labels)
                 {
                     // missing texts are taken from the card and the store's prices

@@ -137,7 +137,7 @@ namespace BraroZo.Server
 
         public Seed Seed { get; }
         public int AccessTokenSeconds { get; }
-        public int RefreshTokenSeconds { get; set; } = 86400;
+        public const int RefreshTokenSeconds = 86400;
         internal string OutDir { get; }
         internal readonly Dictionary<string, Tsd> Tsds = [];
         internal readonly Dictionary<string, byte[]> Pdfs = [];
@@ -277,16 +277,6 @@ namespace BraroZo.Server
             {
                 if (access != null && _access.Remove(access, out var t))
                     _refresh.Remove(t.Pair);
-            }
-        }
-
-        /// <summary>Makes every issued access token expired (the next request runs the refresh path).</summary>
-        public void ExpireAccessTokens()
-        {
-            lock (_access)
-            {
-                foreach (var t in _access.Values)
-                    t.Expires = DateTime.MinValue;
             }
         }
 

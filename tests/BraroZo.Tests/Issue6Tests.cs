@@ -224,9 +224,9 @@ namespace BraroZo.Tests
         [Fact]
         public void J47_ExpiredAccessTokenRefreshedAndRequestRepeated()
         {
-            using var app = new App();
+            using var app = new App(accessTokenSeconds: 1);
             app.Start(store: 1);
-            app.Server.State.ExpireAccessTokens();
+            System.Threading.Thread.Sleep(1100);
             var screen = app.Send("tap Refresh.png");
             Assert.Contains("Пересчёт молочного отдела", screen);
             Assert.DoesNotContain("Ошибка", screen);
