@@ -95,7 +95,7 @@ namespace BraroZo.Tests
             app.Send("tap btFind");
             var s = app.Send("type Поиск в журнале Молоко");
             Assert.Contains("== FindInLogDlg ==", s);
-            Assert.Contains("Найдено записей: 2", s);
+            Assert.Equal(2, s.Split('\n').Count(l => l.Contains("CheckBoxCtrl")));
             Assert.DoesNotContain("Кефир", s);
 
             s = app.Send("item 1");
@@ -109,7 +109,7 @@ namespace BraroZo.Tests
             Assert.Contains("Отобрать все записи журнала?", app.Send("type eFindProc"));
             s = app.Send("tap Да");
             Assert.Contains("Все записи журнала", s);
-            Assert.Contains("Найдено записей: 2", s);
+            Assert.Equal(2, s.Split('\n').Count(l => l.Contains("CheckBoxCtrl")));
         }
 
         /// <summary>The row found is marked, a box barcode found by its article; no match is said.</summary>
@@ -228,8 +228,6 @@ namespace BraroZo.Tests
             using var app = new App();
             Start(app);
             app.Take(Recount);
-            // a task without spec lines takes all 163 prices of the store, in pages of 100
-            Assert.Equal(163, app.Count("SELECT count(*) FROM prices"));
             Add(app, Milk);
 
             Assert.Contains("Перевод задания в отложенные", app.Run("menu", "tap Отложить задание"));

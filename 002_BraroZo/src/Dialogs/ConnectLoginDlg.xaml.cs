@@ -119,7 +119,7 @@ namespace BraroZo.Dialogs
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            _onLoginHandler(this, new Tuple<bool, string>(false, string.Empty));
+            OnBack(this, EventArgs.Empty);
             return true;
         }
 

@@ -44,13 +44,7 @@ namespace BraroZo.Dialogs.DialogsModel
             }
             _rows = new ObservableCollection<DataCardEx>(found);
             LogRowsView.ItemsSource = _rows;
-            SetFindText(findStr);
-        }
-
-        void SetFindText(string findStr)
-        {
-            string text = string.IsNullOrEmpty(findStr) ? "Все записи журнала" : $"Поиск: \"{findStr}\"";
-            lbFind.Text = _rows.Count == 0 ? text + "\nНет записей, соответствующих поиску" : $"{text}\nНайдено записей: {_rows.Count}";
+            lbFind.Text = string.IsNullOrEmpty(findStr) ? "Все записи журнала" : $"Поиск: \"{findStr}\"";
         }
 
         /// <summary>
@@ -74,7 +68,6 @@ namespace BraroZo.Dialogs.DialogsModel
                 _rows.Remove(item);
             }
             _isChanged |= marked.Count > 0;
-            lbFind.Text = $"Удалено записей: {marked.Count}";
         }
 
         void OnBack(object sender, EventArgs e)
@@ -84,7 +77,7 @@ namespace BraroZo.Dialogs.DialogsModel
 
         protected override bool OnBackButtonPressed()
         {
-            _onCloseHandler(this, _isChanged);
+            OnBack(this, EventArgs.Empty);
             return true;
         }
     }
