@@ -95,12 +95,7 @@ namespace BraroZo.Dialogs
 
         void OnPriceCard(object sender, EventArgs e)
         {
-            if (MainModel.PiceCards == null || MainModel.PiceCards.Length == 0)
-            {
-                MessageBox.Show("Отсутствуют типы ценников.", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                return;
-            }
-            new PickerPriceCardDlg(MainModel.PiceCards, (sndr, val) =>
+            new PickerPriceCardDlg(MainModel.PiceCards ?? new Https.DataPiceCard[0], (sndr, val) =>
             {
                 if (val != null)
                 {
