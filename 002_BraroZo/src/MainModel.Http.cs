@@ -31,7 +31,6 @@ namespace BraroZo
                 if (ev != null)
                 {
                     InsertLocationsBD(ev);
-                    IsStoreRereaded = true;
                 }
                 isReadEvent?.Invoke(this, ev != null);
             });

@@ -89,7 +89,7 @@ namespace BraroZo
         /// </summary>
         public void SwitchToTask()
         {
-            CurTaskData = BD_GetTask(true);
+            BD_GetTask(true);
             OnReturnFromProc?.Invoke(this, false);
         }
 

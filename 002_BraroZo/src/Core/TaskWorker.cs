@@ -172,8 +172,6 @@ namespace BraroZo.Core
 
         public TArgument Argument { get; }
 
-        public bool CancellationPending => _worker.CancellationPending;
-
         /// <summary>
         /// Пауза; при прерывании задачи бросает OperationCanceledException, так что работа
         /// останавливается на ближайшей паузе.

@@ -40,7 +40,6 @@ namespace BraroZo.Https
             {
                 var respBuilder = new Http_Builder(_connection, _model, null);
                 SendObjects(respBuilder);
-                _model.IsStoreRereaded = true;
                 CheckRegTsd(respBuilder);
                 return new Tuple<bool, string>(true, string.Empty);
             }, err => new Tuple<bool, string>(false, err), (sndr, res) =>
@@ -99,7 +98,6 @@ namespace BraroZo.Https
             Request("Соединение с сервером", () =>
             {
                 SendObjects(new Http_Builder(_connection, _model, null));
-                _model.IsStoreRereaded = true;
                 return new Tuple<bool, string>(true, string.Empty);
             }, err => new Tuple<bool, string>(false, err), isConnectEvent);
         }
