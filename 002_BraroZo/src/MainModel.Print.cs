@@ -103,15 +103,7 @@ namespace BraroZo
         /// </summary>
         public void TestPrint()
         {
-            var label = new DataPriceCardLabel()
-            {
-                article = "000000",
-                barcode = "0000000000000",
-                title = "Тестовый ценник",
-                price = 100,
-                old_price = 120,
-                quantity = 1
-            };
+            var label = DataPriceCardLabel.Test();
             int type = Settings.GetPriceCardType();
             var priceCard = PiceCards?.FirstOrDefault(pc => pc.pricecard_type == type);
             if (priceCard != null && priceCard.pricecard_design != 0 && string.IsNullOrEmpty(GetPrinterError()))

@@ -68,6 +68,22 @@ namespace BraroZo.Https
         public decimal price { get; set; }
         public decimal? old_price { get; set; }
         public int quantity { get; set; }
+
+        /// <summary>
+        /// Тестовый ценник (печать на принтере и PDF на сервере)
+        /// </summary>
+        public static DataPriceCardLabel Test()
+        {
+            return new DataPriceCardLabel()
+            {
+                article = "000000",
+                barcode = "0000000000000",
+                title = "Тестовый ценник",
+                price = 100,
+                old_price = 120,
+                quantity = 1
+            };
+        }
     }
 
     /// <summary>

@@ -13,16 +13,7 @@ namespace BraroZo.Https
 
         void PrintTestPriceCardPdf(int storeId, int designId, EventHandler<string[]> resComplHdr)
         {
-            var label = new DataPriceCardLabel()
-            {
-                article = "000000",
-                barcode = "2000000000008",
-                title = "Тестовый ценник",
-                price = 100,
-                old_price = 120,
-                quantity = 1
-            };
-            var pdfObj = new Http_PostPriceCardPdf_Obj(storeId.ToString(), designId, new DataPriceCardLabel[] { label });
+            var pdfObj = new Http_PostPriceCardPdf_Obj(storeId.ToString(), designId, new DataPriceCardLabel[] { DataPriceCardLabel.Test() });
             AddObj(pdfObj);
             Request("Тестовый ценник", () =>
             {
