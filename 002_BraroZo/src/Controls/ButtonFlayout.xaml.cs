@@ -26,7 +26,7 @@ namespace BraroZo.Controls
                 {
                     ButtonFlayout bt = (ButtonFlayout)bindable;
                     // Setting the same value again does not raise propertyChanged, so this does
-                    // not recurse. Visibility is then recomputed for a new non-null model.
+                    // not recurse. Visibility is then recomputed for the new model.
                     bt.MainModel = (MainModel)newVal;
                     if (newVal != null)
                         bt.RefreshIsVisible();
