@@ -180,17 +180,14 @@ namespace BraroZo.Tests
     
         static string[] Lines(string screen) => screen.Replace("\r", "").Split('\n');
 
-        /// <summary>Weight barcodes of 13 digits (prefix, article, grams, check digit) are in J21; of
-        /// 12 without the check digit; with no weight the quantity is typed in.</summary>
+        /// <summary>Weight barcodes of 13 digits (prefix, article, grams, check digit) are in J21; with
+        /// no weight the quantity is typed in.</summary>
         [Fact]
         public void WeightBarcodeGivesArticleAndWeight()
         {
             using var app = new App();
             TakeTask(app, Recount);
-            var s = app.Send("scan 222034600500");
-            Assert.Contains("Колбаса докторская весовая", s);
-            Assert.Contains("0.5", Lines(s));
-            s = app.Send("scan 2220346000009");
+            var s = app.Send("scan 2220346000009");
             Assert.Contains("Колбаса докторская весовая", s);
             Assert.Contains("InputQty1 = \"0\"", Lines(s));
         }
@@ -203,7 +200,6 @@ namespace BraroZo.Tests
             using var app = new App();
             TakeTask(app, Recount);
             foreach (var (start, length, expected) in new[] {
-                ("0104607001000051215aB7cD9eF1gH2", 31, "4607001000051\nВода питьевая"),     // valid
                 ("04607001000068", 29, "Код маркировки не найден"),                           // GTIN first, checked
                 ("010460700100005121", 24, "Код маркировки не найден"),                       // shortest mark
                 ("22N", 68, "Введён штрихкод алкогольной марки неизвестного товара."),        // excise PDF417

@@ -210,9 +210,7 @@ namespace BraroZo.Tests
         }
 
         /// <summary>A write without response holds 20 bytes: the Wi-Fi frame (76 bytes, a two-byte
-        /// letter across the boundary at 60) reaches the tag whole; network and password are kept.
-        /// Tag 2: the BLE adapter outlives the app, and the handler that found a tag stops later
-        /// scans when they see it (tag 1 is seen first, J43 lists both).</summary>
+        /// letter across the boundary at 60) reaches the tag whole; network and password are kept.</summary>
         [Fact]
         public void J44_WiFiNetworkAndPasswordSentToTagIn20ByteWritesAndKept()
         {

@@ -28,11 +28,11 @@ namespace StandIn
         /// <summary>The app is finished (launcher activity gone).</summary>
         public static bool Closed => Windows.Closed;
 
-        /// <summary>Prepares folders, starts the main loop and the app's [Activity(MainLauncher = true)].</summary>
         /// <summary>How many times the app was started in this process (each start stands for a new
         /// process of the app: stand-ins outside this assembly start afresh when it changes).</summary>
         public static int Starts { get; private set; }
 
+        /// <summary>Prepares folders, starts the main loop and the app's [Activity(MainLauncher = true)].</summary>
         public static void Start(Assembly app)
         {
             Stop();
