@@ -231,9 +231,17 @@ namespace BraroZo
                 }, article);
                 var goods = c.Scalar("SELECT quantity FROM goods WHERE article = @p0", article);
                 res.goods = goods == null ? (decimal?)null : Convert.ToDecimal(goods);
-                res.is_task_article = c.Scalar("SELECT 1 FROM spec WHERE task_id = @p0 AND article = @p1", TaskId, article) != null;
+                res.is_task_article = BD_IsSpecArticle(c, TaskId, article);
                 return res;
             });
+        }
+
+        /// <summary>
+        /// Артикул есть в спецификации задания
+        /// </summary>
+        public static bool BD_IsSpecArticle(SQLiteConn conn, int taskId, string article)
+        {
+            return WithConn(conn, c => c.Scalar("SELECT 1 FROM spec WHERE task_id = @p0 AND article = @p1", taskId, article)) != null;
         }
 
         /// <summary>

@@ -146,7 +146,7 @@ namespace BraroZo
             {
                 if (ev.Item1 != null)
                 {
-                    ev.Item1.is_task_article = BD_GetSpecForShow(null, TaskId, true)?.Any(s => s.article == ev.Item1.article) == true;
+                    ev.Item1.is_task_article = BD_IsSpecArticle(null, TaskId, ev.Item1.article);
                 }
                 getCardEvent?.Invoke(this, ev);
             };

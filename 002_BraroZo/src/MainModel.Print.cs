@@ -90,12 +90,20 @@ namespace BraroZo
                 {
                     return;
                 }
-                foreach (var row in rows)
-                {
-                    UpdatePrintQty(TaskId, row);
-                }
-                OnPrintUnprinted?.Invoke(this, EventArgs.Empty);
+                SetPrinted(rows);
             });
+        }
+
+        /// <summary>
+        /// Ценники строк журнала напечатаны: количество сохраняется, журнал обновляется
+        /// </summary>
+        void SetPrinted(IEnumerable<DataCardEx> rows)
+        {
+            foreach (var row in rows)
+            {
+                UpdatePrintQty(TaskId, row);
+            }
+            OnPrintUnprinted?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -235,11 +243,7 @@ namespace BraroZo
             {
                 if (ev.Result && cards != null)
                 {
-                    foreach (var card in cards)
-                    {
-                        UpdatePrintQty(TaskId, card);
-                    }
-                    OnPrintUnprinted?.Invoke(this, EventArgs.Empty);
+                    SetPrinted(cards);
                 }
             });
         }
