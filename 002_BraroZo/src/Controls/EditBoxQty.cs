@@ -8,7 +8,7 @@ namespace BraroZo.Controls
     /// Поле ввода количества. IsDecQtyCtrl - принимается только неотрицательное число;
     /// Blinking - StartAnimation мигает фоном, привлекая внимание к полю.
     /// </summary>
-    public class EditBoxQty : Entry
+    public class EditBoxQty : EntryEx
     {
         public static readonly BindableProperty BlinkingProperty =
             BindableProperty.Create(nameof(Blinking), typeof(bool), typeof(EditBoxQty), false);
@@ -18,8 +18,6 @@ namespace BraroZo.Controls
 
         public EditBoxQty()
         {
-            FontSize = MainActivity.BaseControl.TextHeight;
-            TextColor = BaseControl.TextColor;
             TextChanged += OnTextChanged;
         }
 

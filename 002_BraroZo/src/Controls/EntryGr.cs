@@ -44,10 +44,8 @@ namespace BraroZo.Controls
                 HorizontalOptions = LayoutOptions.Start,
                 Margin = new Thickness(BaseControl.MinSizeEdit / 3, 0, 0, 0)
             };
-            _entry = new Entry
+            _entry = new EntryEx
             {
-                FontSize = BaseControl.TextHeight,
-                TextColor = BaseControl.TextColor,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Center
             };
