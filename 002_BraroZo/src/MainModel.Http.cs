@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BraroZo.Dialogs;
 using BraroZo.Https;
 
 namespace BraroZo
@@ -53,10 +52,10 @@ namespace BraroZo
             {
                 if (ev?.tasks != null)
                 {
-                    var localTasks = BD_GetTasks(DB.DBPath, false) ?? new List<DataTask>();
+                    var waiting = BD_GetTasks(DB.DBPath, true);
                     foreach (var task in ev.tasks)
                     {
-                        task.isWaiting = localTasks.Any(t => t.task_id == task.task_id && t.isWaiting);
+                        task.isWaiting = waiting.Any(t => t.task_id == task.task_id);
                     }
                 }
                 isReadEvent?.Invoke(this, ev);
@@ -115,9 +114,9 @@ namespace BraroZo
                     BD_DeleteTask(taskId);
                     ReturnToTaskList();
                 }
-                else if (ev.Item2 != HTTPReqBase.CANCEL)
+                else
                 {
-                    MessageBox.Show(ev.Item2, "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    HTTPReqBase.ShowError(ev.Item2);
                 }
                 isSendEvent?.Invoke(this, ev.Item1);
             });

@@ -135,7 +135,7 @@ namespace BraroZo
                     title = c.title,
                     price = c.Price,
                     old_price = c.old_price,
-                    quantity = Math.Max(1, (int)Math.Ceiling(c.AllQty - c.print_qty))
+                    quantity = Math.Max(1, (int)Math.Ceiling((c.quantity_scan - c.print_qty) * c.quantity_barcode))
                 }).ToArray();
                 if (!TryPrintLabels(group.Key, labels, group))
                 {
@@ -182,7 +182,7 @@ namespace BraroZo
             }
 
             string path = PriceCardFile.GetPriceCardFilePath(type);
-            if (string.IsNullOrEmpty(path) || !File.Exists(path))
+            if (string.IsNullOrEmpty(path))
             {
                 MessageBox.Show($"Отсутствует шаблон ценника {type}.", "Ошибка печати", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return false;

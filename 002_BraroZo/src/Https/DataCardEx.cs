@@ -5,7 +5,6 @@ using System.Linq;
 using Xamarin.Forms;
 using BraroZo.Controls;
 using BraroZo.Core;
-using BraroZo.Objects;
 
 namespace BraroZo.Https
 {

@@ -147,7 +147,7 @@ namespace BraroZo.Https
             return inner == ex ? ex.Message : ex.Message + "\n" + inner.Message;
         }
 
-        protected static void ShowError(string text)
+        internal static void ShowError(string text)
         {
             if (!string.IsNullOrEmpty(text) && text != CANCEL)
                 MessageBox.Show(text, "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
