@@ -35,11 +35,11 @@ namespace BraroZo.Server
         }
 
         /// <summary>One page of items sorted by key: keys greater than the cursor, at most size.</summary>
-        static (List<T> page, int total, string last) Page<T>(HttpContext c, IEnumerable<T> items, Func<T, string> key, string after, Comparison<string> cmp)
+        static (List<T> page, int total, string last) Page<T>(HttpContext c, IEnumerable<T> items, Func<T, string> key, string after)
         {
             int size = int.TryParse(Q(c, "size"), out var s) ? Math.Clamp(s, 1, 1000) : 100;
-            var all = items.OrderBy(key, Comparer<string>.Create(cmp)).ToList();
-            var page = all.Where(x => after == null || cmp(key(x), after) > 0).Take(size).ToList();
+            var all = items.OrderBy(key, StringComparer.Ordinal).ToList();
+            var page = all.Where(x => after == null || string.CompareOrdinal(key(x), after) > 0).Take(size).ToList();
             return (page, all.Count, page.Count > 0 ? key(page[^1]) : after);
         }
 
@@ -146,7 +146,7 @@ namespace BraroZo.Server
             app.MapGet("/api/cards", (HttpContext c) =>
             {
                 var trees = Trees(c);
-                var (page, total, last) = Page(c, seed.cards.Where(x => st.InTrees(x, trees)), x => x.article, Q(c, "last_article"), string.CompareOrdinal);
+                var (page, total, last) = Page(c, seed.cards.Where(x => st.InTrees(x, trees)), x => x.article, Q(c, "last_article"));
                 return J(new { cards = page.Select(x => CardJson(c, x)), total_items = total, last_article = last });
             });
 
@@ -169,7 +169,7 @@ namespace BraroZo.Server
             app.MapGet("/api/prices", (HttpContext c) =>
             {
                 var storeId = Q(c, "store_id");
-                var task = int.TryParse(Q(c, "task_id"), out var tid) ? seed.tasks.FirstOrDefault(t => t.task_id == tid) : null;
+                var task = int.TryParse(Q(c, "task_id"), out var tid) ? st.FindTask(tid) : null;
                 if (Q(c, "task_id") != null && task == null)
                     return Err(404, $"Задание {Q(c, "task_id")} не найдено");
                 storeId ??= task?.store_id;
@@ -180,7 +180,7 @@ namespace BraroZo.Server
                 var trees = Trees(c);
                 var items = prices.Where(p => (task == null || task.spec.Count == 0 || task.spec.Any(s => s.article == p.article))
                                               && (trees == null || st.FindCard(p.article) is { } card && st.InTrees(card, trees)));
-                var (page, total, last) = Page(c, items, p => p.article, Q(c, "last_article"), string.CompareOrdinal);
+                var (page, total, last) = Page(c, items, p => p.article, Q(c, "last_article"));
                 return J(new { prices = page, total_items = total, last_article = last });
             });
 
@@ -193,7 +193,7 @@ namespace BraroZo.Server
                     return Err(404, $"Магазин {storeId} не найден");
                 var trees = Trees(c);
                 var items = goods.Where(g => trees == null || st.FindCard(g.article) is { } card && st.InTrees(card, trees));
-                var (page, total, last) = Page(c, items, g => g.article, Q(c, "last_article"), string.CompareOrdinal);
+                var (page, total, last) = Page(c, items, g => g.article, Q(c, "last_article"));
                 return J(new { goods = page, total_items = total, last_article = last });
             });
 
@@ -224,7 +224,6 @@ namespace BraroZo.Server
                 t.status
             };
 
-            TaskItem FindTask(int id) => seed.tasks.FirstOrDefault(t => t.task_id == id);
             IResult NoTask(int id) => Err(404, $"Задание {id} не найдено");
 
             app.MapGet("/api/tasks", (HttpContext c) =>
@@ -241,15 +240,15 @@ namespace BraroZo.Server
                 return J(new { tasks = tasks.OrderBy(t => t.task_id).Select(TaskJson) });
             });
 
-            app.MapGet("/api/tasks/{id:int}", (int id) => FindTask(id) is { } t ? J(TaskJson(t)) : NoTask(id));
-            app.MapGet("/api/tasks/{id:int}/state", (int id) => FindTask(id) is { } t ? J(new { t.status }) : NoTask(id));
+            app.MapGet("/api/tasks/{id:int}", (int id) => st.FindTask(id) is { } t ? J(TaskJson(t)) : NoTask(id));
+            app.MapGet("/api/tasks/{id:int}/state", (int id) => st.FindTask(id) is { } t ? J(new { t.status }) : NoTask(id));
 
             app.MapGet("/api/tasks/{id:int}/spec", (HttpContext c, int id) =>
             {
-                if (FindTask(id) is not { } t)
+                if (st.FindTask(id) is not { } t)
                     return NoTask(id);
                 var after = int.TryParse(Q(c, "last_spec_id"), out var a) && a > 0 ? a.ToString("D10") : null;
-                var (page, total, last) = Page(c, t.spec, s => s.spec_id.ToString("D10"), after, string.CompareOrdinal);
+                var (page, total, last) = Page(c, t.spec, s => s.spec_id.ToString("D10"), after);
                 var spec = page.Select(s =>
                 {
                     var o = CardJson(c, st.FindCard(s.article));
@@ -263,7 +262,7 @@ namespace BraroZo.Server
 
             app.MapPut("/api/tasks/{id:int}/state", async (HttpContext c, int id) =>
             {
-                if (FindTask(id) is not { } t)
+                if (st.FindTask(id) is not { } t)
                     return NoTask(id);
                 var d = Parse<JsonObject>(await Body(c));
                 int status = d?["status"] is JsonValue v && v.TryGetValue<int>(out var s) ? s : -1;
@@ -305,7 +304,7 @@ namespace BraroZo.Server
 
             app.MapPost("/api/tasks/{id:int}/log", async (HttpContext c, int id) =>
             {
-                if (FindTask(id) is not { } t)
+                if (st.FindTask(id) is not { } t)
                     return NoTask(id);
                 var tsd = Q(c, "tsd_id");
                 if (tsd == null || !st.Tsds.TryGetValue(tsd, out var reg) || !reg.is_active)
@@ -324,7 +323,7 @@ namespace BraroZo.Server
 
             app.MapPost("/api/tasks/{id:int}/file", async (HttpContext c, int id) =>
             {
-                if (FindTask(id) is not { } t)
+                if (st.FindTask(id) is not { } t)
                     return NoTask(id);
                 var me = Me(c);
                 if (t.status != 1 || t.taken_by != me.staff_id)

@@ -77,21 +77,22 @@ namespace BraroZo.Server
                 var all = new MemoryStream();
                 var buf = new byte[8192];
                 var stream = client.GetStream();
+                Directory.CreateDirectory(State.OutDir);
                 int n;
                 try
                 {
                     while ((n = await stream.ReadAsync(buf)) > 0)
                     {
                         all.Write(buf, 0, n);
-                        Directory.CreateDirectory(State.OutDir);
                         lock (_printer)
                             using (var f = new FileStream(Path.Combine(State.OutDir, "printer-wifi.bin"), FileMode.Append))
                                 f.Write(buf, 0, n);
                     }
                 }
                 catch (IOException) { }
-                if (all.Length > 0)
-                    State.Add("printer-wifi", 0, null, Text(all.ToArray()), null, all.ToArray());
+                var data = all.ToArray();
+                if (data.Length > 0)
+                    State.Add("printer-wifi", 0, null, Text(data), null, data);
             }
         }
 

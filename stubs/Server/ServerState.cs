@@ -294,9 +294,11 @@ namespace BraroZo.Server
             get { lock (_posted) return _posted.ToArray(); }
         }
 
-        public int TaskStatus(int taskId) => Seed.tasks.FirstOrDefault(t => t.task_id == taskId)?.status ?? -1;
+        public int TaskStatus(int taskId) => FindTask(taskId)?.status ?? -1;
 
         // --- look-ups ---
+
+        internal TaskItem FindTask(int id) => Seed.tasks.FirstOrDefault(t => t.task_id == id);
 
         internal Card FindCard(string code)
         {

@@ -64,7 +64,7 @@ namespace Android.App
         {
             var type = Activities.Find(intent.ComponentName)
                 ?? throw new ActivityNotFoundException("no activity is registered as " + intent.ComponentName);
-            Run(() =>
+            MainLoop.PostOrRun(() =>
             {
                 var activity = (Activity)Activator.CreateInstance(type, true);
                 activity._starter = this;
@@ -90,7 +90,7 @@ namespace Android.App
             if (IsFinishing)
                 return;
             IsFinishing = true;
-            Run(() =>
+            MainLoop.PostOrRun(() =>
             {
                 Windows.RemoveActivity(this);
                 if (_starter != null && _requestCode >= 0)
@@ -99,15 +99,6 @@ namespace Android.App
         }
 
         internal void PerformCreate(Bundle state) => OnCreate(state);
-
-        static void Run(Action action)
-        {
-            var loop = MainLoop.Current;
-            if (loop == null)
-                action();
-            else
-                loop.Post(action);
-        }
     }
 
     public class ActivityNotFoundException : Exception

@@ -128,12 +128,8 @@ namespace StandIn
             if (root == _shown && inner == _shownInner)
                 return;
             if (root != _shown)
-            {
                 _shown?.SendDisappearing();
-                _shownInner?.SendDisappearing();
-            }
-            else
-                _shownInner?.SendDisappearing();
+            _shownInner?.SendDisappearing();
             _shown = root;
             _shownInner = inner;
             root?.SendAppearing();
@@ -250,7 +246,7 @@ namespace StandIn
             static void OnMain(Action a)
             {
                 var loop = MainLoop.Current;
-                if (loop == null || loop.IsMainThread)
+                if (loop == null)
                     a();
                 else
                     loop.Invoke(a);
@@ -279,11 +275,7 @@ namespace StandIn
 
             public void BeginInvokeOnMainThread(Action action)
             {
-                var loop = MainLoop.Current;
-                if (loop != null)
-                    loop.Post(action);
-                else
-                    action();
+                MainLoop.PostOrRun(action);
             }
 
             public Ticker CreateTicker() => new LoopTicker();

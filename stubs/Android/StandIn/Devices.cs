@@ -183,7 +183,7 @@ namespace StandIn
                     _request = answer;
             }
             if (code != null)
-                Post(answer, code);
+                MainLoop.PostOrRun(() => answer(code));
         }
 
         /// <summary>The camera sees code: answers the pending request or keeps it for the next one.</summary>
@@ -198,7 +198,7 @@ namespace StandIn
                     _codes.Enqueue(code);
             }
             if (answer != null)
-                Post(answer, code);
+                MainLoop.PostOrRun(() => answer(code));
         }
 
         public static bool IsWaiting
@@ -207,7 +207,7 @@ namespace StandIn
         }
 
         /// <summary>Drops the pending request; it is answered with null.</summary>
-        public static bool Cancel()
+        public static void Cancel()
         {
             Action<string> answer;
             lock (_lock)
@@ -216,8 +216,7 @@ namespace StandIn
                 _request = null;
             }
             if (answer != null)
-                Post(answer, null);
-            return answer != null;
+                MainLoop.PostOrRun(() => answer(null));
         }
 
         internal static void Reset()
@@ -227,15 +226,6 @@ namespace StandIn
                 _codes.Clear();
                 _request = null;
             }
-        }
-
-        static void Post(Action<string> answer, string code)
-        {
-            var loop = MainLoop.Current;
-            if (loop != null)
-                loop.Post(() => answer(code));
-            else
-                answer(code);
         }
     }
 

@@ -41,6 +41,16 @@ namespace StandIn
 
         public void Post(Action work) => PostDelayed(work, 0);
 
+        /// <summary>Posts work to the current main loop; runs it now when there is none.</summary>
+        public static void PostOrRun(Action work)
+        {
+            var loop = Current;
+            if (loop != null)
+                loop.Post(work);
+            else
+                work();
+        }
+
         public void PostDelayed(Action work, long delayMs) => PostDelayed(work, delayMs, false);
 
         /// <summary>Quiet work (timer ticks, animation frames) does not count against idleness.</summary>

@@ -96,9 +96,8 @@ namespace StandIn
                     {
                         int pos = i;
                         Rows.Add(() => lv.PerformItemClick(pos));
-                        var texts = new List<string>();
-                        if (rows[i] != null)
-                            NativeTexts(rows[i], texts);
+                        var texts = rows[i] == null ? new List<string>() : VisibleViews(rows[i]).OfType<AWidget.TextView>()
+                            .Select(t => t.Text).Where(t => !string.IsNullOrEmpty(t)).ToList();
                         Lines.Add($"  {Rows.Count}. {string.Join(" | ", texts)}");
                     }
                     return;
@@ -123,15 +122,16 @@ namespace StandIn
                     ReadNative(c);
         }
 
-        static void NativeTexts(AView v, List<string> texts)
+        /// <summary>The view and its descendants that are shown, in screen order.</summary>
+        internal static IEnumerable<AView> VisibleViews(AView v)
         {
             if (v.Visibility != Android.Views.ViewStates.Visible)
-                return;
-            if (v is AWidget.TextView tv && !string.IsNullOrEmpty(tv.Text))
-                texts.Add(tv.Text);
+                yield break;
+            yield return v;
             if (v is AViewGroup g)
-                foreach (var c in g.Children)
-                    NativeTexts(c, texts);
+                foreach (var c in g.Children.ToList())
+                    foreach (var d in VisibleViews(c))
+                        yield return d;
         }
 
         // ---- Forms ----
@@ -274,33 +274,31 @@ namespace StandIn
         /// (as on the device), else to the list (ItemTapped/SelectedItem).</summary>
         static void TapRow(Xamarin.Forms.ListView lv, int index, Cell cell)
         {
-            var v = (cell as ViewCell)?.View;
-            if (v is SwipeView sv)
-                v = sv.Content;
-            for (; v != null; v = (v as ContentView)?.Content)
-            {
-                var taps = v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
-                if (taps.Count > 0)
-                {
-                    foreach (var g in taps)
-                        g.SendTapped(v);
-                    return;
-                }
-            }
-            lv.NotifyRowTapped(index, cell);
+            if (!Card(cell).Any(SendTaps))
+                lv.NotifyRowTapped(index, cell);
         }
 
         /// <summary>The card filling the row is drawn moved right (how the app marks its current row;
         /// a selected row of the list is marked too).</summary>
-        static bool Shifted(Cell cell)
+        static bool Shifted(Cell cell) => Card(cell).Any(v => v.Margin.Left > 0);
+
+        /// <summary>The card filling a row: the cell's view (a swipe row's content) and the content views inside it.</summary>
+        static IEnumerable<View> Card(Cell cell)
         {
             var v = (cell as ViewCell)?.View;
             if (v is SwipeView sv)
                 v = sv.Content;
             for (; v != null; v = (v as ContentView)?.Content)
-                if (v.Margin.Left > 0)
-                    return true;
-            return false;
+                yield return v;
+        }
+
+        /// <summary>Sends the view's tap gestures; false when it has none.</summary>
+        internal static bool SendTaps(View v)
+        {
+            var taps = v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+            foreach (var g in taps)
+                g.SendTapped(v);
+            return taps.Count > 0;
         }
 
         /// <summary>For a thing inside a list row: the row number.</summary>

@@ -187,20 +187,9 @@ namespace StandIn
         /// <summary>The top dialog shows a progress bar (a ModalWorker window); one with a question
         /// over it waits for the user, and so does a list filled while it is open (a picker with a
         /// progress bar) once it has an item to choose.</summary>
-        static bool ProgressShown() => Windows.TopDialog is Dialog d && d.ContentView != null && HasProgress(d.ContentView)
-            && !HasItems(d.ContentView);
-
-        static bool HasItems(AView v) => v.Visibility == Android.Views.ViewStates.Visible
-            && (v is AWidget.ListView lv && lv.Adapter?.Count > 0 || v is Android.Views.ViewGroup g && g.Children.ToList().Any(HasItems));
-
-        static bool HasProgress(AView v)
-        {
-            if (v.Visibility != Android.Views.ViewStates.Visible)
-                return false;
-            if (v is AWidget.ProgressBar)
-                return true;
-            return v is Android.Views.ViewGroup g && g.Children.ToList().Any(HasProgress);
-        }
+        static bool ProgressShown() => Windows.TopDialog is Dialog d && d.ContentView != null
+            && Scene.VisibleViews(d.ContentView).Any(v => v is AWidget.ProgressBar)
+            && !Scene.VisibleViews(d.ContentView).Any(v => v is AWidget.ListView lv && lv.Adapter?.Count > 0);
 
         // ---- commands (main thread) ----
 
@@ -218,8 +207,9 @@ namespace StandIn
                         // X may hold spaces (a visible text): the longest leading words that name
                         // an element exactly are X, the rest is the text
                         var w = rest.Split(' ');
+                        var sc = Scene.Take();
                         var k = Enumerable.Range(1, Math.Max(w.Length - 1, 1)).Reverse()
-                            .FirstOrDefault(i => Find(Scene.Take(), string.Join(" ", w.Take(i)), null, false) != null);
+                            .FirstOrDefault(i => Find(sc, string.Join(" ", w.Take(i)), null, false) != null);
                         k = Math.Max(k, 1);
                         return TypeText(string.Join(" ", w.Take(k)), string.Join(" ", w.Skip(k)));
                     }
@@ -271,8 +261,6 @@ namespace StandIn
             var a = Windows.TopActivity;
             if (a == null)
                 return "? no activity";
-            if (a != Windows.Launcher)
-                Camera.Cancel();
             a.OnBackPressed();
             return null;
         }
@@ -397,12 +385,8 @@ namespace StandIn
                     siv.OnInvoked();
                     return null;
                 }
-                if (n is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() is var taps && taps.Count > 0)
-                {
-                    foreach (var g in taps)
-                        g.SendTapped(v);
+                if (n is View v && Scene.SendTaps(v))
                     return null;
-                }
                 if (n is Cell && s.RowOf.TryGetValue(e, out var row))
                 {
                     s.Rows[row - 1]();
