@@ -135,6 +135,16 @@ namespace BraroZo.Tests
             Assert.Contains("Отмена регистрации", app.Send("tap ОК"));
             Assert.Contains("Зарегистрирован", app.Send("back"));
 
+            // Connecting again ends the old registration and the administrator's session; the
+            // terminal is then registered anew.
+            app.Run("tap Сервер организации", $"type Ключ организации {App.Key}", "type Логин администратора admin", "type Пароль администратора admin");
+            Assert.Contains($"отмена регистрации ТСД {id}: HT380K, admin", app.Posts("tsd"));
+            Assert.Equal(app.Posts("login").Length, app.Posts("logout").Length);
+            Assert.Contains("ТСД не зарегистрирован", app.Send("back"));
+            Assert.Contains("ТСД зарегистрирован!", app.Run("type Логин администратора admin", "type Пароль администратора admin"));
+            id = BraroZo.UserSettings.UserSettings.GetDevID();
+            app.Run("tap ОК", "back");
+
             app.Run("tap Регистрация ТСД", "type Логин администратора admin", "type Пароль администратора admin");
             Assert.Contains("ТСД не зарегистрирован!", app.Screen);
             Assert.Contains($"отмена регистрации ТСД {id}: HT380K, admin", app.Posts("tsd"));

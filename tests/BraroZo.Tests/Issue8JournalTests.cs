@@ -201,6 +201,9 @@ namespace BraroZo.Tests
             s = app.Send("tap Удаление");
             Assert.DoesNotContain("DraneRex", s);
             Assert.False(File.Exists(path));
+
+            // A new photo drops the choice, also while the list still marks the row.
+            Assert.Contains("Выберите вложение для просмотра!", app.Run("tap Фото", "item 1", "tap Фото", "tap Просмотр"));
         }
 
         [Fact]

@@ -6,8 +6,8 @@ namespace BraroZo.Controls
 {
     public partial class ButtonEquipment : ContentView
     {
-        public static readonly BindableProperty ClickedProperty = BindableProperty.Create("ClickedCommand", typeof(System.Windows.Input.ICommand), typeof(ButtonSettings), null, BindingMode.OneWayToSource);
-        public static readonly BindableProperty MainModelProperty = BindableProperty.Create("MainModel", typeof(MainModel), typeof(ButtonSettings), null, BindingMode.OneWayToSource, null,
+        public static readonly BindableProperty ClickedProperty = BindableProperty.Create("ClickedCommand", typeof(System.Windows.Input.ICommand), typeof(ButtonSettings), null, BindingMode.OneWay);
+        public static readonly BindableProperty MainModelProperty = BindableProperty.Create("MainModel", typeof(MainModel), typeof(ButtonSettings), null, BindingMode.OneWay, null,
                (bindable, oldVal, newVal) => { ((ButtonEquipment)bindable).MainModel = (MainModel)newVal; });
 
         public MainModel MainModel
@@ -24,7 +24,7 @@ namespace BraroZo.Controls
         void OnClicked(EventArgs e)
         {
             Clicked?.Invoke(this, e);
-            SetValue(ClickedProperty, null);
+            ClickedCommand?.Execute(null);
             ShowSettings();
         }
         void OnClick(object sender, EventArgs e)

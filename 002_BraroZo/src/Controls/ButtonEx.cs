@@ -111,9 +111,9 @@ namespace BraroZo.Controls
             int textHeight = textBounds.Height();
             DisplayMetrics displayMetrics = Application.Context.Resources.DisplayMetrics;
 
-            // Converts the pixel width using the scaled density. For example, 300 px at a
-            // ScaledDensity of 2.0 gives 150.
-            return textWidth / Android.Content.Res.Resources.System.DisplayMetrics.ScaledDensity;
+            // Converts the pixel width using the density. For example, 300 px at a Density of 2.0
+            // gives 150.
+            return textWidth / Android.Content.Res.Resources.System.DisplayMetrics.Density;
         }
 
         /// <summary>
@@ -140,6 +140,7 @@ namespace BraroZo.Controls
         public static async void StartPushAnimBt(Button bt)
         {
             Color oldClr = bt.BackgroundColor;
+            Color oldTextClr = bt.TextColor;
 
             // Анимация: изменение цвета фона и затухание
             bt.BackgroundColor = BaseControl.BtDisableColor;
@@ -151,9 +152,7 @@ namespace BraroZo.Controls
 
             // Возвращаем первоначальный цвет фона
             bt.BackgroundColor = oldClr;
-            // Only the background is restored from the saved value. The text colour is set to
-            // BaseControl.TextColor, whatever it was before.
-            bt.TextColor = BaseControl.TextColor;
+            bt.TextColor = oldTextClr;
             await bt.FadeTo(1, 250);
         }
     }

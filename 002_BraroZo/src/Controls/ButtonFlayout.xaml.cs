@@ -81,10 +81,9 @@ namespace BraroZo.Controls
         /// <param name="e"></param>
         void OnClicked(EventArgs e)
         {
-            // Subscribers run first. The bound command is then cleared after every tap, and the
-            // two-way binding writes that null back to the source.
+            // Subscribers run first, then the bound command.
             Clicked?.Invoke(this, e);
-            SetValue(ClickedProperty, null);
+            ClickedCommand?.Execute(null);
         }
 
         /// <summary>

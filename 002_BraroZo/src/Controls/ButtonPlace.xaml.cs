@@ -29,9 +29,8 @@ namespace BraroZo.Controls
         void OnClicked(EventArgs e)
         {
             Clicked?.Invoke(this, e);
-            // Clicked handlers run before ClickedCommand is cleared, and the command is cleared on
-            // every tap.
-            SetValue(ClickedProperty, null);
+            // Clicked handlers run before ClickedCommand.
+            ClickedCommand?.Execute(null);
             ShowStoresVariants();
         }
 

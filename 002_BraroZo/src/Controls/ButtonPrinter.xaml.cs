@@ -81,7 +81,7 @@ namespace BraroZo.Controls
         {
             // Subscribers run before the printer dialog is shown.
             Clicked?.Invoke(this, e);
-            SetValue(ClickedProperty, null);
+            ClickedCommand?.Execute(null);
 
             ShowSettings();
         }

@@ -30,13 +30,13 @@ namespace BraroZo.Controls
         private BaseControl BaseControl { get { return MainActivity.BaseControl; } }
 
         /// <summary>
-        /// Runs in a fixed order: subscribers are notified first, then the command is cleared, then
-        /// the dialog opens.
+        /// Runs in a fixed order: subscribers are notified first, then the command runs, then the
+        /// dialog opens.
         /// </summary>
         private void OnClicked(EventArgs e)
         {
             Clicked?.Invoke(this, e);
-            SetValue(ClickedProperty, null);
+            ClickedCommand?.Execute(null);
             ShowSettings();
         }
         private void OnClick(object sender, EventArgs e)

@@ -104,7 +104,7 @@ namespace BraroZo.Controls
                         InputQty.Text = ServiceFunc.ToQuantityStr(CardData.quantity_barcode);
                         InputQty1.Text = ServiceFunc.ToQuantityStr(CardData.quantity_barcode);
                     }
-                    else if (CardData.quantity_scan < 0)
+                    else if (value < 0)
                     {
                         CardData.quantity_scan = 0;
                         InputQty.Text = "0";
@@ -445,8 +445,8 @@ namespace BraroZo.Controls
         /// <param name="e">Параметры</param>
         void OnMinus(object sender, EventArgs e)
         {
-            // Decrement only above zero. A fractional value such as 0.5 becomes -0.5, and the
-            // check below clamps it back to 0.
+            // Decrement only above zero. A fractional value such as 0.5 becomes -0.5, which the
+            // setter stores as 0.
             if (CurrentQuantity > 0)
                 CurrentQuantity = CurrentQuantity - 1;
             if(CurrentQuantity < 0)
@@ -460,8 +460,10 @@ namespace BraroZo.Controls
         /// <param name="bt">Стэк для изменения</param>
         async void StartPushAnimPlusMinus(StackLayout bt)
         {
-            // The original color is saved before the tap highlight. Taps about 800 ms apart can
-            // overlap and restore a highlight color as the original.
+            // The original color is saved before the tap highlight; a tap during the highlight
+            // leaves it to the running animation.
+            if (bt.BackgroundColor == BaseControl.BtDisableColor)
+                return;
             Color oldClr = bt.BackgroundColor;
             bt.BackgroundColor = BaseControl.BtDisableColor;
             await bt.FadeTo(0.5, 250);

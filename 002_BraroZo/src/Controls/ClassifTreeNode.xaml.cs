@@ -69,8 +69,9 @@ namespace BraroZo.Controls
                 if (sender != null)
 					_tree.TryAddSelected(this);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Core.ErrorHandler.Report(ex);
 			}
 		}
 

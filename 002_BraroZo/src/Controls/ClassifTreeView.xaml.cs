@@ -116,7 +116,9 @@ namespace BraroZo.Controls
 					if (node.IsSubtree(childNode.Node))
 					{
 						childNode.Expand();
-						TryAddSelected(childNode);
+						// A node already selected stays so; in multi-select mode a tap would toggle it off.
+						if (IsOneSelect || !SelectedNodes.Contains(childNode))
+							TryAddSelected(childNode);
 						FindInNodes(node, childNode);
 						break;
 					}
@@ -135,7 +137,8 @@ namespace BraroZo.Controls
 				if (findNode.IsSubtree(item.Node))
 				{
 					item.Expand();
-					TryAddSelected(item);
+					if (IsOneSelect || !SelectedNodes.Contains(item))
+						TryAddSelected(item);
 					return FindInNodes(findNode, item);
 				}
 			}

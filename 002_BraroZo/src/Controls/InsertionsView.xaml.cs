@@ -151,7 +151,7 @@ namespace BraroZo.Controls
                 MessageBox.Show("Файлы вложений отсутствуют!", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return;
             }
-            if (InsDocsView.SelectedItem == null)
+            if (_selectedItem == null)
             {
                 MessageBox.Show("Выберите вложение для просмотра!", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return;

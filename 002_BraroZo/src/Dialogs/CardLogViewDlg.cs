@@ -332,12 +332,17 @@ namespace BraroZo.Dialogs
                     (sndr, e) =>
                     {
                         // Below API level 26 no picture is loaded, yet the result is still
-                        // reported as true.
+                        // reported as true. The picture is read here and shown on the main thread.
                         if ((int)Build.VERSION.SdkInt >= 26)
                         {
-                            var bitmap = BitmapFactory.DecodeStream(ServiceFunc.GetURL(CardData.image_url).OpenStream());
-                            _pictureArticle.SetImageBitmap(bitmap);
-                            layout.FindViewById<ImageView>(Resource.Id.DCLV_pictIcon).SetImageResource(Resource.Drawable.PicIcon);
+                            Bitmap bitmap;
+                            using (var stream = ServiceFunc.GetURL(CardData.image_url).OpenStream())
+                                bitmap = BitmapFactory.DecodeStream(stream);
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                _pictureArticle.SetImageBitmap(bitmap);
+                                layout.FindViewById<ImageView>(Resource.Id.DCLV_pictIcon).SetImageResource(Resource.Drawable.PicIcon);
+                            });
                         }
                         e.Result = true;
                     },

@@ -313,17 +313,17 @@ namespace BraroZo.Dialogs
             public void RunModal(string operation, TArgument argument)
             {
                 _cancelled = false;
-                // Any exception while creating the window or starting the task is swallowed, so
-                // the caller gets no completion call in that case.
+                // Any exception while creating the window or starting the task ends the run as
+                // an error: the window is closed and the caller gets it in the completion call.
                 try
                 {
                     _dialog = new ModalRunnerProgressDlg(operation);
                     _dialog.Task = Core.TaskWorker<TArgument, TResult, ModalWorkerProgress>.Run(
                             _dialog.Container, argument, _doWorkHandler, RunModal_Completed, RunModal_Progress);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    RunModal_Completed(this, new Core.RunWorkerCompletedEventArgs<TResult>(null, ex, false));
                 }
 
             }

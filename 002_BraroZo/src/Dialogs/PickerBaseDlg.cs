@@ -132,7 +132,7 @@ namespace BraroZo.Dialogs
 
         public void ShowProgress(bool ishow)
         {
-            _progressView.Visibility = ViewStates.Gone;
+            _progressView.Visibility = ishow ? ViewStates.Visible : ViewStates.Gone;
         }
 
         protected override void Initialize(List<T> values, IListAdapter adapter, bool isShowCancel, bool isThink, EventHandler<T> onItemSelHandler)

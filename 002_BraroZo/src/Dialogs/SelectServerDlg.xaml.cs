@@ -241,9 +241,10 @@ public partial class SelectServerDlg : ContentPage
 		TryConnectServer(server, key, login, password, (sndr, ev) =>
 		{
 			// Settings are written only after a successful admin login. The store ID is reset to
-			// empty because it belonged to the previous connection.
+			// empty because it belonged to the previous connection, and so is the old registration.
 			if(ev != null && ev.Item1)
 			{
+				string keyOrgOld = _keyOrg;
 				_serverName = server;
 				_keyOrg = key;
 				UserSettings.UserSettings.SetHTTPServer(server);
@@ -253,6 +254,7 @@ public partial class SelectServerDlg : ContentPage
 				lbConnect.IsVisible = true;
 				lbConnect.Text = "Подключение выполнено";
 				lbConnect.TextColor = BaseControl.ColorMustard;
+				TryUnregOldTsd(ev.Item2, keyOrgOld, _devID);
 			}
 		});
 	}
@@ -260,8 +262,8 @@ public partial class SelectServerDlg : ContentPage
 	private void TryUnregOldTsd(HttpsConnection conn, string keyOrgOld, string devIDOld)
 	{
 		// Unregistering runs only when there is a previous device ID and the old key equals the
-		// current _keyOrg. Whatever the result, the stored device ID is cleared and the connection
-		// is logged out.
+		// current _keyOrg. Whatever the result, the stored device ID is cleared. The connection is
+		// logged out in either case.
 		if(!string.IsNullOrEmpty(devIDOld) && keyOrgOld == _keyOrg)
 		{
 			conn.TryUnregOldTsd(devIDOld, (sndr, ev) =>
@@ -273,6 +275,8 @@ public partial class SelectServerDlg : ContentPage
 				conn.LogOut();
 			});
 		}
+		else
+			conn.LogOut();
 	}
 	//-----------------------------------------------------------------------------------------
 	private void TryConnectServer(string server, string key, string login, string password, EventHandler<Tuple<bool, HttpsConnection>> isConnecEvent)

@@ -270,7 +270,7 @@ namespace BraroZo.Dialogs
                 }
                 MessageBox.Show($"База данных \"{_dbFile}\" успешно скопирована в \" Download\\BraroZo\\\"", "Внимание!", MessageBoxButtons.OK,
                     MessageBoxIcon.Asterisk);
-                MediaScannerConnection.ScanFile(Android.App.Application.Context, new[] {License.GetTempPath()}, null, null);
+                MediaScannerConnection.ScanFile(Android.App.Application.Context, new[] {destFilePath}, null, null);
             }
         }
 

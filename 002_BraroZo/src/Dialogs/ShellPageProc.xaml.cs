@@ -188,6 +188,7 @@ namespace BraroZo.Dialogs
       }
       catch (Exception E1)
       {
+        ErrorHandler.Report(E1);
       }
     }
 
@@ -443,6 +444,7 @@ namespace BraroZo.Dialogs
       }
       catch (Exception E1)
       {
+        ErrorHandler.Report(E1);
         if (_scanner != null)
         {
           _scanner.Activate(true);

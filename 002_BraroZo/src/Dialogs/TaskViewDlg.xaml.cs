@@ -76,8 +76,7 @@ namespace BraroZo.Dialogs
             }
             else 
             {
-                // If there is also no current task, _task stays null and FillSpec will dereference
-                // it.
+                // If there is also no current task, _task stays null and no rows are filled.
                 if (mainModel.CurTaskData != null)
                 {
                     _task = mainModel.CurTaskData.task;
@@ -113,7 +112,8 @@ namespace BraroZo.Dialogs
             BindingContext = _task;
 
             SizeChanged += OnSizeChanged;
-            FillSpec();
+            if (_task != null)
+                FillSpec();
 
             btBack.ImageSource = BaseControl.BorderWidth == 1 ? "BackWS.png" : "BackW.png";
             if (operID == OPER_UNDO)

@@ -49,9 +49,8 @@ namespace BraroZo.Https
         {
             model.PiceCards = null;
             DataPiceCard[] pricecards = (DataPiceCard[])JsonConvert.DeserializeObject(jsonResult, typeof(DataPiceCard[]));
-            // pricecards is dereferenced here before the null check below, so a null
-            // deserialization result throws at this point.
-            model.PiceCards = pricecards.OrderBy(e => e.pricecard_type).ToArray();
+            // A null deserialization result leaves the list null.
+            model.PiceCards = pricecards?.OrderBy(e => e.pricecard_type).ToArray();
             // All stored label files are deleted before the new ones are downloaded. Only labels
             // with design 0 are fetched by URL.
             Objects.PriceCardFile.DeleteAllPriceCardFiles();
@@ -781,8 +780,7 @@ namespace BraroZo.Https
 
         public override void SaveResult(string jsonResult, HttpsConnection http_Conn, MainModel model, SQLiteConn conn)
         {
-            // This local variable hides the OutData property, which therefore always stays null.
-            DataTaskPart[] OutData = (DataTaskPart[])JsonConvert.DeserializeObject(jsonResult, typeof(DataTaskPart[]));
+            OutData = (DataTaskPart[])JsonConvert.DeserializeObject(jsonResult, typeof(DataTaskPart[]));
             if (model != null)
             {
                 model.BD_InsertTaskPart(OutData);

@@ -31,9 +31,8 @@ namespace BraroZo.Https
             // Cleared first, so if deserialization throws, the model keeps no stale list.
             model.PiceCards = null;
             DataPiceCard[] data = (DataPiceCard[])JsonConvert.DeserializeObject(jsonResult, typeof(DataPiceCard[]));
-            // This runs before the null check below, so a JSON "null" body makes OrderBy throw,
-            // before any files are deleted.
-            model.PiceCards = data.OrderBy(e => e.pricecard_type).ToArray();
+            // A JSON "null" body leaves the list null; the old files are still deleted.
+            model.PiceCards = data?.OrderBy(e => e.pricecard_type).ToArray();
             // Удаляем все файлы ценников
             Objects.PriceCardFile.DeleteAllPriceCardFiles();
             // Грузим файлы

@@ -3,7 +3,7 @@ namespace Microsoft.CodeAnalysis
     /// <summary>
     /// Marker attribute; it has no members and carries meaning only through where it is applied.
     /// </summary>
-    sealed class EmbeddedAttribute : System.Attribute
+    sealed partial class EmbeddedAttribute : System.Attribute
     {
     }
 }

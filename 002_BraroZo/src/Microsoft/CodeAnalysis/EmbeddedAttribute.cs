@@ -4,5 +4,5 @@ namespace Microsoft.CodeAnalysis
     /// Compiler-recognized marker declared locally for the attributes below, because the target
     /// framework does not provide it.
     /// </summary>
-    internal sealed class EmbeddedAttribute : System.Attribute { }
+    internal sealed partial class EmbeddedAttribute : System.Attribute { }
 }
