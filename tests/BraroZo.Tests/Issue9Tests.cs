@@ -220,7 +220,8 @@ namespace BraroZo.Tests
                 Assert.Equal(VolumeFrame + IpFrame, Tag(app, tag));
                 app.Send("back");
             }
-            app.Send("tap BlueTooth адрес");
+            // a list left with Back ends its search: the next one finds the tags again
+            app.Run("tap BlueTooth адрес", "back", "tap BlueTooth адрес");
             var list = app.Send("wait");
             Assert.Contains("1. " + Tag1, list);
             Assert.Contains("2. " + Tag2, list);

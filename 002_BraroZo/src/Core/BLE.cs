@@ -1,4 +1,5 @@
 using Android.App;
+using Newtonsoft.Json;
 using Plugin.BLE;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.EventArgs;
@@ -96,8 +97,7 @@ namespace BraroZo.Core
         public async Task WriteAsync1()
         {
             // Sends the same volume command as WriteAsync, then asks for "AppID" (31 bytes, sent
-            // as 20 + 11). Unlike WriteAsync it does not start notifications and sends the request
-            // through the write characteristic.
+            // as 20 + 11). Unlike WriteAsync it does not start notifications.
             Guid serverGuid = Guid.Parse(ecServerId);
             if (_service == null)
             {
@@ -110,13 +110,16 @@ namespace BraroZo.Core
                 if (_characteristicW == null)
                 {
                     _characteristicW = await _service.GetCharacteristicAsync(guid);
-                    // Packets go out without waiting for the device to acknowledge each one.
-                    _characteristicW.WriteType = CharacteristicWriteType.WithoutResponse;
-                    _characteristicW.ValueUpdated += (o, args) =>
+                    if (_characteristicW != null)
                     {
-                        var bytes = args.Characteristic.Value;
-                        string Response = Encoding.UTF8.GetString(bytes);
-                    };
+                        // Packets go out without waiting for the device to acknowledge each one.
+                        _characteristicW.WriteType = CharacteristicWriteType.WithoutResponse;
+                        _characteristicW.ValueUpdated += (o, args) =>
+                        {
+                            var bytes = args.Characteristic.Value;
+                            string Response = Encoding.UTF8.GetString(bytes);
+                        };
+                    }
                 }
                 if (_characteristicW != null)
                 {
@@ -138,13 +141,16 @@ namespace BraroZo.Core
                 if (_characteristicR == null)
                 {
                     _characteristicR = await _service.GetCharacteristicAsync(readguid);
-                    _characteristicR.ValueUpdated += (o, args) =>
+                    if (_characteristicR != null)
                     {
-                        var bytes = args.Characteristic.Value;
-                        string Response = Encoding.UTF8.GetString(bytes);
-                    };
+                        _characteristicR.ValueUpdated += (o, args) =>
+                        {
+                            var bytes = args.Characteristic.Value;
+                            string Response = Encoding.UTF8.GetString(bytes);
+                        };
+                    }
                 }
-                if (_characteristicR != null)
+                if (_characteristicW != null && _characteristicR != null)
                 {
                     string data = "+GET-DEVICE:{\"types\":\"AppID\"}\r\n";
 
@@ -181,12 +187,15 @@ namespace BraroZo.Core
                 if (_characteristicW == null)
                 {
                     _characteristicW = await _service.GetCharacteristicAsync(guid);
-                    _characteristicW.WriteType = CharacteristicWriteType.WithoutResponse;
-                    _characteristicW.ValueUpdated += (o, args) =>
+                    if (_characteristicW != null)
                     {
-                        var bytes = args.Characteristic.Value;
-                        string Response = Encoding.UTF8.GetString(bytes);
-                    };
+                        _characteristicW.WriteType = CharacteristicWriteType.WithoutResponse;
+                        _characteristicW.ValueUpdated += (o, args) =>
+                        {
+                            var bytes = args.Characteristic.Value;
+                            string Response = Encoding.UTF8.GetString(bytes);
+                        };
+                    }
                 }
                 if (_characteristicW != null)
                 {
@@ -206,16 +215,19 @@ namespace BraroZo.Core
                 if (_characteristicR == null)
                 {
                     _characteristicR = await _service.GetCharacteristicAsync(readguid);
-                    _characteristicR.ValueUpdated += (o, args) =>
+                    if (_characteristicR != null)
                     {
-                        var bytes = args.Characteristic.Value;
-                        string Response = Encoding.UTF8.GetString(bytes);
-                    };
-                    // Notifications are switched on once, together with the one-time lookup, so
-                    // ValueUpdated also fires when the device pushes data on its own.
-                    await _characteristicR.StartUpdatesAsync();
+                        _characteristicR.ValueUpdated += (o, args) =>
+                        {
+                            var bytes = args.Characteristic.Value;
+                            string Response = Encoding.UTF8.GetString(bytes);
+                        };
+                        // Notifications are switched on once, together with the one-time lookup, so
+                        // ValueUpdated also fires when the device pushes data on its own.
+                        await _characteristicR.StartUpdatesAsync();
+                    }
                 }
-                if (_characteristicR != null)
+                if (_characteristicW != null && _characteristicR != null)
                 {
                     // 28 bytes, sent as 20 + 8.
                     string data = "+GET-DEVICE:{\"types\":\"ip\"}\r\n";
@@ -226,7 +238,7 @@ namespace BraroZo.Core
                         int count = Math.Min(20, senddata.Length - start);
                         byte[] packet = new byte[count];
                         Array.Copy(senddata, start, packet, 0, count);
-                        await _characteristicR.WriteAsync(packet);
+                        await _characteristicW.WriteAsync(packet);
                     }
                     await Task.Delay(200);
                     await _characteristicR.ReadAsync();
@@ -261,7 +273,7 @@ namespace BraroZo.Core
         private async Task WriteAsync(string data)
         {
             // Sends any command in 20-byte pieces through the write characteristic. No reply is
-            // read here.
+            // read here. A device without the service or the write characteristic is an error.
             if (_service == null)
             {
                 Guid serverGuid = Guid.Parse(ecServerId);
@@ -274,12 +286,15 @@ namespace BraroZo.Core
                 {
                     Guid guid = Guid.Parse(ecWriteCharacteristicId);
                     _characteristicW = await _service.GetCharacteristicAsync(guid);
-                    _characteristicW.WriteType = CharacteristicWriteType.WithoutResponse;
-                    _characteristicW.ValueUpdated += (o, args) =>
+                    if (_characteristicW != null)
                     {
-                        var bytes = args.Characteristic.Value;
-                        string Response = Encoding.UTF8.GetString(bytes);
-                    };
+                        _characteristicW.WriteType = CharacteristicWriteType.WithoutResponse;
+                        _characteristicW.ValueUpdated += (o, args) =>
+                        {
+                            var bytes = args.Characteristic.Value;
+                            string Response = Encoding.UTF8.GetString(bytes);
+                        };
+                    }
                 }
                 if (_characteristicW != null)
                 {
@@ -293,6 +308,8 @@ namespace BraroZo.Core
                     }
                 }
             }
+            if (_characteristicW == null)
+                throw new InvalidOperationException("Устройство не поддерживает запись команд");
         }
         #endregion
 
@@ -305,9 +322,10 @@ namespace BraroZo.Core
         public void WriteWIFIData(string wifi, string password, EventHandler<Tuple<bool, string>> onWriteHandler)
         {
             string uiInfo = "Установка WiFi сети";
-            // Values are inserted as given. For ssid Net1 and password abc the device gets
+            // Values are inserted as JSON strings (quotes and backslashes escaped). For ssid Net1
+            // and password abc the device gets
             // +SET-DEVICE:{"WIFI":{"ssid":"Net1","passwd":"abc"}} followed by CR LF.
-            string dataStr = $"\"WIFI\":{{\"ssid\":\"{wifi}\",\"passwd\":\"{password}\"}}";
+            string dataStr = $"\"WIFI\":{{\"ssid\":{JsonConvert.ToString(wifi)},\"passwd\":{JsonConvert.ToString(password)}}}";
             dataStr = SetDeviceData(dataStr);
 
             SendBLEData(uiInfo, dataStr, (sndr, ev) =>
@@ -334,7 +352,9 @@ namespace BraroZo.Core
             {
                 try
                 {
-                    WriteAsync(data);
+                    // The worker runs on a background thread, so it waits for the write here and a
+                    // failure reaches the catch below.
+                    WriteAsync(data).GetAwaiter().GetResult();
 
                     e.Result = new Tuple<bool, string>(true, string.Empty);
                 }

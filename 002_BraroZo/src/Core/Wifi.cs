@@ -41,6 +41,8 @@ namespace BraroZo.Core
                 context.RegisterReceiver(wifiReceiver, new IntentFilter(WifiManager.ScanResultsAvailableAction));
 
                 availableNetworks = wifiReceiver.Scan();
+                // Later scans' broadcasts must not add to the list already returned.
+                context.UnregisterReceiver(wifiReceiver);
             });
 
             return availableNetworks;

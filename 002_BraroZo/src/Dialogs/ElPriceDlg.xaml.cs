@@ -54,9 +54,9 @@ namespace BraroZo.Dialogs
                 btSendESL.WidthRequest = eEANBC.Width / 2;
 
                 // This overrides the btSetupESL width set above, so the eEANBC-based value never
-                // takes effect. Both buttons end up at 1.5 times the page width.
-                btSetupESL.WidthRequest = Width * 3 / 2;
-                btConnectTFT.WidthRequest = Width * 3 / 2;
+                // takes effect. Both buttons end up at two thirds of the page width.
+                btSetupESL.WidthRequest = Width * 2 / 3;
+                btConnectTFT.WidthRequest = Width * 2 / 3;
             }
         }
 

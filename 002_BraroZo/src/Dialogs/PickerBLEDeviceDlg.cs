@@ -39,6 +39,8 @@ namespace BraroZo.Dialogs
             // The dialog is created before scanning starts so discovered devices can be added to
             // its adapter.
             _listAdapter = Initialize(_devices, onSelHandler);
+            // Closing the dialog, Back included, ends its scan, so the next dialog can scan again.
+            _dialog.DismissEvent += (s, e) => _adapter.StopScanningForDevicesAsync();
 
             GetBLEDevices();
         }

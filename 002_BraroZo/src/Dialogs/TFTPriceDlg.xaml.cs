@@ -77,7 +77,7 @@ namespace BraroZo.Dialogs
             {
                 // Width is applied only after the page has a real size, since Height is zero
                 // before layout.
-                this.btConnectTFT.WidthRequest = this.Width * 3/2;
+                this.btConnectTFT.WidthRequest = this.Width * 2/3;
 
 
             }

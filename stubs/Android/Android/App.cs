@@ -138,12 +138,16 @@ namespace Android.App
             Windows.AddDialog(this);
         }
 
+        /// <summary>Raised when the dialog goes away: dismissed, cancelled (Back) or an item chosen.</summary>
+        public event EventHandler DismissEvent;
+
         public void Dismiss()
         {
             if (!IsShowing)
                 return;
             IsShowing = false;
             Windows.RemoveDialog(this);
+            DismissEvent?.Invoke(this, EventArgs.Empty);
         }
     }
 
