@@ -157,8 +157,11 @@ namespace BraroZo.Tests
         {
             using var app = new App();
             TakeTask(app, Recount);
-            Assert.Contains("12", Lines(app.Send("scan 4607001001010")));   // a pack of 12
-            app.Run("scan 2220345012349", "scan 4600000000000");
+            var card = app.Send("scan 4607001001010");
+            Assert.Contains("12", Lines(card));                              // a pack of 12
+            Assert.Contains("Сумма | 1078.80", card);                        // on the card too
+            Assert.Contains("Сумма | 924.27", app.Send("scan 2220345012349")); // 1.234 × 749.00
+            app.Send("scan 4600000000000");
             var s = app.Send("tap Добавить");
             Assert.Contains("Начинайте сканировать", s);
             Assert.Contains("10001 Молоко 3,2% 1 л | 1x12", s);

@@ -380,7 +380,7 @@ namespace BraroZo.Controls
             if (CardData != null)
             {
                 _specValues = CardData.GetAdditionalParams(model.CurTaskData.tasktype.with_price, model.CurTaskData.tasktype.with_goods,
-                    model.CurTaskData.tasktype.with_sum, model.BD_CardSums(CardData.article) + CurrentQuantity * CardData.Price);
+                    model.CurTaskData.tasktype.with_sum, model.BD_CardSums(CardData.article) + CurrentQuantity * (IsWeightBehavior ? 1 : CardData.quantity_barcode) * CardData.Price);
                 AdditionalParams.ItemsSource = _specValues;
             }
         }

@@ -151,7 +151,7 @@ namespace BraroZo.Dialogs
                     var adps = CardData.GetAdditionalParams(MainModel.CurTaskData.tasktype.with_price,
                         MainModel.CurTaskData.tasktype.with_goods,
                         MainModel.CurTaskData.tasktype.with_sum,
-                        MainModel.BD_CardSums(CardData.article, CardData.time) + CurrentQuantity * CardData.Price);
+                        MainModel.BD_CardSums(CardData.article, CardData.time) + CurrentQuantity * (IsWeightBehavior ? 1 : CardData.quantity_barcode) * CardData.Price);
                     _lvAddParam.Adapter = new CustomListAdapterParVals(MainActivity.Instance, Resource.Layout.custom_adapter_item_parval, adps);
                     // With more than three parameters the list is capped at three rows of
                     // TextHeight * 1.5 + 1 each and scrolls. Three rows or fewer keep the layout
@@ -450,7 +450,7 @@ namespace BraroZo.Dialogs
                         var adps = CardData.GetAdditionalParams(MainModel.CurTaskData.tasktype.with_price,
                             MainModel.CurTaskData.tasktype.with_goods,
                             MainModel.CurTaskData.tasktype.with_sum,
-                            MainModel.BD_CardSums(CardData.article, CardData.time) + CurrentQuantity * CardData.Price);
+                            MainModel.BD_CardSums(CardData.article, CardData.time) + CurrentQuantity * (IsWeightBehavior ? 1 : CardData.quantity_barcode) * CardData.Price);
                         _lvAddParam.Adapter = new CustomListAdapterParVals(MainActivity.Instance, Resource.Layout.custom_adapter_item_parval, adps);
                         if (adps != null && adps.Count > 3)
                         { // другое выравнивание
