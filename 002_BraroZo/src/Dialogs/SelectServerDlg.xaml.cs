@@ -241,7 +241,8 @@ public partial class SelectServerDlg : ContentPage
 		TryConnectServer(server, key, login, password, (sndr, ev) =>
 		{
 			// Settings are written only after a successful admin login. The store ID is reset to
-			// empty because it belonged to the previous connection, and so is the old registration.
+			// empty because it belonged to the previous connection; so did the device registration,
+			// which TryUnregOldTsd cancels when the organisation is the same.
 			if(ev != null && ev.Item1)
 			{
 				string keyOrgOld = _keyOrg;
