@@ -9,7 +9,7 @@ namespace Galvorio.Torrelio.Hmsscankit {
 
 		// The result extra of the scan activity: a TorrelioScan.
 		[Register ("RESULT")]
-		public const string Result = (string) "SCAN_RESULT";
+		public const string Result = "SCAN_RESULT";
 
 		static readonly JniPeerMembers _members = new XAPeerMembers ("com/galvorio/torrelio/hmsscankit/ScanUtil", typeof (ScanUtil));
 
