@@ -494,9 +494,9 @@ namespace BraroZo
                 err = "Ошибка добавления товара с нулевым количеством!";
             else if (!card.is_task_article && CurTaskData.tasktype.is_strict_list)
                 err = "Товар не входит в спецификацию";
-            else if (IsCheckMark && card.marktype == 3 && string.IsNullOrEmpty(card.markcode))
+            else if (IsCheckMark && card.marktype == (int)MarkType.Row && string.IsNullOrEmpty(card.markcode))
                 err = "Введите код маркированного товара";
-            else if (IsCheckMark && card.marktype == 1 && string.IsNullOrEmpty(card.pdf417))
+            else if (IsCheckMark && card.marktype == (int)MarkType.PackPlace && string.IsNullOrEmpty(card.pdf417))
                 err = "Введите марку алкогольного товара";
             if (err != null)
             {
