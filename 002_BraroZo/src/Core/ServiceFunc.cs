@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using Android.Media;
+using BraroZo.Controls;
 using BraroZo.Objects;
 
 namespace BraroZo.Core
@@ -111,7 +112,7 @@ namespace BraroZo.Core
         {
             if (string.IsNullOrEmpty(url) || !url.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
                 return url;
-            string server = UserSettings.UserSettings.GetModeWork() == 1
+            string server = UserSettings.UserSettings.GetModeWork() == (int)ModeWork.Test
                 ? UserSettings.UserSettings.GetHTTPServerPromo()
                 : UserSettings.UserSettings.GetHTTPServer();
             if (!server.AvoidNull().StartsWith("https://", StringComparison.OrdinalIgnoreCase))
