@@ -101,8 +101,7 @@ namespace BraroZo.Core
             Guid serverGuid = Guid.Parse(ecServerId);
             if (_service == null)
             {
-                var service = await _device.GetServiceAsync(serverGuid);
-                _service = service;
+                _service = await _device.GetServiceAsync(serverGuid);
             }
             if (_service != null)
             {
@@ -177,8 +176,7 @@ namespace BraroZo.Core
             Guid serverGuid = Guid.Parse(ecServerId);
             if (_service == null)
             {
-                var service = await _device.GetServiceAsync(serverGuid);
-                _service = service;
+                _service = await _device.GetServiceAsync(serverGuid);
             }
             if (_service != null)
             {
@@ -277,8 +275,7 @@ namespace BraroZo.Core
             if (_service == null)
             {
                 Guid serverGuid = Guid.Parse(ecServerId);
-                var service = await _device.GetServiceAsync(serverGuid);
-                _service = service;
+                _service = await _device.GetServiceAsync(serverGuid);
             }
             if (_service != null)
             {
