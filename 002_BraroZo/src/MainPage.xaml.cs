@@ -261,10 +261,10 @@ namespace BraroZo
         {
             // для XIAOMI при быстром нажатии назад  по 2 раза OnBackButtonPressed вызывается 2 раза - 
             //"подтормаживает"
-            var tt = (DateTime.Now - _lastBackPress).TotalMilliseconds;
+            var sinceLastPressMs = (DateTime.Now - _lastBackPress).TotalMilliseconds;
             // Presses closer than 300 ms to the last handled one are ignored, so a doubled event
             // from one press cannot both close a card and then close the app.
-            if (tt > 300)
+            if (sinceLastPressMs > 300)
             {
                     // Only the processing page has card levels to step back through; from any
                     // other page Back closes the app.
