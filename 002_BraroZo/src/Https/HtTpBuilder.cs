@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -665,7 +666,7 @@ namespace BraroZo.Https
                     // A 204 reply to a Http_ObjWithNoContent request is recorded as a flag instead
                     // of being treated as an error. For other request types, an empty body with
                     // 204 also returns an empty string, but no flag is set.
-                    if ((int)response.StatusCode == 204 && http_Obj != null && http_Obj is Http_ObjWithNoContent)
+                    if (response.StatusCode == HttpStatusCode.NoContent && http_Obj != null && http_Obj is Http_ObjWithNoContent)
                     {
                         ((Http_ObjWithNoContent)http_Obj).IsNoContent = true;
                         return String.Empty;
@@ -674,7 +675,7 @@ namespace BraroZo.Https
                     {
                         jSon = jsonResponce;
                     }
-                    else if ((int)response.StatusCode != 204)
+                    else if (response.StatusCode != HttpStatusCode.NoContent)
                         throw new Exception("Пустой ответ");
                 }
             }
