@@ -29,16 +29,16 @@ namespace BraroZo.Https
                     part_idsArr = value.Split(' ');
                     if (part_idsArr != null && part_idsArr.Length > 0)
                     {
-                        List<int> части = new List<int>();
+                        List<int> ids = new List<int>();
                         foreach (string p in part_idsArr)
                         {
                             if (!string.IsNullOrEmpty(p))
-                                части.Add(Convert.ToInt32(p));
+                                ids.Add(Convert.ToInt32(p));
                         }
 
                         // Input " 1  3 " gives the pieces "", "1", "", "", "3", "" and stores {1,
                         // 3}.
-                        part_ids = части.ToArray();
+                        part_ids = ids.ToArray();
                         return;
                     }
                     else
