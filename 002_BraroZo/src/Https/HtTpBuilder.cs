@@ -859,12 +859,12 @@ namespace BraroZo.Https
             if (String.IsNullOrEmpty(tsdId))
                 throw new Exception("Запись журнала невозможна! ТСД не зарегистрирован!");
 
-            Dictionary<string, string> QueryData = new Dictionary<string, string>();
-            QueryData.Add("tsd_id", tsdId);
+            Dictionary<string, string> query = new Dictionary<string, string>();
+            query.Add("tsd_id", tsdId);
 
             // endtime is taken when the object is constructed, not when the request is sent.
             string Endtime = ServiceFunc.ToHTTPString(DateTime.Now);
-            QueryData.Add("endtime", Endtime);
+            query.Add("endtime", Endtime);
 
             string jSon = null;
             using (SQLiteConn conn = new SQLiteConn(model.DB.DBPath))
@@ -874,7 +874,7 @@ namespace BraroZo.Https
                 jSon = JsonConvert.SerializeObject(MainModel.BD_GetLog(conn, model.TaskId));
             }
 
-            Initialize("Запись журнала", $"/api/tasks/{taskId}/log", QueryData, jSon, HttpMethod.Post);
+            Initialize("Запись журнала", $"/api/tasks/{taskId}/log", query, jSon, HttpMethod.Post);
         }
     }
     /// <summary>
