@@ -497,11 +497,11 @@ namespace BraroZo.Https
         /// <summary>
         /// Конструктор
         /// </summary>
-        public Http_Builder(HttpsConnection http_conn, MainModel model, SQLiteConn sqL_conn = null)
+        public Http_Builder(HttpsConnection http_conn, MainModel model, SQLiteConn sql_conn = null)
         {
             _http_conn = http_conn;
             _model = model;
-            _sql_conn = sqL_conn;
+            _sql_conn = sql_conn;
         }
 
         /// <summary>
