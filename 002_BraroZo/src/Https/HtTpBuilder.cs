@@ -593,17 +593,17 @@ namespace BraroZo.Https
                 // This builder is replaced below when the address parses as absolute. If URL +
                 // AddURL is not absolute, this constructor may throw, just as the Uri constructor
                 // above would.
-                UriBuilder strURI = new UriBuilder(URL + http_Obj.AddURL);
-                Uri atStrURI;
-                if (Uri.TryCreate((URL + http_Obj.AddURL), UriKind.Absolute, out atStrURI))
+                UriBuilder uriBuilder = new UriBuilder(URL + http_Obj.AddURL);
+                Uri absoluteUri;
+                if (Uri.TryCreate((URL + http_Obj.AddURL), UriKind.Absolute, out absoluteUri))
                 {
-                    strURI = new UriBuilder(atStrURI);
+                    uriBuilder = new UriBuilder(absoluteUri);
                 }
 
                 // The existing query of the address is parsed first, and the QueryData pairs are
                 // appended after it. Duplicate keys are kept as repeated parameters, not
                 // overwritten. ToString URL-encodes the values.
-                NameValueCollection query = HttpUtility.ParseQueryString(strURI.Query);
+                NameValueCollection query = HttpUtility.ParseQueryString(uriBuilder.Query);
                 // Keys and Values of a Dictionary enumerate in matching order, so ElementAt(i)
                 // pairs each key with its own value. Every ElementAt call walks the collection,
                 // which is fine for the few keys used here.
@@ -611,9 +611,9 @@ namespace BraroZo.Https
                 {
                     query.Add(http_Obj.QueryData.Keys.ElementAt(i), http_Obj.QueryData.Values.ElementAt(i));
                 }
-                strURI.Query = query.ToString();
+                uriBuilder.Query = query.ToString();
 
-                string url = strURI.ToString();
+                string url = uriBuilder.ToString();
 
                 req.RequestUri = new Uri(url);
             }
