@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -496,11 +497,11 @@ namespace BraroZo.Https
         /// <summary>
         /// Конструктор
         /// </summary>
-        public Http_Builder(HttpsConnection http_conn, MainModel model, SQLiteConn sqL_conn = null)
+        public Http_Builder(HttpsConnection http_conn, MainModel model, SQLiteConn sql_conn = null)
         {
             _http_conn = http_conn;
             _model = model;
-            _sql_conn = sqL_conn;
+            _sql_conn = sql_conn;
         }
 
         /// <summary>
@@ -592,17 +593,17 @@ namespace BraroZo.Https
                 // This builder is replaced below when the address parses as absolute. If URL +
                 // AddURL is not absolute, this constructor may throw, just as the Uri constructor
                 // above would.
-                UriBuilder strURI = new UriBuilder(URL + http_Obj.AddURL);
-                Uri atStrURI;
-                if (Uri.TryCreate((URL + http_Obj.AddURL), UriKind.Absolute, out atStrURI))
+                UriBuilder uriBuilder = new UriBuilder(URL + http_Obj.AddURL);
+                Uri absoluteUri;
+                if (Uri.TryCreate((URL + http_Obj.AddURL), UriKind.Absolute, out absoluteUri))
                 {
-                    strURI = new UriBuilder(atStrURI);
+                    uriBuilder = new UriBuilder(absoluteUri);
                 }
 
                 // The existing query of the address is parsed first, and the QueryData pairs are
                 // appended after it. Duplicate keys are kept as repeated parameters, not
                 // overwritten. ToString URL-encodes the values.
-                NameValueCollection query = HttpUtility.ParseQueryString(strURI.Query);
+                NameValueCollection query = HttpUtility.ParseQueryString(uriBuilder.Query);
                 // Keys and Values of a Dictionary enumerate in matching order, so ElementAt(i)
                 // pairs each key with its own value. Every ElementAt call walks the collection,
                 // which is fine for the few keys used here.
@@ -610,9 +611,9 @@ namespace BraroZo.Https
                 {
                     query.Add(http_Obj.QueryData.Keys.ElementAt(i), http_Obj.QueryData.Values.ElementAt(i));
                 }
-                strURI.Query = query.ToString();
+                uriBuilder.Query = query.ToString();
 
-                string url = strURI.ToString();
+                string url = uriBuilder.ToString();
 
                 req.RequestUri = new Uri(url);
             }
@@ -665,7 +666,7 @@ namespace BraroZo.Https
                     // A 204 reply to a Http_ObjWithNoContent request is recorded as a flag instead
                     // of being treated as an error. For other request types, an empty body with
                     // 204 also returns an empty string, but no flag is set.
-                    if ((int)response.StatusCode == 204 && http_Obj != null && http_Obj is Http_ObjWithNoContent)
+                    if (response.StatusCode == HttpStatusCode.NoContent && http_Obj != null && http_Obj is Http_ObjWithNoContent)
                     {
                         ((Http_ObjWithNoContent)http_Obj).IsNoContent = true;
                         return String.Empty;
@@ -674,7 +675,7 @@ namespace BraroZo.Https
                     {
                         jSon = jsonResponce;
                     }
-                    else if ((int)response.StatusCode != 204)
+                    else if (response.StatusCode != HttpStatusCode.NoContent)
                         throw new Exception("Пустой ответ");
                 }
             }
@@ -858,12 +859,12 @@ namespace BraroZo.Https
             if (String.IsNullOrEmpty(tsdId))
                 throw new Exception("Запись журнала невозможна! ТСД не зарегистрирован!");
 
-            Dictionary<string, string> QueryData = new Dictionary<string, string>();
-            QueryData.Add("tsd_id", tsdId);
+            Dictionary<string, string> query = new Dictionary<string, string>();
+            query.Add("tsd_id", tsdId);
 
             // endtime is taken when the object is constructed, not when the request is sent.
             string Endtime = ServiceFunc.ToHTTPString(DateTime.Now);
-            QueryData.Add("endtime", Endtime);
+            query.Add("endtime", Endtime);
 
             string jSon = null;
             using (SQLiteConn conn = new SQLiteConn(model.DB.DBPath))
@@ -873,7 +874,7 @@ namespace BraroZo.Https
                 jSon = JsonConvert.SerializeObject(MainModel.BD_GetLog(conn, model.TaskId));
             }
 
-            Initialize("Запись журнала", $"/api/tasks/{taskId}/log", QueryData, jSon, HttpMethod.Post);
+            Initialize("Запись журнала", $"/api/tasks/{taskId}/log", query, jSon, HttpMethod.Post);
         }
     }
     /// <summary>
