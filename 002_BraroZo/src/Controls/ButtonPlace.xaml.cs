@@ -64,7 +64,7 @@ namespace BraroZo.Controls
                 SetValue(MainModelProperty, value); 
                 // Setting MainModel, including through a binding whose callback routes back here,
                 // restores the saved location and redraws the control.
-                SetValue();
+                RestoreSavedStore();
             }
         }
 
@@ -85,9 +85,9 @@ namespace BraroZo.Controls
             set { fBorder.BorderColor = value; }
         }
 
-        void SetValue()
+        void RestoreSavedStore()
         {
-            var dummyStoreID = UserSettings.UserSettings.GetStoreID();
+            var savedStoreID = UserSettings.UserSettings.GetStoreID();
 
             if (MainModel != null)
             {
@@ -98,7 +98,7 @@ namespace BraroZo.Controls
                     // wins.
                     foreach (var item in dataList)
                     {
-                        if (item.store_id == dummyStoreID)
+                        if (item.store_id == savedStoreID)
                         {
                             SetCurStore(item);
                         }
@@ -119,7 +119,7 @@ namespace BraroZo.Controls
             MainModel.Store = store;
             StoreID = store.store_id;
             Text = store.title;
-            // Persisted so that SetValue can find this location again.
+            // Persisted so that RestoreSavedStore can find this location again.
             UserSettings.UserSettings.SetStoreID(StoreID);
         }
 
