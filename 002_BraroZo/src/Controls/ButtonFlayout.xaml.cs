@@ -155,7 +155,7 @@ namespace BraroZo.Controls
         {
             InitializeComponent();
 
-            BindingContextChanged += BtFlProcUndo_BindingContextChanged;
+            BindingContextChanged += ButtonFlayout_BindingContextChanged;
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace BraroZo.Controls
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void BtFlProcUndo_BindingContextChanged(object sender, EventArgs e)
+        private void ButtonFlayout_BindingContextChanged(object sender, EventArgs e)
         {
             // The overrides read MainModel without a null check, so a context change with no model
             // must skip them.
