@@ -100,14 +100,13 @@ namespace BraroZo.Controls
         private void SetFilterFromCtr(bool isSendChanged)
         {
             // ставим фильтр
-            var dateType = _ctrl.SelectedIndex;
-            // Despite the variable name, this stores the task type index.
-            this.TaskFilter.TaskType = dateType;
-            if (dateType == 0 || dateType == 1)
+            var taskType = _ctrl.SelectedIndex;
+            this.TaskFilter.TaskType = taskType;
+            if (taskType == 0 || taskType == 1)
             {
                 AddValues(null);
                 var d = new FilterValue();
-                d.Text = TypeUserTaskModel.GetTextByIdx(dateType);
+                d.Text = TypeUserTaskModel.GetTextByIdx(taskType);
                 d.Clicked += OnDeleteFilter;
                 AddValues(d);
             }
