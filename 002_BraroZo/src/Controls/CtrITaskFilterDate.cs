@@ -36,7 +36,7 @@ namespace BraroZo.Controls
             this.TaskFilter.DateType = dateType;
             // Only indices 0 and 1 produce a chip; 2 means no filter, and any other index also
             // clears the chip.
-            if (dateType == 0 || dateType == 1)
+            if (dateType == DateTaskModel.DATETASK_TODAY || dateType == DateTaskModel.DATETASK_OVERDUE)
             {
                 // Clears the old chip first so at most one chip is ever shown.
                 AddValues(null);
@@ -62,7 +62,7 @@ namespace BraroZo.Controls
         private void DeleteFilter()
         {
             // Index 2 is the "no filter" entry; the chip is removed by SetFilterFromCtr.
-            _ctrl.SelectedIndex = 2; // без фильтра
+            _ctrl.SelectedIndex = DateTaskModel.DATETASK_ALL; // без фильтра
             this.SetFilterFromCtr(true);
         }
 
@@ -102,7 +102,7 @@ namespace BraroZo.Controls
             // ставим фильтр
             var taskType = _ctrl.SelectedIndex;
             this.TaskFilter.TaskType = taskType;
-            if (taskType == 0 || taskType == 1)
+            if (taskType == TypeUserTaskModel.TYPETASK_PERS || taskType == TypeUserTaskModel.TYPETASK_POS)
             {
                 AddValues(null);
                 var d = new FilterValue();
@@ -125,7 +125,7 @@ namespace BraroZo.Controls
 
         private void DeleteFilter()
         {
-            _ctrl.SelectedIndex = 2; // без фильтра
+            _ctrl.SelectedIndex = TypeUserTaskModel.TYPETASK_ALL; // без фильтра
             this.SetFilterFromCtr(true);
         }
 
