@@ -103,9 +103,9 @@ namespace BraroZo.Controls
             Android.Graphics.Rect textBounds = new Android.Graphics.Rect();
             // This native button is only used to get a Paint at the same text size.
             // MainActivity.Instance must already exist.
-            Android.Widget.Button varia = new Android.Widget.Button(MainActivity.Instance);
-            varia.SetTextSize(ComplexUnitType.Sp, (float)BaseControl.TextHeight);
-            varia.Paint.GetTextBounds(text, 0, text.Length, textBounds);
+            Android.Widget.Button measureButton = new Android.Widget.Button(MainActivity.Instance);
+            measureButton.SetTextSize(ComplexUnitType.Sp, (float)BaseControl.TextHeight);
+            measureButton.Paint.GetTextBounds(text, 0, text.Length, textBounds);
 
             int textWidth = textBounds.Width();
             int textHeight = textBounds.Height();
