@@ -108,8 +108,6 @@ namespace BraroZo.Controls
             measureButton.Paint.GetTextBounds(text, 0, text.Length, textBounds);
 
             int textWidth = textBounds.Width();
-            int textHeight = textBounds.Height();
-            DisplayMetrics displayMetrics = Application.Context.Resources.DisplayMetrics;
 
             // Converts the pixel width using the density. For example, 300 px at a Density of 2.0
             // gives 150.
