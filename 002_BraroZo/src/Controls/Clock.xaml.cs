@@ -85,11 +85,11 @@ namespace BraroZo.Controls
             get { return this.GetValue<AlarmTask>(AlarmProperty); }
             set { SetValue(AlarmProperty, value); }
         }
-        public void SetData(AlarmTask alarm,string text1, string text2)
+        public void SetData(AlarmTask alarm,string textDate, string textTime)
         {
-            // Unlike the TextTime handler, whitespace-only text2 keeps the second line visible
+            // Unlike the TextTime handler, whitespace-only textTime keeps the second line visible
             // here.
-            this.lInfo1.IsVisible = !string.IsNullOrEmpty(text2);
+            this.lInfo1.IsVisible = !string.IsNullOrEmpty(textTime);
 
             // Every call first resets image, colours and border to the neutral look, so a state
             // change never keeps colours from the previous alarm state.
@@ -99,8 +99,8 @@ namespace BraroZo.Controls
             this.lInfo1.TextColor = BaseControl.ColorDarkGray;
             this.fBorder.BackgroundColor = BaseControl.EditColor;
             this.fBorder.BorderColor = BaseControl.BorderClock;
-            this.lInfo.Text = text1;
-            this.lInfo1.Text = text2;
+            this.lInfo.Text = textDate;
+            this.lInfo1.Text = textTime;
 
             // Due today: alert-coloured text and border on the normal background.
             if (alarm == AlarmTask.Today)
