@@ -1171,7 +1171,7 @@ namespace BraroZo.Dialogs
     {
       TaskViewDlg procInfoDlg = null;
 
-      procInfoDlg = new TaskViewDlg(MainModel, null, 0, (sndr, ev) =>
+      procInfoDlg = new TaskViewDlg(MainModel, null, TaskViewDlg.OPER_VIEW, (sndr, ev) =>
       {
         Navigation.PopModalAsync();
         procInfoDlg = null;

@@ -348,7 +348,7 @@ namespace BraroZo.Dialogs
             // its callback clears the field.
             if (_taskViewDlg == null)
             {
-                _taskViewDlg = new TaskViewDlg(MainModel, task, 0, new EventHandler<bool>((sndr, ev) =>
+                _taskViewDlg = new TaskViewDlg(MainModel, task, TaskViewDlg.OPER_VIEW, new EventHandler<bool>((sndr, ev) =>
                 {
                     Navigation.PopModalAsync();
                     _taskViewDlg = null;
