@@ -40,7 +40,7 @@ public partial class SelectServerDlg : ContentPage
 		{
 			// Mode 1 reads the promo server address; every other mode reads the normal one.
 			_mode = UserSettings.UserSettings.GetModeWork();
-			_serverName = _mode == 1 ? UserSettings.UserSettings.GetHTTPServerPromo() : UserSettings.UserSettings.GetHTTPServer();
+			_serverName = _mode == SelectModeWorkModel.MODE_PROMO ? UserSettings.UserSettings.GetHTTPServerPromo() : UserSettings.UserSettings.GetHTTPServer();
 			_keyOrg = UserSettings.UserSettings.GetKeyOrg();
 			_infoOrg = UserSettings.UserSettings.GetInfoOrg();
 			return !string.IsNullOrEmpty(_serverName) && !string.IsNullOrEmpty(_keyOrg) && !string.IsNullOrEmpty(_infoOrg);
@@ -67,7 +67,7 @@ public partial class SelectServerDlg : ContentPage
 		InitializeComponent ();
 
 		_mode = UserSettings.UserSettings.GetModeWork();
-		_serverName = _mode == 1 ? UserSettings.UserSettings.GetHTTPServerPromo() : UserSettings.UserSettings.GetHTTPServer();
+		_serverName = _mode == SelectModeWorkModel.MODE_PROMO ? UserSettings.UserSettings.GetHTTPServerPromo() : UserSettings.UserSettings.GetHTTPServer();
 		_keyOrg = UserSettings.UserSettings.GetKeyOrg();
 		_infoOrg = UserSettings.UserSettings.GetInfoOrg();
 		_devID = UserSettings.UserSettings.GetDevID();
@@ -115,11 +115,11 @@ public partial class SelectServerDlg : ContentPage
 
 		// Modes 1 and 2 show the mode warning. Mode 1 also disables and clears key, login and
 		// password, and the button becomes "Save".
-		if(_mode == 1 || _mode == 2)
+		if(_mode == SelectModeWorkModel.MODE_PROMO || _mode == SelectModeWorkModel.MODE_TEST)
 		{
 			AttentionStack.IsVisible = true;
 			AttentionInfo.Text = SelectModeWorkModel.GetTextByIdx(_mode);
-			if(_mode == 1)
+			if(_mode == SelectModeWorkModel.MODE_PROMO)
 			{
 				eKey.IsEnabled = false;
 				eLogin.IsEnabled = false;
@@ -204,7 +204,7 @@ public partial class SelectServerDlg : ContentPage
 			SetErrConnectMess("Не задан сервер.");
 			return false;
 		}
-		if(_mode != 1)
+		if(_mode != SelectModeWorkModel.MODE_PROMO)
 		{
 			// Key, login and password are checked only outside promo mode (_mode 1), where those
 			// fields are disabled and cleared; there only the server must be non-empty.
@@ -232,7 +232,7 @@ public partial class SelectServerDlg : ContentPage
 	{
 		// Promo mode saves only the promo server address and returns without contacting the
 		// server, so no company info, key or store is written.
-		if(_mode == 1)
+		if(_mode == SelectModeWorkModel.MODE_PROMO)
 		{
 			UserSettings.UserSettings.SetHTTPServerPromo(server);
 			return;
@@ -395,7 +395,7 @@ public partial class SelectServerDlg : ContentPage
 	private void SetCompanyInfo()
 	{
 		// The company name is not shown in promo mode.
-		if(_mode != 1)
+		if(_mode != SelectModeWorkModel.MODE_PROMO)
 		{
 			lbPlace.IsVisible = true;
 			lbPlace.Text = _infoOrg;

@@ -77,7 +77,7 @@ namespace BraroZo.Dialogs
             string server = UserSettings.UserSettings.GetHTTPServer();
             // Mode 1 shows no organisation on the server row. The promo server value is read but
             // not used.
-            if (UserSettings.UserSettings.GetModeWork() == 1)
+            if (UserSettings.UserSettings.GetModeWork() == SelectModeWorkModel.MODE_PROMO)
             {
                 server = UserSettings.UserSettings.GetHTTPServerPromo();
                 btServer.ValueText = string.Empty;
@@ -174,7 +174,7 @@ namespace BraroZo.Dialogs
                     // Registration is offered right after a successful login only in mode 0 and
                     // only when no device ID is stored yet, so an already registered device is not
                     // asked again.
-                    if (UserSettings.UserSettings.GetModeWork() == 0 && string.IsNullOrEmpty(devID) && isLogin)
+                    if (UserSettings.UserSettings.GetModeWork() == SelectModeWorkModel.MODE_MAIN && string.IsNullOrEmpty(devID) && isLogin)
                     {
                         OnRegTSD();
                     }
@@ -296,7 +296,7 @@ namespace BraroZo.Dialogs
                 btMode.ValueText = SelectModeWorkModel.GetTextByIdx(modeWork);
                 // Registration is allowed only in mode 0; any other chosen mode disables the row.
                 // With no mode chosen (negative), the row keeps its current enabled state.
-                if (modeWork != 0)
+                if (modeWork != SelectModeWorkModel.MODE_MAIN)
                 {
                     btRegTsd.IsEnabled = false;
                 }
