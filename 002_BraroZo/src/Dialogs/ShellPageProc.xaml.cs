@@ -324,26 +324,26 @@ namespace BraroZo.Dialogs
       return false;
     }
 
-    FindInLogDlg _fidLogDlg;
+    FindInLogDlg _findInLogDlg;
     /// <summary>
     /// Only one log search dialog can be open at a time; the field is cleared when the dialog
     /// closes.
     /// </summary>
     private void FindInLog(string findStr)
     {
-      if (_fidLogDlg == null)
+      if (_findInLogDlg == null)
       {
-        _fidLogDlg = new FindInLogDlg(MainModel, findStr, LogRows, (sndr, ev) =>
+        _findInLogDlg = new FindInLogDlg(MainModel, findStr, LogRows, (sndr, ev) =>
         {
           Navigation.PopModalAsync();
-          _fidLogDlg = null;
+          _findInLogDlg = null;
           // The flag from the dialog means the journal changed, so it is reloaded in full.
           if (ev)
           {
             RefreshLogSpec(false);
           }
         });
-        Navigation.PushModalAsync(_fidLogDlg);
+        Navigation.PushModalAsync(_findInLogDlg);
       }
     }
 
