@@ -533,11 +533,11 @@ namespace BraroZo.Dialogs
               {
                 ev2.Item1.MarkError = evM.Item2;
               }
-              FillCardData1(isMark, isAlco, IsWeight, barcode, ArticlePart, Quantity, ev2);
+              FillFoundCardData(isMark, isAlco, IsWeight, barcode, ArticlePart, Quantity, ev2);
             });
             return;
           }
-          FillCardData1(isMark, isAlco, IsWeight, barcode, ArticlePart, Quantity, ev2);
+          FillFoundCardData(isMark, isAlco, IsWeight, barcode, ArticlePart, Quantity, ev2);
           return;
         }
 
@@ -562,7 +562,7 @@ namespace BraroZo.Dialogs
     /// weight from the barcode is used as the quantity; while price printing is on, the quantity is
     /// always 1.
     /// </summary>
-    private void FillCardData1(bool isMark, bool isAlco, bool IsWeight, string barcode, string ArticlePart, decimal Quantity, Tuple<DataCardEx, string> ev2)
+    private void FillFoundCardData(bool isMark, bool isAlco, bool IsWeight, string barcode, string ArticlePart, decimal Quantity, Tuple<DataCardEx, string> ev2)
     {
       if (isAlco)
       {
