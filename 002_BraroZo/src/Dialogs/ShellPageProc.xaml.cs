@@ -203,10 +203,10 @@ namespace BraroZo.Dialogs
         LogCardViewLight crd = (LogCardViewLight)sender;
         if (crd is not null)
         {
-          var t = crd.Parent as ViewCell;
-          if (t.View is not null)
+          var cell = crd.Parent as ViewCell;
+          if (cell.View is not null)
           {
-            return t.BindingContext as DataCardEx;
+            return cell.BindingContext as DataCardEx;
           }
         }
       }
@@ -237,10 +237,10 @@ namespace BraroZo.Dialogs
         SpecCardViewLight crd = (SpecCardViewLight)sender;
         if (crd is not null)
         {
-          var t = crd.Parent.Parent as ViewCell;
-          if (t.View is not null)
+          var cell = crd.Parent.Parent as ViewCell;
+          if (cell.View is not null)
           {
-            return t.BindingContext as DataCardEx;
+            return cell.BindingContext as DataCardEx;
           }
         }
       }
@@ -934,13 +934,13 @@ namespace BraroZo.Dialogs
       InsertionView.SetModel(MainModel);
 
 
-      int cardShowModel = UserSettings.UserSettings.GetCardShowMode();
-      if (cardShowModel == 1)
+      int cardShowMode = UserSettings.UserSettings.GetCardShowMode();
+      if (cardShowMode == 1)
       {
         LogSpecGrid.HeightRequest = LogRowHeight + 4;
         LogSpecGrid.MinimumHeightRequest = LogRowHeight + 4;
       }
-      else if (cardShowModel == 2)
+      else if (cardShowMode == 2)
       {
         gridHeader.IsVisible = false;
         LogSpecGrid.IsVisible = false;
