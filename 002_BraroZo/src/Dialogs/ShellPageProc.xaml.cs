@@ -893,7 +893,6 @@ namespace BraroZo.Dialogs
       eStartText2.Text = "или \n\rвоспользуйтесь поиском";
       CardCard.Margin = new Thickness(BaseControl.MinSizeEdit / 2, BaseControl.MinSizeEdit / 4, BaseControl.MinSizeEdit / 2, BaseControl.MinSizeEdit / 4);
 
-      List<DataCardEx> Logs = new();
       RefreshLogSpec(false);
 
       LogRowsView.SeparatorColor = BorderTaskCardColor;
