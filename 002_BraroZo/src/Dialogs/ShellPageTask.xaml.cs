@@ -17,7 +17,7 @@ namespace BraroZo.Dialogs
         public const string PageTitle = "Task";
 
         private TaskViewDlg _taskViewDlg;
-        private TaskFilterDlg _taskFdlg;
+        private TaskFilterDlg _taskFilterDlg;
         private TaskFilter _taskFltr;
 
         private BaseControl BaseControl => MainActivity.BaseControl;
@@ -138,19 +138,19 @@ namespace BraroZo.Dialogs
         {
             // The dialog field doubles as a guard: while a filter dialog is open, further taps do
             // not push a second modal page.
-            if (_taskFdlg == null)
+            if (_taskFilterDlg == null)
             {
-                _taskFdlg = new TaskFilterDlg(new EventHandler<bool>((sndr, res) =>
+                _taskFilterDlg = new TaskFilterDlg(new EventHandler<bool>((sndr, res) =>
                 {
                     // The field is cleared and the filter count and list are reloaded whatever
                     // result the dialog returns, because filters are read back from user settings.
                     Navigation.PopModalAsync();
-                    _taskFdlg = null;
+                    _taskFilterDlg = null;
                     SetFilterCount();
                     FillTasks();
                 }));
 
-                Navigation.PushModalAsync(_taskFdlg);
+                Navigation.PushModalAsync(_taskFilterDlg);
             }
         }
 
