@@ -34,8 +34,8 @@ namespace BraroZo.Dialogs
             // Read once, so the greeting and colours reflect when the page was built and are not
             // refreshed later.
             var time = DateTime.Now;
-            var ticks = time.Date;
-            TimeSpan ts = time - ticks;
+            var midnight = time.Date;
+            TimeSpan ts = time - midnight;
             // Minutes since local midnight with boundaries inclusive at the upper end: exactly
             // 05:00 is night, 11:00 is morning, 16:00 is day and 23:00 is evening; anything after
             // 16:00 and up to 23:00 falls to the final branch.
