@@ -176,7 +176,7 @@ namespace BraroZo.Dialogs
                     // asked again.
                     if (UserSettings.UserSettings.GetModeWork() == SelectModeWorkModel.MODE_MAIN && string.IsNullOrEmpty(devID) && isLogin)
                     {
-                        OnRegTSD();
+                        ShowRegTsdDlg();
                     }
                 });
                 Navigation.PushModalAsync(_dlgSelectServer);
@@ -190,10 +190,10 @@ namespace BraroZo.Dialogs
 
         void OnRegTsd(object sender, System.EventArgs e)
         {
-            OnRegTSD();
+            ShowRegTsdDlg();
         }
 
-        void OnRegTSD()
+        void ShowRegTsdDlg()
         {
             string infOrg = UserSettings.UserSettings.GetInfoOrg();
             // Registration needs organisation info, which exists only after a connection to the
