@@ -203,10 +203,10 @@ namespace BraroZo.Dialogs
         LogCardViewLight crd = (LogCardViewLight)sender;
         if (crd is not null)
         {
-          var t = crd.Parent as ViewCell;
-          if (t.View is not null)
+          var cell = crd.Parent as ViewCell;
+          if (cell.View is not null)
           {
-            return t.BindingContext as DataCardEx;
+            return cell.BindingContext as DataCardEx;
           }
         }
       }
@@ -237,10 +237,10 @@ namespace BraroZo.Dialogs
         SpecCardViewLight crd = (SpecCardViewLight)sender;
         if (crd is not null)
         {
-          var t = crd.Parent.Parent as ViewCell;
-          if (t.View is not null)
+          var cell = crd.Parent.Parent as ViewCell;
+          if (cell.View is not null)
           {
-            return t.BindingContext as DataCardEx;
+            return cell.BindingContext as DataCardEx;
           }
         }
       }
@@ -324,26 +324,26 @@ namespace BraroZo.Dialogs
       return false;
     }
 
-    FindInLogDlg _fidLogDlg;
+    FindInLogDlg _findInLogDlg;
     /// <summary>
     /// Only one log search dialog can be open at a time; the field is cleared when the dialog
     /// closes.
     /// </summary>
     private void FindInLog(string findStr)
     {
-      if (_fidLogDlg == null)
+      if (_findInLogDlg == null)
       {
-        _fidLogDlg = new FindInLogDlg(MainModel, findStr, LogRows, (sndr, ev) =>
+        _findInLogDlg = new FindInLogDlg(MainModel, findStr, LogRows, (sndr, ev) =>
         {
           Navigation.PopModalAsync();
-          _fidLogDlg = null;
+          _findInLogDlg = null;
           // The flag from the dialog means the journal changed, so it is reloaded in full.
           if (ev)
           {
             RefreshLogSpec(false);
           }
         });
-        Navigation.PushModalAsync(_fidLogDlg);
+        Navigation.PushModalAsync(_findInLogDlg);
       }
     }
 
@@ -533,11 +533,11 @@ namespace BraroZo.Dialogs
               {
                 ev2.Item1.MarkError = evM.Item2;
               }
-              FillCardData1(isMark, isAlco, IsWeight, barcode, ArticlePart, Quantity, ev2);
+              FillFoundCardData(isMark, isAlco, IsWeight, barcode, ArticlePart, Quantity, ev2);
             });
             return;
           }
-          FillCardData1(isMark, isAlco, IsWeight, barcode, ArticlePart, Quantity, ev2);
+          FillFoundCardData(isMark, isAlco, IsWeight, barcode, ArticlePart, Quantity, ev2);
           return;
         }
 
@@ -562,7 +562,7 @@ namespace BraroZo.Dialogs
     /// weight from the barcode is used as the quantity; while price printing is on, the quantity is
     /// always 1.
     /// </summary>
-    private void FillCardData1(bool isMark, bool isAlco, bool IsWeight, string barcode, string ArticlePart, decimal Quantity, Tuple<DataCardEx, string> ev2)
+    private void FillFoundCardData(bool isMark, bool isAlco, bool IsWeight, string barcode, string ArticlePart, decimal Quantity, Tuple<DataCardEx, string> ev2)
     {
       if (isAlco)
       {
@@ -893,7 +893,6 @@ namespace BraroZo.Dialogs
       eStartText2.Text = "или \n\rвоспользуйтесь поиском";
       CardCard.Margin = new Thickness(BaseControl.MinSizeEdit / 2, BaseControl.MinSizeEdit / 4, BaseControl.MinSizeEdit / 2, BaseControl.MinSizeEdit / 4);
 
-      List<DataCardEx> Logs = new();
       RefreshLogSpec(false);
 
       LogRowsView.SeparatorColor = BorderTaskCardColor;
@@ -934,13 +933,13 @@ namespace BraroZo.Dialogs
       InsertionView.SetModel(MainModel);
 
 
-      int cardShowModel = UserSettings.UserSettings.GetCardShowMode();
-      if (cardShowModel == 1)
+      int cardShowMode = UserSettings.UserSettings.GetCardShowMode();
+      if (cardShowMode == 1)
       {
         LogSpecGrid.HeightRequest = LogRowHeight + 4;
         LogSpecGrid.MinimumHeightRequest = LogRowHeight + 4;
       }
-      else if (cardShowModel == 2)
+      else if (cardShowMode == 2)
       {
         gridHeader.IsVisible = false;
         LogSpecGrid.IsVisible = false;
@@ -1171,7 +1170,7 @@ namespace BraroZo.Dialogs
     {
       TaskViewDlg procInfoDlg = null;
 
-      procInfoDlg = new TaskViewDlg(MainModel, null, 0, (sndr, ev) =>
+      procInfoDlg = new TaskViewDlg(MainModel, null, TaskViewDlg.OPER_VIEW, (sndr, ev) =>
       {
         Navigation.PopModalAsync();
         procInfoDlg = null;
