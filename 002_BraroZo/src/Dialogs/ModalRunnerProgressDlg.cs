@@ -54,7 +54,7 @@ namespace BraroZo.Dialogs
                            if (_task != null)
                                _task.Abort();
 
-                           CloselDialog();
+                           CloseDialog();
                        }
                    });
                 };
@@ -137,7 +137,7 @@ namespace BraroZo.Dialogs
         /// null checks make a second call a no-op. Disposing the container also disposes whatever
         /// the task registered in it.
         /// </summary>
-        public void CloselDialog()
+        public void CloseDialog()
         {
             lock (_lockObject)
             {

@@ -62,14 +62,14 @@ namespace BraroZo.Dialogs
         {
             public void Dispose()
             {
-                CloselDialog();
+                CloseDialog();
             }
 
             /// <summary>
             /// Nulling the field after closing lets Dispose run more than once without closing
             /// twice.
             /// </summary>
-            private void CloselDialog()
+            private void CloseDialog()
             {
                 if (_dialog != null)
                 {
@@ -151,7 +151,7 @@ namespace BraroZo.Dialogs
 
             public void Dispose()
             {
-                CloselDialog();
+                CloseDialog();
             }
 
             public void SetOperation(string operation)
@@ -160,7 +160,7 @@ namespace BraroZo.Dialogs
                     _dialog.SetOperation(operation);
             }
 
-            private void CloselDialog()
+            private void CloseDialog()
             {
                 if (_dialog != null)
                 {
@@ -261,7 +261,7 @@ namespace BraroZo.Dialogs
 
             public void Dispose()
             {
-                CloselDialog();
+                CloseDialog();
             }
 
             public void SetOperation(string operation)
@@ -270,11 +270,11 @@ namespace BraroZo.Dialogs
                     _dialog.SetOperation(operation);
             }
 
-            private void CloselDialog()
+            private void CloseDialog()
             {
                 if (_dialog != null)
                 {
-                    _dialog.CloselDialog();
+                    _dialog.CloseDialog();
 
                     _dialog = null;
                 }
