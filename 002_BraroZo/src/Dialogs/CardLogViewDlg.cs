@@ -190,7 +190,7 @@ namespace BraroZo.Dialogs
         private Drawable LabelRoundFrame(int textSizeIndex, Xamarin.Forms.Color color)
         {
             GradientDrawable gd = new GradientDrawable();
-            gd.SetColor(((Color)color.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
+            gd.SetColor(color.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
             gd.SetCornerRadius(BaseControl.GetPxSize(BaseControl.GetTextSizeByIndex(textSizeIndex)));
             return gd;
         }
@@ -201,13 +201,13 @@ namespace BraroZo.Dialogs
         {
             // Rounded on one side only, so that minus, field and plus look like a single control.
             GradientDrawable gd = new GradientDrawable();
-            gd.SetColor(((Color)BaseControl.BgrdProcParamColor.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
+            gd.SetColor(BaseControl.BgrdProcParamColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
             int sz = BaseControl.GetPxSize(BaseControl.MinSizeButton / 2);
             // The radii come in (x, y) pairs for top-left, top-right, bottom-right and
             // bottom-left. Minus rounds its left corners and plus its right corners.
             float[] cr = new float[] { sz, sz, 0f, 0f, 0f, 0f, sz, sz };
             if (isPlus) cr = new float[] { 0f, 0f, sz, sz, sz, sz, 0f, 0f };
-            gd.SetStroke(1, ((Color)BaseControl.HeadBigTextColor.ToAndroid()));
+            gd.SetStroke(1, BaseControl.HeadBigTextColor.ToAndroid());
             gd.SetCornerRadii(cr);
             return gd;
         }
@@ -216,9 +216,9 @@ namespace BraroZo.Dialogs
         private Drawable EditFrame()
         {
             GradientDrawable gd = new GradientDrawable();
-            gd.SetColor(((Color)BaseControl.EditColor.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
+            gd.SetColor(BaseControl.EditColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
             int sz = BaseControl.GetPxSize(BaseControl.MinSizeButton / 2);
-            gd.SetStroke(1, ((Color)BaseControl.HeadBigTextColor.ToAndroid()));
+            gd.SetStroke(1, BaseControl.HeadBigTextColor.ToAndroid());
             return gd;
         }
         #endregion
@@ -258,7 +258,7 @@ namespace BraroZo.Dialogs
                 // ШК
                 TextView barcode = layout.FindViewById<TextView>(Resource.Id.DCLV_Barcode);
                 barcode.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(3));
-                barcode.SetTextColor(((Color)BaseControl.ColorMustard.ToAndroid()));
+                barcode.SetTextColor(BaseControl.ColorMustard.ToAndroid());
                 barcode.Text = CardData.barcode;
                 // Only the mark types listed below react to a tap on the icon. The barcode colour
                 // then shows which code is displayed: scan colour for markcode, dark gray for
@@ -276,11 +276,11 @@ namespace BraroZo.Dialogs
                             // whatever the property returns.
                             CardData.BarcodeOrMark = CardData.BarcodeOrMark;
                             barcode.Text = CardData.BarcodeOrMark;
-                            Color tc = ((Color)BaseControl.ColorMustard.ToAndroid());
+                            Color tc = BaseControl.ColorMustard.ToAndroid();
                             if (CardData.BarcodeOrMark == CardData.markcode)
-                                tc = ((Color)BaseControl.ButtonIconScan.ToAndroid());
+                                tc = BaseControl.ButtonIconScan.ToAndroid();
                             if (CardData.BarcodeOrMark == CardData.pdf417)
-                                tc = ((Color)BaseControl.ColorDarkGray.ToAndroid());
+                                tc = BaseControl.ColorDarkGray.ToAndroid();
                             barcode.SetTextColor(tc);
                         }
                     }
@@ -288,7 +288,7 @@ namespace BraroZo.Dialogs
                 // Наименование
                 TextView title = layout.FindViewById<TextView>(Resource.Id.DCLV_Title);
                 title.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(3));
-                title.SetTextColor(((Color)BaseControl.TextColor.ToAndroid()));
+                title.SetTextColor(BaseControl.TextColor.ToAndroid());
                 title.Text = CardData.title;
                 LinearLayout.LayoutParams title_lp = new
                     LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
@@ -297,19 +297,19 @@ namespace BraroZo.Dialogs
                 // Артикул
                 TextView article = layout.FindViewById<TextView>(Resource.Id.DCLV_Article);
                 article.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(4));
-                article.SetTextColor(((Color)BaseControl.HeadProcColor.ToAndroid()));
+                article.SetTextColor(BaseControl.HeadProcColor.ToAndroid());
                 article.Text = CardData.article;
                 _lvAddParam = layout.FindViewById<ListView>(Resource.Id.DCLVD_ListVLS);
                 _lvAddParam.SetBackgroundColor(BaseControl.TaskCardColorS.ToAndroid());
                 GradientDrawable divDrw = new GradientDrawable();
-                divDrw.SetColor(((Color)BaseControl.BorderTaskCardColor.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
+                divDrw.SetColor(BaseControl.BorderTaskCardColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
                 _lvAddParam.Divider = divDrw;
                 _lvAddParam.DividerHeight = 1;
                 layout.FindViewById<LinearLayout>(Resource.Id.DCLll_Btns).SetBackgroundColor(BaseControl.TaskCardColorS.ToAndroid());
                 GradientDrawable edt_wnd_grd = new GradientDrawable();
-                edt_wnd_grd.SetColor(((Color)BaseControl.EditColor.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
+                edt_wnd_grd.SetColor(BaseControl.EditColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
                 edt_wnd_grd.SetCornerRadius(BaseControl.GetPxSize(5));
-                edt_wnd_grd.SetStroke(1, ((Color)BaseControl.BorderNoActive.ToAndroid()));
+                edt_wnd_grd.SetStroke(1, BaseControl.BorderNoActive.ToAndroid());
                 layout.FindViewById<LinearLayout>(Resource.Id.DCLll_ll).Background = edt_wnd_grd;
                 _pictureArticle = layout.FindViewById<ImageView>(Resource.Id.DCLV_ArticleImage);
                 // Without an image URL the picture is hidden and its width collapsed, so the text
@@ -367,7 +367,7 @@ namespace BraroZo.Dialogs
                     posLocImg.LayoutParameters = posLoc_img_lp;
                     TextView posLoc = layout.FindViewById<TextView>(Resource.Id.DCLV_PosLoc);
                     posLoc.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(4));
-                    posLoc.SetTextColor(((Color)BaseControl.AlertColor.ToAndroid()));
+                    posLoc.SetTextColor(BaseControl.AlertColor.ToAndroid());
                 }
                 else
                 {
@@ -382,7 +382,7 @@ namespace BraroZo.Dialogs
                 // Заработано
                 TextView gotLab = layout.FindViewById<TextView>(Resource.Id.DCLV_GotVal);
                 gotLab.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(4));
-                gotLab.SetTextColor(((Color)BaseControl.HeadProcColor.ToAndroid()));
+                gotLab.SetTextColor(BaseControl.HeadProcColor.ToAndroid());
                 // In single-row mode the counter labels and values are hidden but still filled,
                 // because SetAllQuantity writes to them.
                 if (_isOneLogRow)
@@ -390,7 +390,7 @@ namespace BraroZo.Dialogs
                 // Значение заработанного - Полубайт
                 AlreadyVal = layout.FindViewById<TextView>(Resource.Id.DCLV_GotVal_FX);
                 AlreadyVal.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(3));
-                AlreadyVal.SetTextColor(((Color)BaseControl.ColorDarkGray.ToAndroid()));
+                AlreadyVal.SetTextColor(BaseControl.ColorDarkGray.ToAndroid());
                 // This first value is replaced when SetAllQuantity runs a few lines below.
                 AlreadyVal.Text = ServiceFunc.ToQuantityStr(CardData.quantity_all);
                 AlreadyVal.Background = LabelRoundFrame(3, BaseControl.BgrdProcParamColor);
@@ -403,7 +403,7 @@ namespace BraroZo.Dialogs
                 // Всего
                 TextView ordLab = layout.FindViewById<TextView>(Resource.Id.DCLV_OrderVal);        // Заказ
                 ordLab.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(4));
-                ordLab.SetTextColor(((Color)BaseControl.HeadProcColor.ToAndroid()));
+                ordLab.SetTextColor(BaseControl.HeadProcColor.ToAndroid());
                 if (_isOneLogRow)
                     ordLab.Visibility = ViewStates.Invisible;
                 // Полубайт всего
@@ -504,7 +504,7 @@ namespace BraroZo.Dialogs
                     qtyEdit_lp.Height = BaseControl.GetPxSize(BaseControl.MinSizeEdit);
                     qtyEdit_lp.Gravity = GravityFlags.Center;
                     qtyEdit.LayoutParameters = qtyEdit_lp;
-                    _editQty.SetTextColor(((Color)BaseControl.ColorDarkGray.ToAndroid()));
+                    _editQty.SetTextColor(BaseControl.ColorDarkGray.ToAndroid());
                     // The negative vertical padding lets the number fit inside the MinSizeEdit
                     // height.
                     _editQty.SetPadding(0, BaseControl.GetPxSize(-5), 0, BaseControl.GetPxSize(-5));
@@ -527,9 +527,9 @@ namespace BraroZo.Dialogs
                 }
                 // Вес по ШК
                 GradientDrawable gradient0 = new GradientDrawable();
-                gradient0.SetColor(((Color)BaseControl.BgrdProcParamColor.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
+                gradient0.SetColor(BaseControl.BgrdProcParamColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
                 gradient0.SetCornerRadius(BaseControl.GetPxSize(BaseControl.MinSizeButton / 2));
-                gradient0.SetStroke(1, ((Color)BaseControl.HeadBigTextColor.ToAndroid()));
+                gradient0.SetStroke(1, BaseControl.HeadBigTextColor.ToAndroid());
                 // Текст - количество по весам
                 LinearLayout weightLabel = layout.FindViewById<LinearLayout>(Resource.Id.DCLV_LL_Weight);
                 weightLabel.Background = gradient0;
@@ -547,7 +547,7 @@ namespace BraroZo.Dialogs
                     weightLabel_lp.Gravity = GravityFlags.Center;
                     weightLabel.LayoutParameters = weightLabel_lp;
                     _labelWeightQty.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(2));
-                    _labelWeightQty.SetTextColor(((Color)BaseControl.ColorDarkGray.ToAndroid()));
+                    _labelWeightQty.SetTextColor(BaseControl.ColorDarkGray.ToAndroid());
                 }
                 else
                 {
@@ -558,9 +558,9 @@ namespace BraroZo.Dialogs
                 }
                 // Поле ввода вес по ШК
                 GradientDrawable gradient1 = new GradientDrawable();
-                gradient1.SetColor(((Color)BaseControl.EditColor.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
+                gradient1.SetColor(BaseControl.EditColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
                 gradient1.SetCornerRadius(BaseControl.GetPxSize(BaseControl.MinSizeButton / 2));
-                gradient1.SetStroke(1, ((Color)BaseControl.HeadBigTextColor.ToAndroid()));
+                gradient1.SetStroke(1, BaseControl.HeadBigTextColor.ToAndroid());
                 View weightEdit = layout.FindViewById<LinearLayout>(Resource.Id.DCLV_LL_QtyByWeight);
                 weightEdit.Background = gradient1;
                 LinearLayout.LayoutParams weightEdit_lp = new
@@ -580,12 +580,12 @@ namespace BraroZo.Dialogs
 
             // Кнопка Закрыть
             GradientDrawable btn_edt_qty = new GradientDrawable();
-            btn_edt_qty.SetColor(((Color)BaseControl.EditColor.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
+            btn_edt_qty.SetColor(BaseControl.EditColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
             btn_edt_qty.SetCornerRadius(BaseControl.GetPxSize(BaseControl.MinSizeButton / 2));
-            btn_edt_qty.SetStroke(1, ((Color)BaseControl.HeadBigTextColor.ToAndroid()));
+            btn_edt_qty.SetStroke(1, BaseControl.HeadBigTextColor.ToAndroid());
             Button dlgBtnCLos = layout.FindViewById<Button>(Resource.Id.DCLV_BtnClose);
             BaseControl.SetAndroidButtonAtributes(dlgBtnCLos, false, true, true);
-            dlgBtnCLos.SetTextColor(((Color)BaseControl.ColorMustard.ToAndroid()));
+            dlgBtnCLos.SetTextColor(BaseControl.ColorMustard.ToAndroid());
             dlgBtnCLos.Background = btn_edt_qty;
             dlgBtnCLos.LayoutParameters.Width = BaseControl.GetPxSize(BaseControl.ScreenWidth * 0.4);
             dlgBtnCLos.SetPadding(0, -5, 0, -5);

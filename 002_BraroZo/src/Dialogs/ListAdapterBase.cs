@@ -66,7 +66,7 @@ namespace BraroZo.Dialogs
             // Height is 1.5 times MinSizeEdit and the left margin a quarter of it; MinSizeEdit 40
             // gives GetPxSize(60) and GetPxSize(10).
             tb_params.Height = ctl.GetPxSize(1.5 * ctl.MinSizeEdit);
-            tb_params.SetMargins((int)ctl.GetPxSize(ctl.MinSizeEdit / 4.0), 0, 0, 0);
+            tb_params.SetMargins(ctl.GetPxSize(ctl.MinSizeEdit / 4.0), 0, 0, 0);
             textView.LayoutParameters = tb_params;
 
             return view;
