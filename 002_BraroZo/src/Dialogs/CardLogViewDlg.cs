@@ -217,7 +217,6 @@ namespace BraroZo.Dialogs
         {
             GradientDrawable gd = new GradientDrawable();
             gd.SetColor(BaseControl.EditColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
-            int sz = BaseControl.GetPxSize(BaseControl.MinSizeButton / 2);
             gd.SetStroke(1, BaseControl.HeadBigTextColor.ToAndroid());
             return gd;
         }
