@@ -41,7 +41,7 @@ namespace BraroZo.Dialogs
         void SetServerValue()
         {
             string org = UserSettings.UserSettings.GetInfoOrg();
-            if (UserSettings.UserSettings.GetModeWork() == 1)
+            if (UserSettings.UserSettings.GetModeWork() == SelectModeWorkModel.MODE_PROMO)
             {
                 lbOrg.Text = string.Empty;
                 btServer.ValueText = UserSettings.UserSettings.GetHTTPServerPromo();
@@ -59,7 +59,7 @@ namespace BraroZo.Dialogs
         void OnOK()
         {
             var login = eLogin.Text.AvoidNull().Trim();
-            string server = UserSettings.UserSettings.GetModeWork() == 1 ? UserSettings.UserSettings.GetHTTPServerPromo() : UserSettings.UserSettings.GetHTTPServer();
+            string server = UserSettings.UserSettings.GetModeWork() == SelectModeWorkModel.MODE_PROMO ? UserSettings.UserSettings.GetHTTPServerPromo() : UserSettings.UserSettings.GetHTTPServer();
             var model = _mainPage.CreateMainModel();
             new HttpsConnection(server).ConnectServer(model, UserSettings.UserSettings.GetKeyOrg(), login, ePassword.Text.AvoidNull().Trim(), (sndr, ev) =>
             {
