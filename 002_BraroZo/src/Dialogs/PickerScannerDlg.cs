@@ -23,19 +23,18 @@ namespace BraroZo.Dialogs
         {
             var device = MainActivity.Device;
             // The returned value is not used here.
-            UserSettingsNative.GetScannerType(device.DeviceName == "HT380K" ? 4 : SCANTYPE_N6603);
+            UserSettingsNative.GetScannerType(device.DeviceName == "HT380K" ? SCANTYPE_N3680 : SCANTYPE_N6603);
 
             var li = new List<ListItem>();
             if (device.DeviceName == "HT380K")
             {
                 li.Add(new ListItem(SCANTYPE_N4313, "N4313 (Linear)"));
-                // 4 is the same value as SCANTYPE_N3680.
-                li.Add(new ListItem(4, "N3680 (Imager)"));
+                li.Add(new ListItem(SCANTYPE_N3680, "N3680 (Imager)"));
             }
             else if (device.DeviceName == "JB-HT380D")
             {
                 li.Add(new ListItem(SCANTYPE_N6603, "N6603 (Imager)"));
-                li.Add(new ListItem(4, "N3680 (Imager)"));
+                li.Add(new ListItem(SCANTYPE_N3680, "N3680 (Imager)"));
             }
 
             Initialize(li, onScannerSelHandler);
