@@ -11,14 +11,14 @@ namespace BraroZo.Dialogs
     /// </summary>
     public class PickerTaskSortDlg : PickerStringDlg
     {
-        public const string SORT_MAY = "сначала мои";
+        public const string SORT_MY = "сначала мои";
         public const string SORT_ALARM = "срочные";
         public const string SORT_WAITING = "отложенные";
 
         public PickerTaskSortDlg(EventHandler<string> onLogSelHandler)
         {
             var li = new List<string>();
-            li.Add(SORT_MAY);
+            li.Add(SORT_MY);
             li.Add(SORT_ALARM);
             li.Add(SORT_WAITING);
 
