@@ -34,17 +34,17 @@ namespace BraroZo.Dialogs
         protected abstract T Convert(Java.Lang.Object jo);
 
         //**************************************
-        protected virtual void Initialize(List<T> values, IListAdapter adapter, bool isShowCancel, bool isThink, EventHandler<T> onItemSelHandler)
+        protected virtual void Initialize(List<T> values, IListAdapter adapter, bool isShowCancel, bool isWide, EventHandler<T> onItemSelHandler)
         {
             this._onItemSelHandler = onItemSelHandler;
-            CreatePickerStringDlg(Resource.Layout.picker_dialog, values, adapter, isShowCancel, isThink);
+            CreatePickerStringDlg(Resource.Layout.picker_dialog, values, adapter, isShowCancel, isWide);
         }
 
         /// <summary>
         /// Order matters: the dialog is shown before SetContentView, and SetCanceledOnTouchOutside
         /// is applied only after content is set.
         /// </summary>
-        protected virtual void CreatePickerStringDlg(int resDlgId, List<T> values, IListAdapter adapter, bool isShowCancel, bool isThink)
+        protected virtual void CreatePickerStringDlg(int resDlgId, List<T> values, IListAdapter adapter, bool isShowCancel, bool isWide)
         {
             BaseControl bc = MainActivity.BaseControl;
             _mainView = LayoutInflater.From(MainActivity.Instance).Inflate(resDlgId, null);
@@ -82,7 +82,7 @@ namespace BraroZo.Dialogs
             _dialog.Show();
 
             _dialog.SetContentView(_mainView);
-            if (isThink)
+            if (isWide)
             {
                 // The wide variant sizes the whole window to 80% of screen width, so it is wider
                 // than the list inside it.
@@ -130,23 +130,23 @@ namespace BraroZo.Dialogs
     {
         View _progressView;
 
-        public void ShowProgress(bool ishow)
+        public void ShowProgress(bool isShow)
         {
-            _progressView.Visibility = ishow ? ViewStates.Visible : ViewStates.Gone;
+            _progressView.Visibility = isShow ? ViewStates.Visible : ViewStates.Gone;
         }
 
-        protected override void Initialize(List<T> values, IListAdapter adapter, bool isShowCancel, bool isThink, EventHandler<T> onItemSelHandler)
+        protected override void Initialize(List<T> values, IListAdapter adapter, bool isShowCancel, bool isWide, EventHandler<T> onItemSelHandler)
         {
             this._onItemSelHandler = onItemSelHandler;
-            CreatePickerStringDlg(Resource.Layout.picker_dialog2, values, adapter, isShowCancel, isThink);
+            CreatePickerStringDlg(Resource.Layout.picker_dialog2, values, adapter, isShowCancel, isWide);
         }
 
         /// <summary>
         /// The progress view is only looked up after the base has inflated _mainView.
         /// </summary>
-        protected virtual void CreatePickerStringDlg(int resDlgId, List<T> values, IListAdapter adapter, bool isShowCancel, bool isThink)
+        protected virtual void CreatePickerStringDlg(int resDlgId, List<T> values, IListAdapter adapter, bool isShowCancel, bool isWide)
         {
-            base.CreatePickerStringDlg(resDlgId, values, adapter, isShowCancel, isThink);
+            base.CreatePickerStringDlg(resDlgId, values, adapter, isShowCancel, isWide);
             _progressView = _mainView.FindViewById<View>(Resource.Id.progressView);
         }
     }
