@@ -50,10 +50,10 @@ namespace BraroZo.Dialogs
             return ObjectTypeHelper.Cast<IDevice>(jo);
         }
 
-        protected CustomBLEAdapter Initialize(List<IDevice> values, EventHandler<IDevice> onStringSelHandler)
+        protected CustomBLEAdapter Initialize(List<IDevice> values, EventHandler<IDevice> onDeviceSelHandler)
         {
             CustomBLEAdapter listAdapter = new CustomBLEAdapter(MainActivity.Instance, Resource.Layout.list_item, values);
-            Initialize(values, listAdapter, false, true, onStringSelHandler);
+            Initialize(values, listAdapter, false, true, onDeviceSelHandler);
             return listAdapter;
         }
 

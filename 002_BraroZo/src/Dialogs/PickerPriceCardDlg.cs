@@ -13,10 +13,10 @@ namespace BraroZo.Dialogs
     /// </summary>
     public class PickerPriceCardDlg : PickerBaseDlg<DataPiceCard>
     {
-        public PickerPriceCardDlg(DataPiceCard[] priceCards, EventHandler<DataPiceCard> onPiceCardSelHandler)
+        public PickerPriceCardDlg(DataPiceCard[] priceCards, EventHandler<DataPiceCard> onPriceCardSelHandler)
             : base()
         {
-            Initialize(priceCards.ToList(), onPiceCardSelHandler);
+            Initialize(priceCards.ToList(), onPriceCardSelHandler);
         }
 
         protected override DataPiceCard Convert(Java.Lang.Object jo)
@@ -24,10 +24,10 @@ namespace BraroZo.Dialogs
             return ObjectTypeHelper.Cast<DataPiceCard>(jo);
         }
 
-        protected void Initialize(List<DataPiceCard> values, EventHandler<DataPiceCard> onStoreSelHandler)
+        protected void Initialize(List<DataPiceCard> values, EventHandler<DataPiceCard> onPriceCardSelHandler)
         {
             ListPiceCardAdapter listAdapter = new ListPiceCardAdapter(MainActivity.Instance, Resource.Layout.list_item, values);
-            Initialize(values, listAdapter, false, true, onStoreSelHandler);
+            Initialize(values, listAdapter, false, true, onPriceCardSelHandler);
         }
 
     }

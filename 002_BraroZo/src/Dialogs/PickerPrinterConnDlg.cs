@@ -14,7 +14,7 @@ namespace BraroZo.Dialogs
     {
         public const string CONN_WIFI = "Wi-Fi";
         public const string CONN_BT = "BlueTooth";
-        public PickerPrinterConnDlg(EventHandler<string> onLogSelHandler)
+        public PickerPrinterConnDlg(EventHandler<string> onConnSelHandler)
         {
            
 
@@ -22,7 +22,7 @@ namespace BraroZo.Dialogs
             li.Add(CONN_WIFI);
             li.Add(CONN_BT);
 
-            Initialize(li, onLogSelHandler);
+            Initialize(li, onConnSelHandler);
         }
     }
 }

@@ -45,10 +45,10 @@ namespace BraroZo.Dialogs
             return ObjectTypeHelper.Cast<ListItem>(jo);
         }
 
-        protected void Initialize(List<ListItem> values, EventHandler<ListItem> onStoreSelHandler)
+        protected void Initialize(List<ListItem> values, EventHandler<ListItem> onScannerSelHandler)
         {
             CustomListAdapter listAdapter = new CustomListAdapter(MainActivity.Instance, Resource.Layout.list_item, values);
-            Initialize(values, listAdapter, false, true, onStoreSelHandler);
+            Initialize(values, listAdapter, false, true, onScannerSelHandler);
         }
     }
 }

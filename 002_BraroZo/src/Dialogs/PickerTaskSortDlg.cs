@@ -15,14 +15,14 @@ namespace BraroZo.Dialogs
         public const string SORT_ALARM = "срочные";
         public const string SORT_WAITING = "отложенные";
 
-        public PickerTaskSortDlg(EventHandler<string> onLogSelHandler)
+        public PickerTaskSortDlg(EventHandler<string> onSortSelHandler)
         {
             var li = new List<string>();
             li.Add(SORT_MY);
             li.Add(SORT_ALARM);
             li.Add(SORT_WAITING);
 
-            Initialize(li, onLogSelHandler);
+            Initialize(li, onSortSelHandler);
         }
     }
 }
