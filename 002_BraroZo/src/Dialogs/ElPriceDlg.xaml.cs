@@ -303,9 +303,9 @@ namespace BraroZo.Dialogs
                 MessageBox.Show("Не задано Bluetooth устройство ценника", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
-            BLE _ble = new BLE(null);
+            BLE ble = new BLE(null);
             // The callback receives null when no device with this name is found.
-            _ble.IdentifyDevice(deviceName, (object sndr, IDevice device) =>
+            ble.IdentifyDevice(deviceName, (object sndr, IDevice device) =>
             {
                 if (device == null)
                 {
