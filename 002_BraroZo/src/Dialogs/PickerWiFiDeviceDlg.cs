@@ -53,12 +53,12 @@ namespace BraroZo.Dialogs
          public async Task<string[]> GetWiFiDev()
         {
             string[] ret = null;
-            var a = await Xamarin.Forms.DependencyService.Get<IWifi>().GetAvailableNetworksAsync();
-            if (a != null)
+            var networks = await Xamarin.Forms.DependencyService.Get<IWifi>().GetAvailableNetworksAsync();
+            if (networks != null)
             {
                // Cast throws if any item is not a string.
-               var b = a.Cast<string>();
-               ret = b?.ToArray();
+               var names = networks.Cast<string>();
+               ret = names?.ToArray();
             }
             return ret;
         }
@@ -66,11 +66,11 @@ namespace BraroZo.Dialogs
         public async void GetWiFiDev1()
         {
             string[] ret = null;
-            var a = await Xamarin.Forms.DependencyService.Get<IWifi>().GetAvailableNetworksAsync();
-            if (a != null)
+            var networks = await Xamarin.Forms.DependencyService.Get<IWifi>().GetAvailableNetworksAsync();
+            if (networks != null)
             {
-                var b = a.Cast<string>();
-                ret = b?.ToArray();
+                var names = networks.Cast<string>();
+                ret = names?.ToArray();
             }
             if (ret == null || ret.Length == 0)
             {
