@@ -87,7 +87,7 @@ namespace BraroZo.Dialogs
             // device id.
             RegUnregTSD(login, password, (_, _) => SetRegResult());
         }
-        void RegUnregTSD(string login, string password, EventHandler<bool> isConnecEvent)
+        void RegUnregTSD(string login, string password, EventHandler<bool> onRegHandler)
         {
 
             var server = UserSettings.UserSettings.GetHTTPServer();
@@ -122,19 +122,19 @@ namespace BraroZo.Dialogs
                     {
                         MessageBox.Show("ТСД зарегистрирован!", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         UserSettings.UserSettings.SetDevID(regRes.Item2);
-                        isConnecEvent(this, true);
+                        onRegHandler(this, true);
                     }
                     else
                     {
                         MessageBox.Show("ТСД не зарегистрирован!", "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         UserSettings.UserSettings.SetDevID(string.Empty);
-                        isConnecEvent(this, false);
+                        onRegHandler(this, false);
                     }
                 }
                 else if (!string.IsNullOrEmpty(regRes.Item2))
                 {
                     MessageBox.Show(regRes.Item2, "Внимание!", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                    isConnecEvent(this, false);
+                    onRegHandler(this, false);
                 }
             });
         }
