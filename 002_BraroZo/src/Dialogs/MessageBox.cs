@@ -34,10 +34,10 @@ namespace BraroZo.Dialogs
             layout.FindViewById<LinearLayout>(Resource.Id.inner).SetBackgroundColor(Android.Graphics.Color.White);
 
             // Текст
-            var tCap = layout.FindViewById<TextView>(Resource.Id.messageTextView);
-            tCap.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)bc.TextHeight);
-            tCap.SetTextColor(BaseControl.TextColor.ToAndroid());
-            tCap.Text = text;
+            var tText = layout.FindViewById<TextView>(Resource.Id.messageTextView);
+            tText.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)bc.TextHeight);
+            tText.SetTextColor(BaseControl.TextColor.ToAndroid());
+            tText.Text = text;
 
             // Caption
             var tHeader = layout.FindViewById<TextView>(Resource.Id.headerTextView);
@@ -57,24 +57,24 @@ namespace BraroZo.Dialogs
             var btnyes = layout.FindViewById<Button>(Resource.Id.buttonYes);
             bc.SetAndroidButtonAtributes(btnyes, defaultButtonIdx == 0, false, true);
 
-            var bntno = layout.FindViewById<Button>(Resource.Id.buttonNo);
-            bc.SetAndroidButtonAtributes(bntno, defaultButtonIdx == 1, false, true);
+            var btnno = layout.FindViewById<Button>(Resource.Id.buttonNo);
+            bc.SetAndroidButtonAtributes(btnno, defaultButtonIdx == 1, false, true);
 
             var height = bc.GetPxSize(bc.MinSizeButton);
             btnyes.LayoutParameters.Height = height;
-            bntno.LayoutParameters.Height = height;
+            btnno.LayoutParameters.Height = height;
 
             // For OK the Yes button is made invisible, not gone, so it keeps its space and the OK
             // text goes on the No button.
             if (buttons == MessageBoxButtons.OK)
             {
                 btnyes.Visibility = ViewStates.Invisible;
-                bntno.Text = "ОК";
+                btnno.Text = "ОК";
             }
             else if (buttons == MessageBoxButtons.YesNo)
             {
                 btnyes.Text = "Да";
-                bntno.Text = "Нет";
+                btnno.Text = "Нет";
             }
 
             // Иконка
@@ -124,7 +124,7 @@ namespace BraroZo.Dialogs
             };
 
             // Нажатие на кнопку нет
-            bntno.Click += delegate
+            btnno.Click += delegate
             {
                 // The OK button reports OK, not No.
                 if (buttons == MessageBoxButtons.OK)
