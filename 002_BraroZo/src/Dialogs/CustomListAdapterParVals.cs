@@ -58,16 +58,16 @@ namespace BraroZo.Dialogs
                 paramTxt.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)bc.GetTextSizeByIndex(3));
                 paramTxt.Text = items[position].Param;
             }
-            LinearLayout.LayoutParams pX = new LinearLayout.LayoutParams(
+            LinearLayout.LayoutParams paramTxtLp = new LinearLayout.LayoutParams(
             RelativeLayout.LayoutParams.WrapContent, RelativeLayout.LayoutParams.MatchParent);
             // The two columns split the width left after MinSizeEdit in a 5:11 ratio, so together
             // they span the whole of it; for a 320 remainder the name column gets 100 and the
             // value column 220, before GetPxSize.
             int width = bc.GetPxSize((bc.ScreenWidth - bc.MinSizeEdit) * 5d / 16d);
-            pX.Width = width;
-            pX.SetMargins(Convert.ToInt32(items[position].MargPosAddPar.Left), Convert.ToInt32(items[position].MargPosAddPar.Top),
+            paramTxtLp.Width = width;
+            paramTxtLp.SetMargins(Convert.ToInt32(items[position].MargPosAddPar.Left), Convert.ToInt32(items[position].MargPosAddPar.Top),
                 Convert.ToInt32(items[position].MargPosAddPar.Right), Convert.ToInt32(items[position].MargPosAddPar.Bottom));
-            paramTxt.LayoutParameters = pX;
+            paramTxt.LayoutParameters = paramTxtLp;
 
             TextView paramVal = (TextView)mView.FindViewById(Resource.Id.ParamValTxt);
             if (items != null && items.Count > 0)
@@ -76,14 +76,14 @@ namespace BraroZo.Dialogs
                 paramVal.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)bc.GetTextSizeByIndex(3));
                 paramVal.Text = items[position].Value;
             }
-            LinearLayout.LayoutParams pX1 = new LinearLayout.LayoutParams(
+            LinearLayout.LayoutParams paramValLp = new LinearLayout.LayoutParams(
             RelativeLayout.LayoutParams.WrapContent, RelativeLayout.LayoutParams.MatchParent);
             width = bc.GetPxSize((bc.ScreenWidth - bc.MinSizeEdit) * 11d / 16d);
-            pX1.Width = width;
+            paramValLp.Width = width;
             // The value column takes a double right margin, unlike the name column.
-            pX1.SetMargins(Convert.ToInt32(items[position].MargPosAddPar.Left), Convert.ToInt32(items[position].MargPosAddPar.Top),
+            paramValLp.SetMargins(Convert.ToInt32(items[position].MargPosAddPar.Left), Convert.ToInt32(items[position].MargPosAddPar.Top),
                 Convert.ToInt32(items[position].MargPosAddPar.Right*2), Convert.ToInt32(items[position].MargPosAddPar.Bottom));
-            paramVal.LayoutParameters = pX1;
+            paramVal.LayoutParameters = paramValLp;
             return mView;
         }
     }
