@@ -578,16 +578,16 @@ namespace BraroZo.Dialogs
             }
 
             // Кнопка Закрыть
-            GradientDrawable btn_edt_qty = new GradientDrawable();
-            btn_edt_qty.SetColor(BaseControl.EditColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
-            btn_edt_qty.SetCornerRadius(BaseControl.GetPxSize(BaseControl.MinSizeButton / 2));
-            btn_edt_qty.SetStroke(1, BaseControl.HeadBigTextColor.ToAndroid());
-            Button dlgBtnCLos = layout.FindViewById<Button>(Resource.Id.DCLV_BtnClose);
-            BaseControl.SetAndroidButtonAtributes(dlgBtnCLos, false, true, true);
-            dlgBtnCLos.SetTextColor(BaseControl.ColorMustard.ToAndroid());
-            dlgBtnCLos.Background = btn_edt_qty;
-            dlgBtnCLos.LayoutParameters.Width = BaseControl.GetPxSize(BaseControl.ScreenWidth * 0.4);
-            dlgBtnCLos.SetPadding(0, -5, 0, -5);
+            GradientDrawable close_btn_grd = new GradientDrawable();
+            close_btn_grd.SetColor(BaseControl.EditColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
+            close_btn_grd.SetCornerRadius(BaseControl.GetPxSize(BaseControl.MinSizeButton / 2));
+            close_btn_grd.SetStroke(1, BaseControl.HeadBigTextColor.ToAndroid());
+            Button dlgBtnClose = layout.FindViewById<Button>(Resource.Id.DCLV_BtnClose);
+            BaseControl.SetAndroidButtonAtributes(dlgBtnClose, false, true, true);
+            dlgBtnClose.SetTextColor(BaseControl.ColorMustard.ToAndroid());
+            dlgBtnClose.Background = close_btn_grd;
+            dlgBtnClose.LayoutParameters.Width = BaseControl.GetPxSize(BaseControl.ScreenWidth * 0.4);
+            dlgBtnClose.SetPadding(0, -5, 0, -5);
             // Кнопка Обновить
             Button dlgBtnRefr = layout.FindViewById<Button>(Resource.Id.DCLV_BtnRefresh);
             BaseControl.SetAndroidButtonAtributes(dlgBtnRefr, false, false, true);
@@ -620,7 +620,7 @@ namespace BraroZo.Dialogs
             // the EditText open the soft keyboard.
             _dialog.Window.ClearFlags(WindowManagerFlags.NotFocusable | WindowManagerFlags.AltFocusableIm);
             _dialog.Window.SetSoftInputMode(SoftInput.StateVisible);
-            dlgBtnCLos.Click += delegate
+            dlgBtnClose.Click += delegate
             {
                 _dialog.Dismiss();
             };
