@@ -157,10 +157,10 @@ namespace BraroZo.Dialogs
                     // TextHeight * 1.5 + 1 each and scrolls. Three rows or fewer keep the layout
                     // default.
                     if (adps != null && adps.Count > 3) { // другое выравнивание
-                        var img_lp = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
+                        var list_lp = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
                         _pictureArticle.SetPadding(5, 5, 5, 5);
-                        img_lp.Height = BaseControl.GetPxSize(BaseControl.TextHeight * 1.5 + 1) * 3;
-                        _lvAddParam.LayoutParameters = img_lp;
+                        list_lp.Height = BaseControl.GetPxSize(BaseControl.TextHeight * 1.5 + 1) * 3;
+                        _lvAddParam.LayoutParameters = list_lp;
                     }
                 }
             }
