@@ -45,7 +45,7 @@ namespace BraroZo.Dialogs
         /// <summary>Объект Полубайт, поле количества факт</summary>
         EditText _editQty;
         /// <summary>Объект Полубайт, поле количества по весу</summary>
-        EditText _editQty1;
+        EditText _editWeightQty;
         /// <summary>Объект надпись количества по весу</summary>
         TextView _labelWeightQty;
         /// <summary>Объект картинка изделия</summary>
@@ -90,7 +90,7 @@ namespace BraroZo.Dialogs
                 decimal retq = 0.0M;
                 if (IsWeightBehavior)
                 {
-                    if (ServiceFunc.TryParseDecimal(_editQty1.Text, out retq))
+                    if (ServiceFunc.TryParseDecimal(_editWeightQty.Text, out retq))
                         return retq;
                 }
                 else
@@ -110,10 +110,10 @@ namespace BraroZo.Dialogs
                     if (IsWeightBehavior)
                     {
                         // The same text goes into all three fields so that the getter reads the
-                        // stored weight through _editQty1 even though that field stays hidden.
+                        // stored weight through _editWeightQty even though that field stays hidden.
                         _editQty.Text = ServiceFunc.ToQuantityStr(CardData.quantity_barcode);
                         _labelWeightQty.Text = ServiceFunc.ToQuantityStr(CardData.quantity_barcode);
-                        _editQty1.Text = ServiceFunc.ToQuantityStr(CardData.quantity_barcode);
+                        _editWeightQty.Text = ServiceFunc.ToQuantityStr(CardData.quantity_barcode);
                         _editQty.Enabled = false;
                         return;
                     }
@@ -124,7 +124,7 @@ namespace BraroZo.Dialogs
                         {
                             _editQty.Text = ServiceFunc.ToQuantityStr(CardData.quantity_scan);
                             _labelWeightQty.Text = ServiceFunc.ToQuantityStr(CardData.quantity_scan);
-                            _editQty1.Text = ServiceFunc.ToQuantityStr(CardData.quantity_scan);
+                            _editWeightQty.Text = ServiceFunc.ToQuantityStr(CardData.quantity_scan);
                             _editQty.Enabled = false;
                             return;
                         }
@@ -564,7 +564,7 @@ namespace BraroZo.Dialogs
                 weightEdit.Background = gradient1;
                 LinearLayout.LayoutParams weightEdit_lp = new
                     LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
-                _editQty1 = layout.FindViewById<EditText>(Resource.Id.DCLV_etQty1);
+                _editWeightQty = layout.FindViewById<EditText>(Resource.Id.DCLV_etQty1);
                 // The weight input is always hidden. It only holds the weight text that the getter
                 // reads.
                 weightEdit.Visibility = ViewStates.Invisible;
