@@ -45,7 +45,7 @@ namespace BraroZo.Dialogs
         /// <summary>Объект Полубайт, поле количества факт</summary>
         EditText _editQty;
         /// <summary>Объект Полубайт, поле количества по весу</summary>
-        EditText _editQty1;
+        EditText _editWeightQty;
         /// <summary>Объект надпись количества по весу</summary>
         TextView _labelWeightQty;
         /// <summary>Объект картинка изделия</summary>
@@ -90,7 +90,7 @@ namespace BraroZo.Dialogs
                 decimal retq = 0.0M;
                 if (IsWeightBehavior)
                 {
-                    if (ServiceFunc.TryParseDecimal(_editQty1.Text, out retq))
+                    if (ServiceFunc.TryParseDecimal(_editWeightQty.Text, out retq))
                         return retq;
                 }
                 else
@@ -110,10 +110,10 @@ namespace BraroZo.Dialogs
                     if (IsWeightBehavior)
                     {
                         // The same text goes into all three fields so that the getter reads the
-                        // stored weight through _editQty1 even though that field stays hidden.
+                        // stored weight through _editWeightQty even though that field stays hidden.
                         _editQty.Text = ServiceFunc.ToQuantityStr(CardData.quantity_barcode);
                         _labelWeightQty.Text = ServiceFunc.ToQuantityStr(CardData.quantity_barcode);
-                        _editQty1.Text = ServiceFunc.ToQuantityStr(CardData.quantity_barcode);
+                        _editWeightQty.Text = ServiceFunc.ToQuantityStr(CardData.quantity_barcode);
                         _editQty.Enabled = false;
                         return;
                     }
@@ -124,7 +124,7 @@ namespace BraroZo.Dialogs
                         {
                             _editQty.Text = ServiceFunc.ToQuantityStr(CardData.quantity_scan);
                             _labelWeightQty.Text = ServiceFunc.ToQuantityStr(CardData.quantity_scan);
-                            _editQty1.Text = ServiceFunc.ToQuantityStr(CardData.quantity_scan);
+                            _editWeightQty.Text = ServiceFunc.ToQuantityStr(CardData.quantity_scan);
                             _editQty.Enabled = false;
                             return;
                         }
@@ -157,10 +157,10 @@ namespace BraroZo.Dialogs
                     // TextHeight * 1.5 + 1 each and scrolls. Three rows or fewer keep the layout
                     // default.
                     if (adps != null && adps.Count > 3) { // другое выравнивание
-                        var img_lp = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
+                        var list_lp = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
                         _pictureArticle.SetPadding(5, 5, 5, 5);
-                        img_lp.Height = BaseControl.GetPxSize(BaseControl.TextHeight * 1.5 + 1) * 3;
-                        _lvAddParam.LayoutParameters = img_lp;
+                        list_lp.Height = BaseControl.GetPxSize(BaseControl.TextHeight * 1.5 + 1) * 3;
+                        _lvAddParam.LayoutParameters = list_lp;
                     }
                 }
             }
@@ -190,7 +190,7 @@ namespace BraroZo.Dialogs
         private Drawable LabelRoundFrame(int textSizeIndex, Xamarin.Forms.Color color)
         {
             GradientDrawable gd = new GradientDrawable();
-            gd.SetColor(((Color)color.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
+            gd.SetColor(color.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
             gd.SetCornerRadius(BaseControl.GetPxSize(BaseControl.GetTextSizeByIndex(textSizeIndex)));
             return gd;
         }
@@ -201,13 +201,13 @@ namespace BraroZo.Dialogs
         {
             // Rounded on one side only, so that minus, field and plus look like a single control.
             GradientDrawable gd = new GradientDrawable();
-            gd.SetColor(((Color)BaseControl.BgrdProcParamColor.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
+            gd.SetColor(BaseControl.BgrdProcParamColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
             int sz = BaseControl.GetPxSize(BaseControl.MinSizeButton / 2);
             // The radii come in (x, y) pairs for top-left, top-right, bottom-right and
             // bottom-left. Minus rounds its left corners and plus its right corners.
             float[] cr = new float[] { sz, sz, 0f, 0f, 0f, 0f, sz, sz };
             if (isPlus) cr = new float[] { 0f, 0f, sz, sz, sz, sz, 0f, 0f };
-            gd.SetStroke(1, ((Color)BaseControl.HeadBigTextColor.ToAndroid()));
+            gd.SetStroke(1, BaseControl.HeadBigTextColor.ToAndroid());
             gd.SetCornerRadii(cr);
             return gd;
         }
@@ -216,9 +216,8 @@ namespace BraroZo.Dialogs
         private Drawable EditFrame()
         {
             GradientDrawable gd = new GradientDrawable();
-            gd.SetColor(((Color)BaseControl.EditColor.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
-            int sz = BaseControl.GetPxSize(BaseControl.MinSizeButton / 2);
-            gd.SetStroke(1, ((Color)BaseControl.HeadBigTextColor.ToAndroid()));
+            gd.SetColor(BaseControl.EditColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
+            gd.SetStroke(1, BaseControl.HeadBigTextColor.ToAndroid());
             return gd;
         }
         #endregion
@@ -258,7 +257,7 @@ namespace BraroZo.Dialogs
                 // ШК
                 TextView barcode = layout.FindViewById<TextView>(Resource.Id.DCLV_Barcode);
                 barcode.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(3));
-                barcode.SetTextColor(((Color)BaseControl.ColorMustard.ToAndroid()));
+                barcode.SetTextColor(BaseControl.ColorMustard.ToAndroid());
                 barcode.Text = CardData.barcode;
                 // Only the mark types listed below react to a tap on the icon. The barcode colour
                 // then shows which code is displayed: scan colour for markcode, dark gray for
@@ -276,11 +275,11 @@ namespace BraroZo.Dialogs
                             // whatever the property returns.
                             CardData.BarcodeOrMark = CardData.BarcodeOrMark;
                             barcode.Text = CardData.BarcodeOrMark;
-                            Color tc = ((Color)BaseControl.ColorMustard.ToAndroid());
+                            Color tc = BaseControl.ColorMustard.ToAndroid();
                             if (CardData.BarcodeOrMark == CardData.markcode)
-                                tc = ((Color)BaseControl.ButtonIconScan.ToAndroid());
+                                tc = BaseControl.ButtonIconScan.ToAndroid();
                             if (CardData.BarcodeOrMark == CardData.pdf417)
-                                tc = ((Color)BaseControl.ColorDarkGray.ToAndroid());
+                                tc = BaseControl.ColorDarkGray.ToAndroid();
                             barcode.SetTextColor(tc);
                         }
                     }
@@ -288,7 +287,7 @@ namespace BraroZo.Dialogs
                 // Наименование
                 TextView title = layout.FindViewById<TextView>(Resource.Id.DCLV_Title);
                 title.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(3));
-                title.SetTextColor(((Color)BaseControl.TextColor.ToAndroid()));
+                title.SetTextColor(BaseControl.TextColor.ToAndroid());
                 title.Text = CardData.title;
                 LinearLayout.LayoutParams title_lp = new
                     LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
@@ -297,19 +296,19 @@ namespace BraroZo.Dialogs
                 // Артикул
                 TextView article = layout.FindViewById<TextView>(Resource.Id.DCLV_Article);
                 article.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(4));
-                article.SetTextColor(((Color)BaseControl.HeadProcColor.ToAndroid()));
+                article.SetTextColor(BaseControl.HeadProcColor.ToAndroid());
                 article.Text = CardData.article;
                 _lvAddParam = layout.FindViewById<ListView>(Resource.Id.DCLVD_ListVLS);
                 _lvAddParam.SetBackgroundColor(BaseControl.TaskCardColorS.ToAndroid());
                 GradientDrawable divDrw = new GradientDrawable();
-                divDrw.SetColor(((Color)BaseControl.BorderTaskCardColor.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
+                divDrw.SetColor(BaseControl.BorderTaskCardColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
                 _lvAddParam.Divider = divDrw;
                 _lvAddParam.DividerHeight = 1;
                 layout.FindViewById<LinearLayout>(Resource.Id.DCLll_Btns).SetBackgroundColor(BaseControl.TaskCardColorS.ToAndroid());
                 GradientDrawable edt_wnd_grd = new GradientDrawable();
-                edt_wnd_grd.SetColor(((Color)BaseControl.EditColor.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
+                edt_wnd_grd.SetColor(BaseControl.EditColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
                 edt_wnd_grd.SetCornerRadius(BaseControl.GetPxSize(5));
-                edt_wnd_grd.SetStroke(1, ((Color)BaseControl.BorderNoActive.ToAndroid()));
+                edt_wnd_grd.SetStroke(1, BaseControl.BorderNoActive.ToAndroid());
                 layout.FindViewById<LinearLayout>(Resource.Id.DCLll_ll).Background = edt_wnd_grd;
                 _pictureArticle = layout.FindViewById<ImageView>(Resource.Id.DCLV_ArticleImage);
                 // Without an image URL the picture is hidden and its width collapsed, so the text
@@ -367,7 +366,7 @@ namespace BraroZo.Dialogs
                     posLocImg.LayoutParameters = posLoc_img_lp;
                     TextView posLoc = layout.FindViewById<TextView>(Resource.Id.DCLV_PosLoc);
                     posLoc.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(4));
-                    posLoc.SetTextColor(((Color)BaseControl.AlertColor.ToAndroid()));
+                    posLoc.SetTextColor(BaseControl.AlertColor.ToAndroid());
                 }
                 else
                 {
@@ -382,7 +381,7 @@ namespace BraroZo.Dialogs
                 // Заработано
                 TextView gotLab = layout.FindViewById<TextView>(Resource.Id.DCLV_GotVal);
                 gotLab.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(4));
-                gotLab.SetTextColor(((Color)BaseControl.HeadProcColor.ToAndroid()));
+                gotLab.SetTextColor(BaseControl.HeadProcColor.ToAndroid());
                 // In single-row mode the counter labels and values are hidden but still filled,
                 // because SetAllQuantity writes to them.
                 if (_isOneLogRow)
@@ -390,7 +389,7 @@ namespace BraroZo.Dialogs
                 // Значение заработанного - Полубайт
                 AlreadyVal = layout.FindViewById<TextView>(Resource.Id.DCLV_GotVal_FX);
                 AlreadyVal.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(3));
-                AlreadyVal.SetTextColor(((Color)BaseControl.ColorDarkGray.ToAndroid()));
+                AlreadyVal.SetTextColor(BaseControl.ColorDarkGray.ToAndroid());
                 // This first value is replaced when SetAllQuantity runs a few lines below.
                 AlreadyVal.Text = ServiceFunc.ToQuantityStr(CardData.quantity_all);
                 AlreadyVal.Background = LabelRoundFrame(3, BaseControl.BgrdProcParamColor);
@@ -403,7 +402,7 @@ namespace BraroZo.Dialogs
                 // Всего
                 TextView ordLab = layout.FindViewById<TextView>(Resource.Id.DCLV_OrderVal);        // Заказ
                 ordLab.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(4));
-                ordLab.SetTextColor(((Color)BaseControl.HeadProcColor.ToAndroid()));
+                ordLab.SetTextColor(BaseControl.HeadProcColor.ToAndroid());
                 if (_isOneLogRow)
                     ordLab.Visibility = ViewStates.Invisible;
                 // Полубайт всего
@@ -504,7 +503,7 @@ namespace BraroZo.Dialogs
                     qtyEdit_lp.Height = BaseControl.GetPxSize(BaseControl.MinSizeEdit);
                     qtyEdit_lp.Gravity = GravityFlags.Center;
                     qtyEdit.LayoutParameters = qtyEdit_lp;
-                    _editQty.SetTextColor(((Color)BaseControl.ColorDarkGray.ToAndroid()));
+                    _editQty.SetTextColor(BaseControl.ColorDarkGray.ToAndroid());
                     // The negative vertical padding lets the number fit inside the MinSizeEdit
                     // height.
                     _editQty.SetPadding(0, BaseControl.GetPxSize(-5), 0, BaseControl.GetPxSize(-5));
@@ -527,9 +526,9 @@ namespace BraroZo.Dialogs
                 }
                 // Вес по ШК
                 GradientDrawable gradient0 = new GradientDrawable();
-                gradient0.SetColor(((Color)BaseControl.BgrdProcParamColor.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
+                gradient0.SetColor(BaseControl.BgrdProcParamColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
                 gradient0.SetCornerRadius(BaseControl.GetPxSize(BaseControl.MinSizeButton / 2));
-                gradient0.SetStroke(1, ((Color)BaseControl.HeadBigTextColor.ToAndroid()));
+                gradient0.SetStroke(1, BaseControl.HeadBigTextColor.ToAndroid());
                 // Текст - количество по весам
                 LinearLayout weightLabel = layout.FindViewById<LinearLayout>(Resource.Id.DCLV_LL_Weight);
                 weightLabel.Background = gradient0;
@@ -547,7 +546,7 @@ namespace BraroZo.Dialogs
                     weightLabel_lp.Gravity = GravityFlags.Center;
                     weightLabel.LayoutParameters = weightLabel_lp;
                     _labelWeightQty.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)BaseControl.GetTextSizeByIndex(2));
-                    _labelWeightQty.SetTextColor(((Color)BaseControl.ColorDarkGray.ToAndroid()));
+                    _labelWeightQty.SetTextColor(BaseControl.ColorDarkGray.ToAndroid());
                 }
                 else
                 {
@@ -558,14 +557,14 @@ namespace BraroZo.Dialogs
                 }
                 // Поле ввода вес по ШК
                 GradientDrawable gradient1 = new GradientDrawable();
-                gradient1.SetColor(((Color)BaseControl.EditColor.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
+                gradient1.SetColor(BaseControl.EditColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
                 gradient1.SetCornerRadius(BaseControl.GetPxSize(BaseControl.MinSizeButton / 2));
-                gradient1.SetStroke(1, ((Color)BaseControl.HeadBigTextColor.ToAndroid()));
+                gradient1.SetStroke(1, BaseControl.HeadBigTextColor.ToAndroid());
                 View weightEdit = layout.FindViewById<LinearLayout>(Resource.Id.DCLV_LL_QtyByWeight);
                 weightEdit.Background = gradient1;
                 LinearLayout.LayoutParams weightEdit_lp = new
                     LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
-                _editQty1 = layout.FindViewById<EditText>(Resource.Id.DCLV_etQty1);
+                _editWeightQty = layout.FindViewById<EditText>(Resource.Id.DCLV_etQty1);
                 // The weight input is always hidden. It only holds the weight text that the getter
                 // reads.
                 weightEdit.Visibility = ViewStates.Invisible;
@@ -579,16 +578,16 @@ namespace BraroZo.Dialogs
             }
 
             // Кнопка Закрыть
-            GradientDrawable btn_edt_qty = new GradientDrawable();
-            btn_edt_qty.SetColor(((Color)BaseControl.EditColor.ToAndroid())); // Changes this drawbale to use a single color instead of a gradient
-            btn_edt_qty.SetCornerRadius(BaseControl.GetPxSize(BaseControl.MinSizeButton / 2));
-            btn_edt_qty.SetStroke(1, ((Color)BaseControl.HeadBigTextColor.ToAndroid()));
-            Button dlgBtnCLos = layout.FindViewById<Button>(Resource.Id.DCLV_BtnClose);
-            BaseControl.SetAndroidButtonAtributes(dlgBtnCLos, false, true, true);
-            dlgBtnCLos.SetTextColor(((Color)BaseControl.ColorMustard.ToAndroid()));
-            dlgBtnCLos.Background = btn_edt_qty;
-            dlgBtnCLos.LayoutParameters.Width = BaseControl.GetPxSize(BaseControl.ScreenWidth * 0.4);
-            dlgBtnCLos.SetPadding(0, -5, 0, -5);
+            GradientDrawable close_btn_grd = new GradientDrawable();
+            close_btn_grd.SetColor(BaseControl.EditColor.ToAndroid()); // Changes this drawbale to use a single color instead of a gradient
+            close_btn_grd.SetCornerRadius(BaseControl.GetPxSize(BaseControl.MinSizeButton / 2));
+            close_btn_grd.SetStroke(1, BaseControl.HeadBigTextColor.ToAndroid());
+            Button dlgBtnClose = layout.FindViewById<Button>(Resource.Id.DCLV_BtnClose);
+            BaseControl.SetAndroidButtonAtributes(dlgBtnClose, false, true, true);
+            dlgBtnClose.SetTextColor(BaseControl.ColorMustard.ToAndroid());
+            dlgBtnClose.Background = close_btn_grd;
+            dlgBtnClose.LayoutParameters.Width = BaseControl.GetPxSize(BaseControl.ScreenWidth * 0.4);
+            dlgBtnClose.SetPadding(0, -5, 0, -5);
             // Кнопка Обновить
             Button dlgBtnRefr = layout.FindViewById<Button>(Resource.Id.DCLV_BtnRefresh);
             BaseControl.SetAndroidButtonAtributes(dlgBtnRefr, false, false, true);
@@ -621,7 +620,7 @@ namespace BraroZo.Dialogs
             // the EditText open the soft keyboard.
             _dialog.Window.ClearFlags(WindowManagerFlags.NotFocusable | WindowManagerFlags.AltFocusableIm);
             _dialog.Window.SetSoftInputMode(SoftInput.StateVisible);
-            dlgBtnCLos.Click += delegate
+            dlgBtnClose.Click += delegate
             {
                 _dialog.Dismiss();
             };
