@@ -63,8 +63,7 @@ namespace BraroZo.Dialogs
         }
         private void SetTimeOfDay()
         {
-            var baseColorTitle = GetTimeOfDayData(out var tmpTimeOfDay);
-            _timeOfDay = tmpTimeOfDay;
+            var baseColorTitle = GetTimeOfDayData(out _timeOfDay);
             TitleStack.BackgroundColor = baseColorTitle;
             MainStack.BackgroundColor = baseColorTitle;
 
